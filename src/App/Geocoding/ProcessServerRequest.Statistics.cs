@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using Zennetia.GeoBase;
+using Zennetia.GeoBase.GeoStream;
+using Zennetia.GeoBase.GeoStream.Server;
+using Zennetia.GeoBase.GeoStream.Server.Statistics;
+using Zennetia.GeoBase.Nii.JSON;
+
+namespace App.Geocoding
+{
+    internal static class StatsHelper
+    {
+        internal static List<StatsSlot> BuildTimeSeries(DateTime start, DateTime end, Collation collation, string server)
+        {
+            var result = new List<StatsSlot>();
+
+            for (var currentTime = start; currentTime < end; currentTime = currentTime.AddMinutes((int)collation))
+            {
+                var eachTime = CreateBucket(currentTime, collation, server);
+                result.Add(eachTime);
+            }
+
+            return result;
+        }
+
+        internal static StatsSlot CreateBucket(DateTime time, Collation collation)
+        {
+            return CreateBucket(time, collation, null);
+        }
+
+        internal static StatsSlot CreatePreviousBucket(DateTime time, Collation collation)
+        {
+            return CreateBucket(time.AddMinutes((-1) * (int)collation), collation);
+        }
+
+        internal static StatsSlot CreateBucket(DateTime time, Collation collation, string server)
+        {
+            var single = new StatsSlot(time, collation) { Server = server };
+            return single;
+        }
+
+        internal static int ToSlotCount(int minutes)
+        {
+            var limited = MathUtil.Clamp(minutes, 5, 24 * 60);
+
+            return limited / 5;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Net;
+using Zennetia.GeoBase.GeoStream.Server;
+
+namespace App.Geocoding
+{
+	/// <summary>
+	/// Result shared between the worker and the waiting HTTP request.
+	/// </summary>
+	internal class TileResponse
+	{
+		internal ITileImage TileImage;
+		internal string ErrorMessage;
+		/// <summary>
+		/// Signalled once the response fields are final.
+		/// </summary>
+		internal ThreadResult Completion;
+		internal HttpStatusCode StatusCode = HttpStatusCode.OK;
+	}
+}

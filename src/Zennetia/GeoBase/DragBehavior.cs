@@ -1,0 +1,12 @@
+namespace Zennetia.GeoBase
+{
+    /// <summary>
+    /// None is 0, so a default-initialized DragBehavior is None.
+    /// </summary>
+    public enum DragBehavior
+    {
+        None,
+        Box,
+        Hand
+    }
+}
