@@ -1,0 +1,17 @@
+#!/bin/bash
+# Builds the native stand-in engine, the library and the tests, then runs the tests.
+# Installs the Debian packages it needs when they are absent.
+set -e
+cd "$(dirname "$0")"
+
+missing=""
+for p in mono-complete libgdiplus gcc make libsqlite3-dev; do
+    dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
+done
+if [ -n "$missing" ]; then
+    apt-get update
+    DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
+fi
+
+dotnet build src/GeoBase.csproj
+dotnet test tests/GeoBase.Tests
