@@ -151,7 +151,7 @@ namespace App.Geocoding
             // write to it afterwards.
             using (TextWriter writer = new StreamWriter(stream))
             {
-                json.WriteAsString(writer, CostKind.Time);
+                json.WriteAsString(writer, 1);
                 writer.Flush();
             }
         }

@@ -248,7 +248,7 @@ internal class JsonSerializationStrategy : ISerializationStrategy
     /// </summary>
     public void WriteToResponse(HttpResponse response)
     {
-        response.Write(json.ToString(CostKind.Weighted));
+        response.Write(json.ToString(2));
         response.ContentType = "application/json";
     }
 }

@@ -148,6 +148,10 @@ namespace Zennetia.GeoBase.Serialization
             return tempObject.ToString();
         }
 
+        /// <summary>Other objects, such as [JSONSerializable] ones, go through the attribute-driven InternalJSONFormatter.</summary>
+        public static string Serialize(object serializableObject) => Internal.InternalJSONFormatter.Serialize(serializableObject);
+        public static object Deserialize(string jsonString, Type type) => Internal.InternalJSONFormatter.Deserialize(jsonString, type);
+
         internal static T Deserialize<T>( JSONObject jsonObj ) where T : IJSONSerializable
         {
             T result;

@@ -314,7 +314,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
                     response.ContentType = "application/json";
                     var json = SpriteSheetLoader.GetSpriteSheetJson(spriteIds, dataType);
 
-                    response.Write(json.ToString(CostKind.Weighted));
+                    response.Write(json.ToString(2));
                 }
                 else
                 {
