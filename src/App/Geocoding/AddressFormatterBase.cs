@@ -707,7 +707,7 @@ namespace App.Geocoding
                     entries.Add(string.Format(entry, values).Trim());
                 }
             }
-            IEnumerable<string> parts = StringUtil.c885629bda609449776457ee96cef5a5a(entries, false);
+            IEnumerable<string> parts = StringUtil.RemoveDuplicates(entries);
             // Empty parts are dropped before joining, so an empty field leaves no stray ", "
             // behind.
             parts = ArrayUtils.FindAll(parts, delegate(string part) { return !string.IsNullOrEmpty(part); });

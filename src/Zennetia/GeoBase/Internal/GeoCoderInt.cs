@@ -6,7 +6,7 @@ using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Exceptions;
 
 
-using StringUtil = Zennetia.GeoBase.Internal.StringUtil;
+using StringUtil = Zennetia.GeoBase.StringUtil;
 
 namespace Zennetia.GeoBase.Internal {
 	/********************************************

@@ -1,0 +1,16 @@
+namespace Zennetia.GeoBase
+{
+    /// <summary>
+    /// State or outcome of a search.
+    /// </summary>
+    public enum SearchResult
+    {
+        Searching,
+        SearchCompleted,
+        SearchCancelled,
+        Timeout,
+        TooManyResults,
+        TooManyResultsReturned,
+        TooGeneric
+    }
+}
