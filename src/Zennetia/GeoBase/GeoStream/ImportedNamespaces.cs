@@ -1,0 +1,16 @@
+// Namespaces that GeoStreamRepository.cs and DataSetCache.cs import; no type of the tree lives in them yet.
+namespace Zennetia.GeoBase.GeoStream.Authentication
+{
+}
+
+namespace Zennetia.GeoBase.GeoStream.Common
+{
+}
+
+namespace Zennetia.GeoBase.GeoStream.Server.SuperTileCache
+{
+}
+
+namespace Zennetia.GeoBase.IO
+{
+}
