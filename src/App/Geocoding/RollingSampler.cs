@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Zennetia.GeoBase.GeoStream.GeoStreamSettings;
+using static Zennetia.GeoBase.GeoStream.GeoStreamSettings;
 using Zennetia.GeoBase.Util;
 
 namespace App.Geocoding

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
-using Zennetia.GeoBase.GeoStream.GeoStreamSettings;
+using static Zennetia.GeoBase.GeoStream.GeoStreamSettings;
 using Zennetia.GeoBase.GeoStream.Server.Config;
 using Zennetia.GeoBase.Mapping.VectorStyles;
 
@@ -108,7 +108,7 @@ namespace App.Geocoding
             string defaultStyle)
         {
             if(string.IsNullOrEmpty(defaultStyle))
-                throw new StyleLoadException("A vector style directory was set without a default style.");
+                throw new VectorStyleLoadException("A vector style directory was set without a default style.");
             
             
             // Styles are built into a new dictionary and only published once the default is known
@@ -123,7 +123,7 @@ namespace App.Geocoding
             }
             else
             {
-                throw new StyleLoadException("The default vector style does not exist, or contains no versions which could be parsed.");
+                throw new VectorStyleLoadException("The default vector style does not exist, or contains no versions which could be parsed.");
             }
         }
 
@@ -216,7 +216,7 @@ namespace App.Geocoding
             // A setting that names a missing folder is treated as a configuration error, while an
             // unset value returns an empty string and is ignored by the caller.
             if (!Directory.Exists(folder))
-                throw new StyleLoadException(string.Format("{0} set to non-existent directory {1}", path, folder));
+                throw new VectorStyleLoadException(string.Format("{0} set to non-existent directory {1}", path, folder));
 
             return folder;
         }

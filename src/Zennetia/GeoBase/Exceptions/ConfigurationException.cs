@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class ConfigurationException : Exception
+    {
+        public ConfigurationException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class CountryNotSpecifiedException : Exception
+    {
+        public CountryNotSpecifiedException(string message) : base(message)
+        {
+        }
+    }
+}

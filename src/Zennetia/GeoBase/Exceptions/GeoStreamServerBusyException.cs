@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class GeoStreamServerBusyException : Exception
+    {
+        public GeoStreamServerBusyException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class InternalRoutingException : Exception
+    {
+        public InternalRoutingException(string message) : base(message)
+        {
+        }
+    }
+}

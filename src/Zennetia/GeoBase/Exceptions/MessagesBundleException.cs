@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class MessagesBundleException : Exception
+    {
+        public MessagesBundleException(string message) : base(message)
+        {
+        }
+    }
+}

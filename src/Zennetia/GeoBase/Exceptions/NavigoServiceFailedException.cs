@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class NavigoServiceFailedException : Exception
+    {
+        public NavigoServiceFailedException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class ObjectDoesNotDeriveCorrectInterfaceException : Exception
+    {
+        public ObjectDoesNotDeriveCorrectInterfaceException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class RepositoryLoadException : Exception
+    {
+        public RepositoryLoadException(string message) : base(message)
+        {
+        }
+    }
+}

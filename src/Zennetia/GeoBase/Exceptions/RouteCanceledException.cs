@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class RouteCanceledException : Exception
+    {
+        public RouteCanceledException() : base("The route calculation was canceled.")
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class StateNotFoundException : Exception
+    {
+        public StateNotFoundException(string state) : base(string.Format("The state '{0}' was not found.", state))
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Zennetia.GeoBase.Exceptions
+{
+    public class UnableToDisposeRepositoryException : Exception
+    {
+        public UnableToDisposeRepositoryException(string message) : base(message)
+        {
+        }
+    }
+}
