@@ -151,8 +151,8 @@ namespace App.Geocoding
 
                     var fetcherArgs = new StitchParams
                                          {
-                                             DestinationRect = new Rectangle(yi, xi, thisTileWidth, thisTileHeight),
-                                             SourceRect = new Rectangle(_maxRequestExcessDistance, _maxRequestExcessDistance, thisTileWidth, thisTileHeight),
+                                             DestinationRect = new System.Drawing.Rectangle(yi, xi, thisTileWidth, thisTileHeight),
+                                             SourceRect = new System.Drawing.Rectangle(_maxRequestExcessDistance, _maxRequestExcessDistance, thisTileWidth, thisTileHeight),
                                          };
 
                     var request = new WmsImagePartRequest

@@ -236,10 +236,10 @@ namespace Zennetia.GeoBase
 
 		#region Private
 
-		private static Rectangle CalculateRectangle(int imageId, int x, int y)
+		private static System.Drawing.Rectangle CalculateRectangle(int imageId, int x, int y)
 		{
 			var img = IconCache.GetIcon(imageId);
-			var result = new Rectangle(
+			var result = new System.Drawing.Rectangle(
 				x - img.Width/2, y - img.Height/2, img.Width, img.Height);
 			// The cached icon is disposed after its size is read, so it must come back as a
 			// separate instance from GetIcon.
@@ -248,7 +248,7 @@ namespace Zennetia.GeoBase
 		}
 
 		private BalloonLocation CalculateBaloonLocation(IMap map, RenderContext rcontext, SizeF balloonSize,
-		                                                Rectangle imageRectangle, int knobHeight, bool forAbbr)
+		                                                System.Drawing.Rectangle imageRectangle, int knobHeight, bool forAbbr)
 		{
 			// Sentinel meaning no placement was made; the callers compare against the same -1
 			// value.
@@ -565,7 +565,7 @@ namespace Zennetia.GeoBase
 					using(Brush titleBrush = new SolidBrush(Color.FromArgb(alpha << 24 | _titleBlockColor.ToArgb() & 0xFFFFFF)))
 						if(_showInformation)
 						{
-							BalloonBox = new Rectangle(_balloonLeft, _balloonTop, (int) _size.Width, (int) _size.Height);
+							BalloonBox = new System.Drawing.Rectangle(_balloonLeft, _balloonTop, (int) _size.Width, (int) _size.Height);
 							graphics.FillRectangle(backgroundBrush, BalloonBox);
 							// The title band height equals the measured title height, because
 							// _size.Height cancels out, for example 12 of a 40 pixel box.
@@ -575,7 +575,7 @@ namespace Zennetia.GeoBase
 						}
 						else
 						{
-							BalloonBox = new Rectangle(_balloonLeft, _balloonTop, (int) _size.Width, (int) _size.Height);
+							BalloonBox = new System.Drawing.Rectangle(_balloonLeft, _balloonTop, (int) _size.Width, (int) _size.Height);
 							graphics.FillRectangle(titleBrush, BalloonBox);
 						}
 
@@ -591,7 +591,7 @@ namespace Zennetia.GeoBase
 						using(Brush stringBrush = new SolidBrush(_textStringColor))
 							using(StringFormat sf_near = SetStringFormat())
 							{
-								Rectangle rectangle = new Rectangle(_balloonLeft, _balloonTop, (int) _size.Width, (int) _size.Height);
+								System.Drawing.Rectangle rectangle = new System.Drawing.Rectangle(_balloonLeft, _balloonTop, (int) _size.Width, (int) _size.Height);
 
 								graphics.DrawRectangle(borderPen, rectangle);
 
@@ -688,12 +688,12 @@ namespace Zennetia.GeoBase
 		private int _balloonLeft;
 		private int _balloonTop;
 		private SizeF _size;
-		private Rectangle _rect;
+		private System.Drawing.Rectangle _rect;
 		private StringBuilder _txt;
 		private bool _former;
 		private SizeF _namesize;
 		private Point[] _pts;
-		internal Rectangle BalloonBox;
+		internal System.Drawing.Rectangle BalloonBox;
 		private bool _loadAddress;
 		public BalloonLocation PreferredLocation;
 		private string _name;

@@ -773,8 +773,8 @@ namespace Zennetia.GeoBase.Internal
                                country = cntry,
                                file_no = current.FileNo,
                                file_type = NativeGeoBaseMethods.GetFileType(current.FileNo),
-                               lat = region.Location._y,
-                               lon = region.Location._x,
+                               lat = region.Location.y,
+                               lon = region.Location.x,
                                state = StringUtil.ANSIStringToIntPtr(state),
                                city = StringUtil.ANSIStringToIntPtr(city),
                                subregion_count = subregionLevels,
@@ -789,10 +789,10 @@ namespace Zennetia.GeoBase.Internal
                 foreach (var box in region.GetBoundingBoxes())
                     bounds.Add(box);
 
-                addr.boundsBottom = bounds.P1._y;
-                addr.boundsLeft = bounds.P1._x;
-                addr.boundsRight = bounds.P2._x;
-                addr.boundsTop = bounds.P2._y;
+                addr.boundsBottom = bounds.P1.y;
+                addr.boundsLeft = bounds.P1.x;
+                addr.boundsRight = bounds.P2.x;
+                addr.boundsTop = bounds.P2.y;
                 addr.hasBounds = 1;
             }
             else
@@ -2232,8 +2232,8 @@ namespace Zennetia.GeoBase.Internal
                                             city = StringUtil.ANSIStringToIntPtr(final.Address.City),
                                             state = StringUtil.ANSIStringToIntPtr(final.Address.Region),
                                             post_code = postCodePtr,
-                                            lat = point._y,
-                                            lon = point._x,
+                                            lat = point.y,
+                                            lon = point.x,
                                             country = (int) final.Address.Country,
                                             match_type = (int) GeoCodeMatch.CrossStreetOffset,
                                             file_no = searchFile
@@ -2725,7 +2725,7 @@ namespace Zennetia.GeoBase.Internal
             {
                 // Masking the low four bits of each packed coordinate half groups nearby points
                 // into one key, so points a few units apart share a bucket.
-                ulong xPt = jpt.AsInt64 & 0xFFFFFFF0FFFFFFF0UL;
+                ulong xPt = (ulong)jpt.AsInt64 & 0xFFFFFFF0FFFFFFF0UL;
                 if (!pointsToStreetAddressMatch.ContainsKey(xPt))
                 {
                     pointsToStreetAddressMatch[xPt] = new List<StreetAddressMatch>();

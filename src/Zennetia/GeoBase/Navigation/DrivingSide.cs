@@ -1,0 +1,9 @@
+namespace Zennetia.GeoBase.Navigation
+{
+    public enum DrivingSide
+    {
+        Unknown,
+        Left,
+        Right,
+    }
+}

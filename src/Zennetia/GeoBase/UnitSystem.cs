@@ -1,0 +1,9 @@
+namespace Zennetia.GeoBase
+{
+    public enum UnitSystem
+    {
+        Unknown,
+        Metric,
+        Imperial,
+    }
+}
