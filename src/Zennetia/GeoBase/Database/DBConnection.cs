@@ -46,7 +46,7 @@ namespace Zennetia.GeoBase.Database
         public void Execute(string sql)
         {
             IntPtr errorText = IntPtr.Zero;
-            Check(GeoBaseNative3.Execute(Handle, sql, null, IntPtr.Zero, ref errorText), sql);
+            Check(GeoBaseNative3.Execute(Handle, sql, SL_ReturnResults.NO_RESULTS, IntPtr.Zero, ref errorText), sql);
         }
 
         internal void Check(SqliteResult result, string what)

@@ -13,6 +13,11 @@ namespace Zennetia.GeoBase.Database
     /// </summary>
     internal class PreparedStatement : IDisposable
     {
+        /// <summary>
+        /// SQLite's code for a parameter the statement does not have.
+        /// </summary>
+        private const SqliteResult Range = (SqliteResult)25;
+
         private readonly DBConnection connection;
         private IntPtr statement;
         private bool stepped;
@@ -72,7 +77,7 @@ namespace Zennetia.GeoBase.Database
 
         private void CheckBind(SqliteResult result, object key)
         {
-            if (result != SqliteResult.RANGE || key is int)
+            if (result != Range || key is int)
                 connection.Check(result, "Binding " + key);
         }
 
