@@ -10,7 +10,7 @@ namespace App.Geocoding
 {
     internal class ContractionHierarchyLocalRoute : LocalRoute
     {
-        private readonly ContractionHierarchyRoute.RouteCalculationCallback callback;
+        private readonly ContractionHierarchyRoute.PathCallback callback;
         private readonly NativeHandleBase routeHandle;
         private bool isDisposed;
         private LatLon[] routePoints;
@@ -19,7 +19,7 @@ namespace App.Geocoding
         internal ContractionHierarchyLocalRoute(LatLon[] points)
         {
             RoutePoints = points;
-            callback = new ContractionHierarchyRoute.RouteCalculationCallback(CalculateSegment);
+            callback = new ContractionHierarchyRoute.PathCallback(CalculateSegment);
             routeHandle = new RouteHandle(callback);
             // Handle access here creates the native router, which keeps the callback delegate
             // reachable through routeHandle.

@@ -17,7 +17,7 @@ namespace App.Geocoding
     /// </summary>
     static GeoBaseNative2()
     {
-      NativeMethods.c2d7c3b7450da900bdebecc34847458f2();
+      NativeMethods.EnsureLoaded();
     }
 
     #region Native Routines
@@ -177,7 +177,7 @@ namespace App.Geocoding
           // Every wrapper hands the native error code and message pointer to the same handler
           // before returning. The result is therefore returned only after the error outcome has
           // been passed on.
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -204,7 +204,7 @@ namespace App.Geocoding
         {
           uint result = 0U;
           result = nativeGetRepositoryId(repository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -229,7 +229,7 @@ namespace App.Geocoding
         {
           int result = 0;
           result = nativeGetRouteFlagCount(repository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -254,7 +254,7 @@ namespace App.Geocoding
         {
           IntPtr result = default(IntPtr);
           result = nativeGetFullFlags(repository, flag, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -279,7 +279,7 @@ namespace App.Geocoding
         {
           int result = 0;
           result = nativeGetCountryById(repository, countryId, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -304,7 +304,7 @@ namespace App.Geocoding
         {
           IntPtr result = default(IntPtr);
           result = nativeFindRepository(id, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -331,7 +331,7 @@ namespace App.Geocoding
           // The returned pointer refers to memory owned by native code, and the caller converts it
           // to a managed string as needed.
           result = nativeGetRepositoryFilename(repository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -356,7 +356,7 @@ namespace App.Geocoding
         {
           int result = 0;
           result = nativeGetDatasetHashCode(repository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -380,7 +380,7 @@ namespace App.Geocoding
         try
         {
           nativeSetThreadCurrentRepository(repository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -405,7 +405,7 @@ namespace App.Geocoding
         {
           IntPtr result = default(IntPtr);
           result = nativeGetThreadCurrentRepository(out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -430,7 +430,7 @@ namespace App.Geocoding
         {
           IntPtr result = default(IntPtr);
           result = nativeGetThreadCurrentRepositoryOrNull(out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -455,7 +455,7 @@ namespace App.Geocoding
         {
           int result = 0;
           result = nativeIsMultiRepository(repository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -480,7 +480,7 @@ namespace App.Geocoding
         {
           int result = 0;
           result = nativeGetRepositoryCount(repository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -507,7 +507,7 @@ namespace App.Geocoding
           // The index is passed as given. Its valid range is bounded by GetRepositoryCount on the
           // same handle.
           result = nativeGetRepositoryAt(repository, index, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -538,7 +538,7 @@ namespace App.Geocoding
           fixed (byte* _filename = Encoding.UTF8.GetBytes(filename + "\0"))
           {
             result = nativeHasFile(repository, _filename, out GBError error, out IntPtr errorMessage);
-            NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+            NativeErrorHandler.Check(error, errorMessage);
           }
           return result;
         }
@@ -564,7 +564,7 @@ namespace App.Geocoding
         {
           IntPtr result = default(IntPtr);
           result = nativeConstructRepository(out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -589,7 +589,7 @@ namespace App.Geocoding
         {
           // This adds the sub-repository to the combined repository given as the first argument.
           nativeAddRepository(repository, subRepository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -615,7 +615,7 @@ namespace App.Geocoding
           // This removes a sub-repository that was previously added to the same combined
           // repository.
           nativeRemoveRepository(repository, subRepository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -641,7 +641,7 @@ namespace App.Geocoding
           // This increases the native reference count of the repository. Each increase should be
           // matched by a later ReleaseRepository on the same handle.
           nativeAddRepositoryReference(repository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -666,7 +666,7 @@ namespace App.Geocoding
         {
           int result = 0;
           result = nativeGetRepositoryReferenceCount(repository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -692,7 +692,7 @@ namespace App.Geocoding
           // This decreases the native reference count taken through AddRepositoryReference or held
           // from creation.
           nativeReleaseRepository(repository, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -722,7 +722,7 @@ namespace App.Geocoding
           fixed (byte* _path = Encoding.UTF8.GetBytes(path + "\0"))
           {
             result = nativeLoadFolder(_path, out GBError error, out IntPtr errorMessage);
-            NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+            NativeErrorHandler.Check(error, errorMessage);
           }
           return result;
         }
@@ -753,7 +753,7 @@ namespace App.Geocoding
           fixed (byte* _filename = Encoding.UTF8.GetBytes(filename + "\0"))
           {
             nativeQueryBTree(native, _filename, key, handler, out GBError error, out IntPtr errorMessage);
-            NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+            NativeErrorHandler.Check(error, errorMessage);
           }
           return;
         }
@@ -783,7 +783,7 @@ namespace App.Geocoding
           fixed (byte* _filename = Encoding.UTF8.GetBytes(filename + "\0"))
           {
             nativeGetAllBTreeKeysAndPages(native, _filename, data, out length, out GBError error, out IntPtr errorMessage);
-            NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+            NativeErrorHandler.Check(error, errorMessage);
           }
           return;
         }
@@ -808,7 +808,7 @@ namespace App.Geocoding
         try
         {
           nativeSetDefaultRepository(native, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -833,7 +833,7 @@ namespace App.Geocoding
         {
           IntPtr result = default(IntPtr);
           result = nativeGetDefaultRepository(out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -862,7 +862,7 @@ namespace App.Geocoding
           fixed (byte* _file = Encoding.UTF8.GetBytes(file + "\0"))
           {
             result = nativeOpenDiskBTree(_file, out GBError error, out IntPtr errorMessage);
-            NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+            NativeErrorHandler.Check(error, errorMessage);
           }
           return result;
         }
@@ -889,7 +889,7 @@ namespace App.Geocoding
           // The handler becomes a native function pointer for the query. The delegate must stay
           // reachable until native code stops calling it.
           nativeQueryDiskBTree(native, key, handler, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -914,7 +914,7 @@ namespace App.Geocoding
         {
           // The handle comes from OpenDiskBTree and should be closed only once.
           nativeCloseDiskBTree(native, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -943,7 +943,7 @@ namespace App.Geocoding
           fixed (byte* _filename = Encoding.UTF8.GetBytes(filename + "\0"))
           {
             result = nativeGetFileReader(repository, _filename, out GBError error, out IntPtr errorMessage);
-            NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+            NativeErrorHandler.Check(error, errorMessage);
           }
           return result;
         }
@@ -969,7 +969,7 @@ namespace App.Geocoding
         {
           // The file handle must come from GetFileReader on the same repository.
           nativeFreeFileReader(repository, file, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -998,7 +998,7 @@ namespace App.Geocoding
           fixed (byte* _filename = Encoding.UTF8.GetBytes(filename + "\0"))
           {
             result = nativeFileExists(repository, _filename, out GBError error, out IntPtr errorMessage);
-            NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+            NativeErrorHandler.Check(error, errorMessage);
           }
           return result;
         }
@@ -1023,7 +1023,7 @@ namespace App.Geocoding
         try
         {
           nativeRegisterRoutingProfile(repository, profile, country, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -1048,7 +1048,7 @@ namespace App.Geocoding
         {
           IntPtr result = default(IntPtr);
           result = nativeCreateUserRepository(out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -1075,7 +1075,7 @@ namespace App.Geocoding
           // call it after this method returns. The caller must keep a reference to the delegate
           // for as long as the user repository can run rectangle queries.
           nativeSetUserRectangleQuery(repository, handler, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -1101,7 +1101,7 @@ namespace App.Geocoding
           // As with the rectangle query, the nearest-query delegate must stay referenced by
           // managed code while native code can still call it.
           nativeSetUserNearestQuery(repository, handler, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -1129,7 +1129,7 @@ namespace App.Geocoding
           fixed (byte* _index = Encoding.UTF8.GetBytes(index + "\0"))
           {
             nativeRegisterFixedBoxNetworkBuilder(repository, _index, radius, routeClass, isNlc, out GBError error, out IntPtr errorMessage);
-            NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+            NativeErrorHandler.Check(error, errorMessage);
           }
           return;
         }
@@ -1155,7 +1155,7 @@ namespace App.Geocoding
         {
           // The flag is sent as a four-byte BOOL.
           nativeSetHasBoundingBoxes(repository, hasBoundingBoxes, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -1185,7 +1185,7 @@ namespace App.Geocoding
           // The country value is marshalled as declared by its type. The loadedBefore flag travels
           // as a four-byte BOOL, the default for bool parameters on delegates.
           nativeInitRoutingManifest(repository, country, native, loadedBefore, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -1212,7 +1212,7 @@ namespace App.Geocoding
           // The lat and lon out parameters are written by the native call. The int result is
           // returned unchanged to the caller.
           result = nativeFillLinkLocationFromId(linkId, out lat, out lon, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return result;
         }
         finally
@@ -1239,7 +1239,7 @@ namespace App.Geocoding
           // allocated by native code. The quantity argument is declared as uint64* and receives
           // the entry count. Both must point to writable memory owned by the caller.
           nativeQueryIntersections(lat1, lon1, lat2, lon2, allocatedIntersections, quantity, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally
@@ -1265,7 +1265,7 @@ namespace App.Geocoding
           // This releases the buffer that was filled through allocatedIntersections by
           // QueryIntersections.
           nativeFreeIntersections(allocatedIntersections, out GBError error, out IntPtr errorMessage);
-          NativeErrorHandler.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(error, errorMessage);
+          NativeErrorHandler.Check(error, errorMessage);
           return;
         }
         finally

@@ -122,7 +122,7 @@ namespace App.Geocoding
 		/// </summary>
 		static GeoBaseNative3()
 		{
-			NativeMethods.Initialize();
+			NativeMethods.EnsureLoaded();
 		}
 		
 		public GeoBaseNative3()

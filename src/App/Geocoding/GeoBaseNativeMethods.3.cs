@@ -20,7 +20,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                ReleaseItemNative.Invoke(handle, item, out error, out exception);
+                routingStrategySetUTurnPenalty.Invoke(handle, item, out error, out exception);
                 // ThrowOnError runs after the native call has returned. Any ref or out arguments
                 // the engine wrote are already updated even when this throws.
                 NativeErrorHandler.ThrowOnError(error, exception);
@@ -40,7 +40,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                _result = GetSizeNative.Invoke(session, out error, out exception);
+                _result = routingGetTotalMemoryUsage.Invoke(session, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
                 // The result is returned only after the error check passes. A failing call throws
                 // instead of returning the partially set value.
@@ -60,7 +60,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                LookupTimeZoneNative.Invoke(session, location, ref zones, zoneCount, ref timeZone, exact, out error, out exception);
+                routingGetConstraints.Invoke(session, location, ref zones, zoneCount, ref timeZone, exact, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -73,7 +73,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                AttachItemNative.Invoke(session, item, out error, out exception);
+                routingFreeConstraints.Invoke(session, item, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -86,7 +86,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                SetIntersectionAppearanceNative.Invoke(session, route, ref appearance, out error, out exception);
+                routingGetIntersectionAppearance.Invoke(session, route, ref appearance, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -99,7 +99,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                SetPriorityNative.Invoke(handle, priority, out error, out exception);
+                routingStrategySetTollRoads.Invoke(handle, priority, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -112,7 +112,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                GetVehicleSpecNative.Invoke(session, out vehicle_spec, out error, out exception);
+                routingGetVehicleSpec.Invoke(session, out vehicle_spec, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -130,7 +130,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                SetVehicleSpecNative.Invoke(session, vehicle_spec, out error, out exception);
+                routingSetVehicleSpec.Invoke(session, vehicle_spec, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -149,7 +149,7 @@ namespace App.Geocoding
                 var buffer = (void*)ids;
                 GBError error;
                 IntPtr exception;
-                SetIdBufferNative.Invoke(target, buffer, count, out error, out exception);
+                routingSetBondedLinks.Invoke(target, buffer, count, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -166,7 +166,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                AddRestrictedAreaNative.Invoke(target, key, ids, count, location, first, second, flags, out error, out exception);
+                routingCreateConstraintWithSpeedLimit.Invoke(target, key, ids, count, location, first, second, flags, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -183,7 +183,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                UpdateRestrictedAreaNative.Invoke(target, key, ids, count, location, first, second, flags, out error, out exception);
+                routingCreateConstraintWithTimePenalty.Invoke(target, key, ids, count, location, first, second, flags, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -196,7 +196,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                SetLimitNative.Invoke(handle, limit, out error, out exception);
+                routingStrategyForbidRoadCrossing.Invoke(handle, limit, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -209,7 +209,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                SetEnabledNative.Invoke(handle, enabled, out error, out exception);
+                routingStrategySetUseFerries.Invoke(handle, enabled, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -222,7 +222,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                ResetRouteNative.Invoke(session, reset, out error, out exception);
+                routingResetNetwork.Invoke(session, reset, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -239,7 +239,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                ExchangeHandlesNative.Invoke(session, ref first, ref second, context, out error, out exception);
+                routingCullRoute.Invoke(session, ref first, ref second, context, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -258,7 +258,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                _result = GetFeatureAddressesNative.Invoke(feature, classId, ref address, ids, ref idCount, bufferSize, out error, out exception);
+                _result = geoBaseQueryLinkInfo.Invoke(feature, classId, ref address, ids, ref idCount, bufferSize, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
                 return _result;
             }finally{
@@ -277,7 +277,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                _result = FindClassifiedFeaturesNative.Invoke(ref bounds, featureClass, classMap, out error, out exception);
+                _result = geoBaseQueryStreetLinksWithinRectangle.Invoke(ref bounds, featureClass, classMap, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
                 return _result;
             }finally{
@@ -296,7 +296,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                _result = GetClassificationDataNative.Invoke(key, bounds, out data, out error, out exception);
+                _result = geoBaseQueryStreetLinkRouteClass.Invoke(key, bounds, out data, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
                 return _result;
             }finally{
@@ -315,7 +315,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                _result = CreateSessionNative.Invoke(out error, out exception);
+                _result = createRouting.Invoke(out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
                 return _result;
             }finally{
@@ -333,7 +333,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                CloseSessionNative.Invoke(session, out error, out exception);
+                deleteRouting.Invoke(session, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -346,7 +346,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                FlushSessionNative.Invoke(session, out error, out exception);
+                routingClearNetwork.Invoke(session, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -359,7 +359,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                SetRouteModeNative.Invoke(session, mode, out error, out exception);
+                routingSetOnLinkDone.Invoke(session, mode, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -377,7 +377,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                SetRouteOptionNative.Invoke(route, callback, user_data, out error, out exception);
+                routingSetStrategyCustomFunc.Invoke(route, callback, user_data, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -394,7 +394,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                SetRouteFlagNative.Invoke(route, predicate, out error, out exception);
+                routingSetStrategyKeyAccessPredicate.Invoke(route, predicate, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -407,7 +407,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                SetRoutingProfileNative.Invoke(session, profile, out error, out exception);
+                routingSetRouteProgress.Invoke(session, profile, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -424,7 +424,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                SetRouteStopsNative.Invoke(session, stops, count, out error, out exception);
+                routingBuildStopNodes.Invoke(session, stops, count, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -442,7 +442,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                InsertRouteStopNative.Invoke(session, stops, count, ref stop, insert_index, options, optimize, mode, link_cost, keep_order, indices, index_count, context, out error, out exception);
+                routingCalculateMatrix.Invoke(session, stops, count, ref stop, insert_index, options, optimize, mode, link_cost, keep_order, indices, index_count, context, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -459,7 +459,7 @@ namespace App.Geocoding
             {
                 GBError error;
                 IntPtr exception;
-                UpdateRouteStopNative.Invoke(ref stop, done, out error, out exception);
+                routingFreeStopCosts.Invoke(ref stop, done, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -478,7 +478,7 @@ namespace App.Geocoding
                 var buffer = (void*)stops;
                 GBError error;
                 IntPtr exception;
-                ApplyRouteStopsNative.Invoke(session, buffer, count, done, context, out error, out exception);
+                routingAddStopNode.Invoke(session, buffer, count, done, context, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }
@@ -497,7 +497,7 @@ namespace App.Geocoding
                 var buffer = (void*)stops;
                 GBError error;
                 IntPtr exception;
-                CalculateRouteNative.Invoke(session, buffer, count, options, free_buffer, route_type, context, out error, out exception);
+                routingInitNetwork.Invoke(session, buffer, count, options, free_buffer, route_type, context, out error, out exception);
                 NativeErrorHandler.ThrowOnError(error, exception);
             }finally{
             }

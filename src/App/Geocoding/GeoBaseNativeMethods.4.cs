@@ -34,7 +34,7 @@ namespace App.Geocoding {
                     // path, directions, cost and extra are passed by reference, so the engine may
                     // replace them; their values are only meaningful to the caller when CheckError
                     // below does not throw.
-                    result = RouteCalculator.Invoke(handle, queryHandle, startIndex, endIndex, flags, routeType, linkCost, costLimit, ref path, ref directions, ref cost, includeDetails, ref extra, out resultCount, progress, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = routingCalculateRoute.Invoke(handle, queryHandle, startIndex, endIndex, flags, routeType, linkCost, costLimit, ref path, ref directions, ref cost, includeDetails, ref extra, out resultCount, progress, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     // Checked before returning so that a failed calculation surfaces as an
                     // exception instead of a result count the caller might trust.
                     NativeErrorHandler.CheckError(error, errorInfo);
@@ -65,7 +65,7 @@ namespace App.Geocoding {
                     // The typed pointer is passed on untyped; the layout of RouteStopFullUnmanaged
                     // is what the engine reads, so that struct must match the native layout.
                     void* stopsPointer = ((void*)(stops));
-                    RouteStopSetter.Invoke(handle, routeType, stopsPointer, count, append, progress, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingAddStreetLinksAroundLocations.Invoke(handle, routeType, stopsPointer, count, append, progress, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -90,7 +90,7 @@ namespace App.Geocoding {
                     // appended before encoding; fixed pins the UTF-8 array only for the length of
                     // this block, so the pointer must not be kept after the call returns.
                     fixed (byte* textBytes = System.Text.Encoding.UTF8.GetBytes(text + "\0")) {
-                        count = PlaceSearcher.Invoke(handle, queryHandle, bounds, textBytes, exactMatch, includePartial, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                        count = routingWriteNetworkToFile.Invoke(handle, queryHandle, bounds, textBytes, exactMatch, includePartial, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                         NativeErrorHandler.CheckError(error, errorInfo);
                     }
                     // count is read only after CheckError, so a reported error throws instead of
@@ -115,7 +115,7 @@ namespace App.Geocoding {
                     ref Zennetia.GeoBase.Routing.IntersectionUnmanaged intersection) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    IntersectionUpdater.Invoke(handle, intersectionHandle, ref intersection, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingGetIntersection.Invoke(handle, intersectionHandle, ref intersection, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -136,7 +136,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = NearestNodeFinder.Invoke(handle, location, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = routingGetOrCreateIntersectionAtPoint.Invoke(handle, location, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -154,7 +154,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = NearestLinkFinder.Invoke(handle, location, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = routingQueryIntersectionAtPoint.Invoke(handle, location, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -173,7 +173,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     int recordCount = 0;
-                    recordCount = RecordCounter.Invoke(records, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    recordCount = routingIntersectionIsDeadend.Invoke(records, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return recordCount;
                 }
@@ -189,7 +189,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = ContextCreator.Invoke(enabled, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = routingUnmanagedProfile.Invoke(enabled, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -204,7 +204,7 @@ namespace App.Geocoding {
         internal static void SetVehicleSpec(System.IntPtr objectHandle, Zennetia.GeoBase.Routing.VehicleSpec vehicleSpec) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    VehicleSpecSetter.Invoke(objectHandle, vehicleSpec, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingUnmanagedProfileSetVehicleSpec.Invoke(objectHandle, vehicleSpec, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -222,7 +222,7 @@ namespace App.Geocoding {
         internal static void SetWeights(System.IntPtr objectHandle, double[] weights) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    WeightSetter.Invoke(objectHandle, weights, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingUnmanagedProfileSetSpeedsKmh.Invoke(objectHandle, weights, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -241,7 +241,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = VehicleHandleCreator.Invoke(vehicleSpec, enabled, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = routingUnmanagedProfileWithVehicleSpec.Invoke(vehicleSpec, enabled, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -257,7 +257,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = VehicleAdder.Invoke(owner, vehicleSpec, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = findRoutingUnmanagedProfileWithVehicleSpec.Invoke(owner, vehicleSpec, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -277,7 +277,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = RouterCreator.Invoke(out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = routingUnmanagedStrategyFastest.Invoke(out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -293,7 +293,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = MapCreator.Invoke(out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = routingUnmanagedStrategyShortest.Invoke(out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -309,7 +309,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = NetworkCreator.Invoke(out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = routingUnmanagedStrategyForPedestrian.Invoke(out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -328,7 +328,7 @@ namespace App.Geocoding {
         internal static void ReleaseHandle(System.IntPtr objectHandle) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    HandleReleaser.Invoke(objectHandle, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingDeleteProfile.Invoke(objectHandle, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -342,7 +342,7 @@ namespace App.Geocoding {
         internal static void CloseHandle(System.IntPtr queryHandle) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    HandleCloser.Invoke(queryHandle, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingDeleteStrategy.Invoke(queryHandle, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -357,10 +357,10 @@ namespace App.Geocoding {
         /// address and details are filled in by the engine through the references; their contents
         /// are valid only if no exception was thrown.
         /// </summary>
-        internal static void GetAddress(System.IntPtr handle, Zennetia.GeoBase.LatLon location, ref Zennetia.GeoBase.GBMarshalHelper.gb_address address, ref Zennetia.GeoBase.GBMarshalHelper.AddressDetails details) {
+        internal static void GetAddress(System.IntPtr handle, Zennetia.GeoBase.LatLon location, ref Zennetia.GeoBase.GBMarshalHelper.gb_address address, ref Zennetia.GeoBase.GBMarshalHelper.GeoEntryInfo details) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    AddressLookup.Invoke(handle, location, ref address, ref details, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingGetIntersectionInfo.Invoke(handle, location, ref address, ref details, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -374,7 +374,7 @@ namespace App.Geocoding {
         internal static void SetOption(System.IntPtr handle, int option) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    OptionSetter.Invoke(handle, option, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingSetRecordJournal.Invoke(handle, option, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -392,7 +392,7 @@ namespace App.Geocoding {
                     // inside this block; the native call must finish using the pointer before the
                     // block ends.
                     fixed (byte* textBytes = System.Text.Encoding.UTF8.GetBytes(text + "\0")) {
-                        FileLoader.Invoke(handle, textBytes, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                        routingSetJournalFile.Invoke(handle, textBytes, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                         NativeErrorHandler.CheckError(error, errorInfo);
                     }
                 }
@@ -411,7 +411,7 @@ namespace App.Geocoding {
         internal static void GetItemCount(System.IntPtr handle, System.IntPtr owner, out int count, System.IntPtr progress) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    ItemCounter.Invoke(handle, owner, out count, progress, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingReplayJournal.Invoke(handle, owner, out count, progress, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -425,7 +425,7 @@ namespace App.Geocoding {
         internal static void RemoveItem(System.IntPtr handle, System.IntPtr item) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    ItemRemover.Invoke(handle, item, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingGetFullStops.Invoke(handle, item, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -439,7 +439,7 @@ namespace App.Geocoding {
         internal static void Reset(System.IntPtr handle) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    Resetter.Invoke(handle, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingResumeJournal.Invoke(handle, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -453,7 +453,7 @@ namespace App.Geocoding {
         internal static void SetValue(System.IntPtr handle, System.IntPtr key, int count) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    ValueSetter.Invoke(handle, key, count, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingEndJournal.Invoke(handle, key, count, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -467,7 +467,7 @@ namespace App.Geocoding {
         internal static void SetLocation(System.IntPtr handle, Zennetia.GeoBase.LatLon location) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    LocationSetter.Invoke(handle, location, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingEnsureIntersectionExists.Invoke(handle, location, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -481,7 +481,7 @@ namespace App.Geocoding {
         internal static void SetMode(System.IntPtr handle, int mode) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    ModeSetter.Invoke(handle, mode, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingStrategyEnhanceShortestRouting.Invoke(handle, mode, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -495,7 +495,7 @@ namespace App.Geocoding {
         internal static void SetSpeed(System.IntPtr handle, float speed) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    SpeedSetter.Invoke(handle, speed, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingStrategyExtraProcessingRatio.Invoke(handle, speed, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -510,7 +510,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = HandleGetter.Invoke(handle, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = routingCreateNetworkIterator.Invoke(handle, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -528,7 +528,7 @@ namespace App.Geocoding {
         internal static void Destroy(System.IntPtr target) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    Destroyer.Invoke(target, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingDeleteNetworkIterator.Invoke(target, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -547,7 +547,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = Merger.Invoke(target, handle, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = routingNetworkIteratorNext.Invoke(target, handle, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -562,7 +562,7 @@ namespace App.Geocoding {
         internal static void Connect(System.IntPtr owner, System.IntPtr other) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    Connector.Invoke(owner, other, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    routingStrategySetLinkEdits.Invoke(owner, other, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {
@@ -577,7 +577,7 @@ namespace App.Geocoding {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
                     System.IntPtr result = default(System.IntPtr);
-                    result = CacheCreator.Invoke(out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    result = linkEditCreate.Invoke(out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                     return result;
                 }
@@ -593,10 +593,10 @@ namespace App.Geocoding {
         /// edits and options are passed by value and must have a layout matching what the engine
         /// expects.
         /// </summary>
-        internal static void ApplyLinkEdits(System.IntPtr first, System.IntPtr second, Zennetia.GeoBase.Routing.LinkEdit.CompiledLinkEdits.EditData edits, Zennetia.GeoBase.Routing.LinkEdit.CompiledLinkEdits.EditOptions options) {
+        internal static void ApplyLinkEdits(System.IntPtr first, System.IntPtr second, Zennetia.GeoBase.Routing.LinkEdit.CompiledLinkEdits.WarningDelegate edits, Zennetia.GeoBase.Routing.LinkEdit.CompiledLinkEdits.PolygonQueryDelegate options) {
             if ((Zennetia.GeoBase.Settings.LoadError == null)) {
                 try {
-                    LinkEditApplier.Invoke(first, second, edits, options, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
+                    linkEditBuild.Invoke(first, second, edits, options, out Zennetia.GeoBase.Internal.GBError error, out System.IntPtr errorInfo);
                     NativeErrorHandler.CheckError(error, errorInfo);
                 }
                 finally {

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Internal;
-using Zennetia.GeoBase.Internal.Routing.ContractionHierarchy.ContractionHierarchyRoute;
+using Zennetia.GeoBase.Internal.Routing.ContractionHierarchy;
 using Zennetia.GeoBase.Routing;
 using Zennetia.GeoBase.Routing.LinkEdit;
 using Zennetia.GeoBase.Traffic;
@@ -26,7 +26,7 @@ namespace App.Geocoding
 			IntPtr errorMessage;
 			// The return value and the setting are both produced by the native call; callers
 			// receive the return value unchanged.
-			int result = GetTrafficDirectionNative.Invoke(network, linkId, direction, out setting, out error, out errorMessage);
+			int result = linkEditLookup.Invoke(network, linkId, direction, out setting, out error, out errorMessage);
 			// The native function reports failure through the error code and message out
 			// parameters rather than by throwing; CheckError turns them into a managed exception,
 			// so the returned setting is only handed back when no error was reported.
@@ -42,7 +42,7 @@ namespace App.Geocoding
 			IntPtr errorMessage;
 			// Releasing the same network handle twice, or using it after this call, passes a stale
 			// pointer to native code, so callers own the handle and must drop it once released.
-			ReleaseNetworkNative.Invoke(network, out error, out errorMessage);
+			linkEditDelete.Invoke(network, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -56,7 +56,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			SetLinkClassifierParamsNative.Invoke(parameters, count, values, out error, out errorMessage);
+			linkClassifierClassify.Invoke(parameters, count, values, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -70,7 +70,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			InitializeLibraryNative.Invoke(out error, out errorMessage);
+			createCompositeLinksForGbfs.Invoke(out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -84,7 +84,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			LoadNetworkRegionNative.Invoke(region, network, out error, out errorMessage);
+			routingQuerySuperLinkInfo.Invoke(region, network, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -94,7 +94,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			UnloadNetworkRegionNative.Invoke(region, network, out error, out errorMessage);
+			routingQueryNewLinkClassificationInfo.Invoke(region, network, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -114,7 +114,7 @@ namespace App.Geocoding
 			 {
 				GBError error;
 				IntPtr errorMessage;
-				OpenDatasetNative.Invoke(pathPointer, flags, out error, out errorMessage);
+				rTreeIndexToWkt.Invoke(pathPointer, flags, out error, out errorMessage);
 				NativeErrorHandler.CheckError(error, errorMessage);
 			 }
 		 }
@@ -125,7 +125,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			SetVehicleTypeNative.Invoke(strategy, functionalClass, vehicleType, out error, out errorMessage);
+			routingSetAllowedVehicleTypes.Invoke(strategy, functionalClass, vehicleType, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -135,7 +135,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			GetVehicleTypeNative.Invoke(strategy, functionalClass, out vehicleType, out error, out errorMessage);
+			routingGetAllowedVehicleTypes.Invoke(strategy, functionalClass, out vehicleType, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -145,7 +145,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			AssignStrategyProfileNative.Invoke(handle, profile, out error, out errorMessage);
+			routingGetCalcInfo.Invoke(handle, profile, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -161,18 +161,18 @@ namespace App.Geocoding
 			IntPtr errorMessage;
 			// The handle is only returned after CheckError, so a native error never leaks a
 			// partially created router to the caller through this path.
-			IntPtr router = CreateRouterNative.Invoke(out error, out errorMessage);
+			IntPtr router = routingUnmanagedBehaviorDijkstra.Invoke(out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 			return router;
 		 }
 
-		internal static IntPtr CreateRouteFromHierarchy(HierarchyRouteData routeData)
+		internal static IntPtr CreateRouteFromHierarchy(ContractionHierarchyRoute.PathCallback routeData)
 		 {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			IntPtr route = CreateRouteFromHierarchyNative.Invoke(routeData, out error, out errorMessage);
+			IntPtr route = routingUnmanagedBehaviorContractionHierarchy.Invoke(routeData, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 			return route;
 		 }
@@ -183,7 +183,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			ApplyStrategyOverrideNative.Invoke(handle, strategyOverride, out error, out errorMessage);
+			routingSetBehavior.Invoke(handle, strategyOverride, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -193,7 +193,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			ReleaseRouterNative.Invoke(router, out error, out errorMessage);
+			routingDeleteBehavior.Invoke(router, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -203,7 +203,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			SetRoutingOptionsNative.Invoke(router, primaryOption, secondaryOption, out error, out errorMessage);
+			behaviorSetProperties.Invoke(router, primaryOption, secondaryOption, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -217,7 +217,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			SetCustomAccessKeysNative.Invoke(handle, keys, out error, out errorMessage);
+			routingSetCustomRoutingAccessKeys.Invoke(handle, keys, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -227,7 +227,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			GetEnabledFlagNative.Invoke(strategy, out enabled, out error, out errorMessage);
+			routingStrategyGetDiscardBadAPs.Invoke(strategy, out enabled, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -237,7 +237,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			SetEnabledFlagNative.Invoke(strategy, enabled, out error, out errorMessage);
+			routingStrategySetDiscardBadAPs.Invoke(strategy, enabled, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -251,7 +251,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			IntPtr entry = GetRouteEntryNative.Invoke(handle, index, out error, out errorMessage);
+			IntPtr entry = routingGetDiscardedApsPtr.Invoke(handle, index, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 			return entry;
 		 }
@@ -267,7 +267,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			SetRouteEntryNative.Invoke(handle, index, entry, size, out error, out errorMessage);
+			routingGetDiscardedApMessage.Invoke(handle, index, entry, size, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 		 }
 
@@ -281,7 +281,7 @@ namespace App.Geocoding
 				throw Settings.LoadError;
 			GBError error;
 			IntPtr errorMessage;
-			UIntPtr size = GetHandleSizeNative.Invoke(handle, out error, out errorMessage);
+			UIntPtr size = routingGetNumberOfDiscardedApEntries.Invoke(handle, out error, out errorMessage);
 			NativeErrorHandler.CheckError(error, errorMessage);
 			return size;
 		 }

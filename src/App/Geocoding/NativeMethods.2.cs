@@ -182,7 +182,7 @@ namespace App.Geocoding {
 		/// <summary>
 		/// The filter delegate stays reachable as an argument for the length of this call.
 		/// </summary>
-		internal static unsafe void ApplyFilter(System.IntPtr handle, System.IntPtr items, int flags, int country, Zennetia.GeoBase.GBMarshalHelper.FilterDelegate filter)
+		internal static unsafe void ApplyFilter(System.IntPtr handle, System.IntPtr items, int flags, int country, Zennetia.GeoBase.GBMarshalHelper.SendBackPostcodeDelegate filter)
 		{
 			if (Zennetia.GeoBase.Settings.LoadError != null)
 			{

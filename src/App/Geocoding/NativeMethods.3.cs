@@ -28,7 +28,7 @@ namespace App.Geocoding
                 // throwing. The returned pointer is handed back only after
                 // NativeErrorChecker.Check has looked at them, so a caller never receives a result
                 // from a call that reported an error.
-                result = NativeResolveStreet.Invoke(streetPointer, out var error, out var message);
+                result = geoBaseNextStreet.Invoke(streetPointer, out var error, out var message);
                 NativeErrorChecker.Check(error, message);
                 return result;
             }
@@ -50,7 +50,7 @@ namespace App.Geocoding
             try
             {
                 {
-                    NativeReleaseStreet.Invoke(handle, out var error, out var message);
+                    geoBaseFreeStreetResult.Invoke(handle, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -74,7 +74,7 @@ namespace App.Geocoding
             {
                 {
                     void* featuresPointer = (void*)features;
-                    NativeQueryFeatureRectangle.Invoke(ref area, featuresPointer, ref featureCount, out var error, out var message);
+                    geoBaseQueryLinks.Invoke(ref area, featuresPointer, ref featureCount, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -97,7 +97,7 @@ namespace App.Geocoding
             {
                 {
                     GBMarshalHelper.gb_streetpoints* result;
-                    result = NativeGetStreetPoints.Invoke(featureInfo, out var error, out var message);
+                    result = geoBaseLookupStreetPoints.Invoke(featureInfo, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                     return result;
                 }
@@ -120,7 +120,7 @@ namespace App.Geocoding
             try
             {
                 {
-                    NativeReleaseStreetPoints.Invoke(handle, out var error, out var message);
+                    geoBaseFreeStreetPointsResult.Invoke(handle, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -143,7 +143,7 @@ namespace App.Geocoding
             {
                 {
                     GBMarshalHelper.NativeLineString* result;
-                    result = NativeGetLineString.Invoke(featureInfo, out var error, out var message);
+                    result = geoBaseLookupLinkEnds.Invoke(featureInfo, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                     return result;
                 }
@@ -162,7 +162,7 @@ namespace App.Geocoding
             try
             {
                 {
-                    NativeReleaseLineString.Invoke(handle, out var error, out var message);
+                    geoBaseFreeLinkEndsResult.Invoke(handle, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -184,7 +184,7 @@ namespace App.Geocoding
             try
             {
                 {
-                    NativeReleaseFeatureInfo.Invoke(dataset, out var error, out var message);
+                    geoBaseEndQuery.Invoke(dataset, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -218,7 +218,7 @@ namespace App.Geocoding
                         // Both out handles are assigned by the native call even when it reports an
                         // error, which satisfies the out rule before NativeErrorChecker.Check can
                         // throw.
-                        NativeBeginNamedSearch.Invoke(out dataset, out counter, nameBytes, distance, ref area, out var error, out var message);
+                        geoBaseQueryPolygons.Invoke(out dataset, out counter, nameBytes, distance, ref area, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -240,7 +240,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        NativeBeginNamedSearchAlternate.Invoke(out dataset, out counter, nameBytes, distance, ref area, out var error, out var message);
+                        geoBaseQueryLines.Invoke(out dataset, out counter, nameBytes, distance, ref area, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -266,7 +266,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        NativeBeginNamedTypeSearch.Invoke(out dataset, out counter, nameBytes, categories, ref area, out var error, out var message);
+                        geoBaseQueryPoints.Invoke(out dataset, out counter, nameBytes, categories, ref area, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -288,7 +288,7 @@ namespace App.Geocoding
             try
             {
                 {
-                    NativeBeginRectangleSearch.Invoke(out dataset, out counter, ref area, out var error, out var message);
+                    geoBaseQueryPointAddresses.Invoke(out dataset, out counter, ref area, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -306,7 +306,7 @@ namespace App.Geocoding
             try
             {
                 {
-                    NativeBeginRectangleSearchAlternate.Invoke(out dataset, out counter, ref area, out var error, out var message);
+                    geoBaseQueryPointAddressesDisplay.Invoke(out dataset, out counter, ref area, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -331,7 +331,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        NativeBeginNearestSearch.Invoke(out dataset, out counter, nameBytes, distance, location, out var error, out var message);
+                        geoBaseQueryPolygonsNearest.Invoke(out dataset, out counter, nameBytes, distance, location, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -353,7 +353,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        NativeBeginNearestSearchAlternate.Invoke(out dataset, out counter, nameBytes, distance, location, out var error, out var message);
+                        geoBaseQueryLinesNearest.Invoke(out dataset, out counter, nameBytes, distance, location, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -379,7 +379,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        NativeBeginRadiusSearch.Invoke(out dataset, out counter, nameBytes, categories, distance, location, out var error, out var message);
+                        geoBaseQueryPointsNearest.Invoke(out dataset, out counter, nameBytes, categories, distance, location, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -405,7 +405,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        NativeBeginListSearch.Invoke(out dataset, out counter, nameBytes, distance, categories, ignoreIds, ignoreCount, out var error, out var message);
+                        geoBaseQueryCustomPolygonsOffsets.Invoke(out dataset, out counter, nameBytes, distance, categories, ignoreIds, ignoreCount, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -427,7 +427,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        NativeBeginListSearchAlternate.Invoke(out dataset, out counter, nameBytes, distance, categories, ignoreIds, ignoreCount, out var error, out var message);
+                        geoBaseQueryCustomLinesOffsets.Invoke(out dataset, out counter, nameBytes, distance, categories, ignoreIds, ignoreCount, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -452,7 +452,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        NativeBeginIdListSearch.Invoke(out dataset, out counter, nameBytes, categories, ignoreIds, ignoreCount, out var error, out var message);
+                        geoBaseQueryCustomPointsOffsets.Invoke(out dataset, out counter, nameBytes, categories, ignoreIds, ignoreCount, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -471,7 +471,7 @@ namespace App.Geocoding
             try
             {
                 {
-                    NativeBeginExtentSearch.Invoke(out dataset, out counter, ref area, out var error, out var message);
+                    geoBaseQueryRampEnds.Invoke(out dataset, out counter, ref area, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -489,7 +489,7 @@ namespace App.Geocoding
             try
             {
                 {
-                    NativeBeginPointSearch.Invoke(out dataset, out counter, location, out var error, out var message);
+                    geoBaseQueryConstraintsAtPoint.Invoke(out dataset, out counter, location, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -510,7 +510,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        NativeBeginBoundsSearch.Invoke(out dataset, out counter, nameBytes, distance, ref area, out var error, out var message);
+                        geoBaseQueryLabels.Invoke(out dataset, out counter, nameBytes, distance, ref area, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -540,7 +540,7 @@ namespace App.Geocoding
                     fixed (byte* fileNameBytes
                              = System.Text.Encoding.UTF8.GetBytes(fileName + "\0"))
                     {
-                        result = NativeOpenDatabase.Invoke(fileNameBytes, out var error, out var message);
+                        result = geoBaseParseRegionalSpeedProfile.Invoke(fileNameBytes, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                     return result;
@@ -563,7 +563,7 @@ namespace App.Geocoding
             try
             {
                 {
-                    NativeCloseDatabase.Invoke(database, out var error, out var message);
+                    geoBaseFreeRegionalSpeedProfile.Invoke(database, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -589,7 +589,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        result = NativeGetRegionCode.Invoke(nameBytes, out var error, out var message);
+                        result = geoBaseSoundEx.Invoke(nameBytes, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                     return result;
@@ -616,7 +616,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        NativeLookupIdByName.Invoke(nameBytes, out id, out var error, out var message);
+                        sixBitEncode.Invoke(nameBytes, out id, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                 }
@@ -635,7 +635,7 @@ namespace App.Geocoding
             try
             {
                 {
-                    NativeReleaseLookup.Invoke(id, handle, out var error, out var message);
+                    sixBitDecode.Invoke(id, handle, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                 }
             }
@@ -658,7 +658,7 @@ namespace App.Geocoding
             {
                 {
                     int result;
-                    result = NativeGetItemCount.Invoke(dataset, counter, out var error, out var message);
+                    result = normalizedStrcmp.Invoke(dataset, counter, out var error, out var message);
                     NativeErrorChecker.Check(error, message);
                     return result;
                 }
@@ -685,7 +685,7 @@ namespace App.Geocoding
                     fixed (byte* nameBytes
                              = System.Text.Encoding.UTF8.GetBytes(name + "\0"))
                     {
-                        result = NativeGetLocaleId.Invoke(nameBytes, out var error, out var message);
+                        result = geoBaseHashString.Invoke(nameBytes, out var error, out var message);
                         NativeErrorChecker.Check(error, message);
                     }
                     return result;

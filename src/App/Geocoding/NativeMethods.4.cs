@@ -3,7 +3,7 @@ using Zennetia.GeoBase.Internal;
 using System;
 using System.Drawing.Imaging;
 using Zennetia.GeoBase;
-using Zennetia.GeoBase.GpcWrapper;
+using static Zennetia.GeoBase.GpcWrapper;
 using Zennetia.GeoBase.ImageUtils;
 
 
@@ -29,7 +29,7 @@ namespace App.Geocoding {
 				fixed (byte* p = System.Text.Encoding.UTF8.GetBytes(first + '\0'))
 				fixed (byte* p2 = System.Text.Encoding.UTF8.GetBytes(second + '\0'))
 				{
-					result__ = ProcessStringPairNative(p, p2, out error, out errorContext);
+					result__ = geoBaseRegexMatch(p, p2, out error, out errorContext);
 					// The error check runs inside the fixed block, while both buffers are still
 					// pinned, and an error becomes an exception before the result is returned.
 					NativeErrorChecker.CheckError(error, errorContext);
@@ -51,7 +51,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				System.IntPtr result__ = default(System.IntPtr);
-				result__ = GetStringHandleNative(value, out error, out errorContext);
+				result__ = gbToStringPointer(value, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -70,7 +70,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				ClipPolygonsNative(mode, operation, ref subject, ref clip, ref result, out error, out errorContext);
+				gpcPolygonClipThread(mode, operation, ref subject, ref clip, ref result, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -86,7 +86,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				ClipPolygonsUnscaledNative(operation, ref subject, ref clip, ref result, out error, out errorContext);
+				gpcPolygonClip(operation, ref subject, ref clip, ref result, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -103,7 +103,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				FreePolygonNative(ref polygon, out error, out errorContext);
+				gpcFreePolygon(ref polygon, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -121,7 +121,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				CompressImageNative(x, y, bitmaps, states, index, ref result, out error, out errorContext);
+				gbTo8Bpp(x, y, bitmaps, states, index, ref result, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -134,7 +134,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				ReleaseCompressorNative(handle, out error, out errorContext);
+				gbDeleteBitmap8Bpp(handle, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -151,7 +151,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				FindMapEntriesNative(out result, left, top, option, ref query, out error, out errorContext);
+				latLontoXY(out result, left, top, option, ref query, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -168,7 +168,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				FindMapEntriesByCoordinatesNative(out result, longitude, latitude, option, ref query, out error, out errorContext);
+				latLonDegreesToXY(out result, longitude, latitude, option, ref query, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -186,7 +186,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				int result__ = 0;
-				result__ = GetRouteValueNative(handle, width, height, x, y, level, value, out error, out errorContext);
+				result__ = gbMaskTry(handle, width, height, x, y, level, value, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -200,7 +200,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				SetRouteValueNative(handle, width, height, x, y, level, value, out error, out errorContext);
+				gbMaskPlace(handle, width, height, x, y, level, value, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -218,7 +218,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				System.IntPtr result__ = default(System.IntPtr);
-				result__ = GetNamedHandleNative(width, height, out error, out errorContext);
+				result__ = gbCreateMask(width, height, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -232,7 +232,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				CloseHandleNative(handle, out error, out errorContext);
+				gbDestroyMask(handle, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -245,7 +245,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				DestroyHandleNative(handle, out error, out errorContext);
+				gbResetMask(handle, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -263,7 +263,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				System.IntPtr result__ = default(System.IntPtr);
-				result__ = GetHandleNameNative(handle, out error, out errorContext);
+				result__ = gbCreateAuxiliaryMapper(handle, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -278,7 +278,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				int result__ = 0;
-				result__ = GetHandleCountNative(handle, out error, out errorContext);
+				result__ = gbGetAuxStreetLayer(handle, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -292,7 +292,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				SetHandleFlagNative(handle, flag, out error, out errorContext);
+				gbFreeMapper(handle, flag, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -309,7 +309,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				SetMapperFreeUpModeNative(mapper, mode, out error, out errorContext);
+				gbFreeUp(mapper, mode, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -322,7 +322,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				SetHandleEnabledNative(handle, enabled, out error, out errorContext);
+				gbFreeVectorMapper(handle, enabled, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -335,7 +335,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				ApplyMapperFreeUpModeNative(mapper, mode, out error, out errorContext);
+				gbFreeUpVectorMapper(mapper, mode, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -348,7 +348,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				AttachHandleNative(target, mapper, out error, out errorContext);
+				gbDoBlt(target, mapper, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -366,7 +366,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				System.IntPtr result__ = default(System.IntPtr);
-				result__ = LoadFromBytesNative(buffer, length, out error, out errorContext);
+				result__ = geoBaseVMCreate(buffer, length, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -380,7 +380,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				ReleaseBufferNative(buffer, out error, out errorContext);
+				geoBaseVMDestroy(buffer, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -398,7 +398,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				System.IntPtr result__ = default(System.IntPtr);
-				result__ = GetBufferDataNative(buffer, out error, out errorContext);
+				result__ = geoBaseVMGetTimeMeasurements(buffer, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -413,7 +413,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				int result__ = 0;
-				result__ = GetBufferLengthNative(buffer, out error, out errorContext);
+				result__ = geoBaseWarningCount(buffer, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -432,7 +432,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				char** result__ = default(char**);
-				result__ = GetStringArrayNative(buffer, out error, out errorContext);
+				result__ = geoBaseGetWarnings(buffer, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -446,7 +446,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				ApplyOptionNative(option, out error, out errorContext);
+				setGetPostcodeSplitterFunction(option, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -466,7 +466,7 @@ namespace App.Geocoding {
 				System.IntPtr result__ = default(System.IntPtr);
 				fixed (byte* p = System.Text.Encoding.UTF8.GetBytes(name + '\0'))
 				{
-					result__ = OpenNamedResourceNative(p, out error, out errorContext);
+					result__ = gbfsOpen(p, out error, out errorContext);
 					NativeErrorChecker.CheckError(error, errorContext);
 				}
 				return result__;
@@ -481,7 +481,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				CloseResourceNative(resource, out error, out errorContext);
+				gbfsClose(resource, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -499,7 +499,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				uint result__ = 0;
-				result__ = GetResourceValueNative(resource, value, max, out error, out errorContext);
+				result__ = gbfsRead(resource, value, max, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -513,7 +513,7 @@ namespace App.Geocoding {
 			try {
 				GBError error;
 				System.IntPtr errorContext;
-				SetResourceValueNative(resource, index, width, out error, out errorContext);
+				gbfsSeek(resource, index, width, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 			}
 			finally {
@@ -527,7 +527,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				uint result__ = 0;
-				result__ = GetResourceFlagsNative(resource, out error, out errorContext);
+				result__ = gbfsTell(resource, out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}
@@ -548,7 +548,7 @@ namespace App.Geocoding {
 				uint result__ = 0;
 				fixed (byte* p = System.Text.Encoding.UTF8.GetBytes(name + '\0'))
 				{
-					result__ = ParseResourceIdNative(p, out error, out errorContext);
+					result__ = gbfsFileExists(p, out error, out errorContext);
 					NativeErrorChecker.CheckError(error, errorContext);
 				}
 				return result__;
@@ -568,7 +568,7 @@ namespace App.Geocoding {
 				GBError error;
 				System.IntPtr errorContext;
 				uint result__ = 0;
-				result__ = GetLibraryVersionNative(out error, out errorContext);
+				result__ = geoBaseGetVersion(out error, out errorContext);
 				NativeErrorChecker.CheckError(error, errorContext);
 				return result__;
 			}

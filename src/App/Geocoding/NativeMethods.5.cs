@@ -13,7 +13,7 @@ namespace App.Geocoding {
                 // The engine keeps this delegate for later callbacks, so the caller must hold a
                 // reference to it for as long as it is registered; otherwise the garbage collector
                 // may free it while native code still calls it.
-                SetDebugLogCallbackFn.Invoke(callback, out error, out errorInfo);
+                initLogFunction.Invoke(callback, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -26,7 +26,7 @@ namespace App.Geocoding {
                 System.IntPtr errorInfo;
                 // Same lifetime rule as the debug log callback: the delegate must stay reachable
                 // while registered.
-                SetExtractStackCallbackFn.Invoke(callback, out error, out errorInfo);
+                registerStackExtractor.Invoke(callback, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -44,7 +44,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 // result is assigned only on this path; the other path throws, which is why the
                 // compiler accepts the later return.
-                result = GetFeatureHandleFn.Invoke(feature, out error, out errorInfo);
+                result = geoBaseQueryAddressRanges.Invoke(feature, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -56,7 +56,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                ReleaseNativeObjectFn.Invoke(handle, out error, out errorInfo);
+                geoBaseQueryAddressRangesCleanup.Invoke(handle, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -71,7 +71,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                GetTimeZoneOffsetFn.Invoke(ref timeZone, time, out offset, out error, out errorInfo);
+                getOffsetSeconds.Invoke(ref timeZone, time, out offset, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -82,7 +82,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                CreateTimeZoneFn.Invoke(index, flags, out timeZone, out error, out errorInfo);
+                geoBaseTimeZoneGetTimeZoneDetails.Invoke(index, flags, out timeZone, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -99,7 +99,7 @@ namespace App.Geocoding {
             Zennetia.GeoBase.Internal.GBError error;
             System.IntPtr errorInfo;
             if (Zennetia.GeoBase.Settings.LoadError == null) {
-                result = CreateArrowFn.Invoke(points, start, count, width, ref properties, out error, out errorInfo);
+                result = makeNativeLineRenderer.Invoke(points, start, count, width, ref properties, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -111,7 +111,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                FreeHandleFn.Invoke(handle, out error, out errorInfo);
+                deleteNativeLineRenderer.Invoke(handle, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -122,7 +122,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                GetFeatureNamesFn.Invoke(feature, ref names, out error, out errorInfo);
+                getStreetBasenames.Invoke(feature, ref names, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -133,7 +133,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                InitializeFn.Invoke(out error, out errorInfo);
+                enableFilePageCache.Invoke(out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -144,7 +144,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                ShutdownFn.Invoke(out error, out errorInfo);
+                pageCacheRecreateStaticStreetPageCache.Invoke(out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -155,7 +155,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                ResetFn.Invoke(out error, out errorInfo);
+                gbPagerDestroyPagerCache.Invoke(out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -171,7 +171,7 @@ namespace App.Geocoding {
             Zennetia.GeoBase.Internal.GBError error;
             System.IntPtr errorInfo;
             if (Zennetia.GeoBase.Settings.LoadError == null) {
-                result = GetFeatureAtFn.Invoke(collection, index, out error, out errorInfo);
+                result = openBKTree.Invoke(collection, index, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -183,7 +183,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                LinkHandlesFn.Invoke(handle, target, out error, out errorInfo);
+                queryBKTree.Invoke(handle, target, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -194,7 +194,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                CloseHandleFn.Invoke(handle, out error, out errorInfo);
+                closeBKTree.Invoke(handle, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -206,7 +206,7 @@ namespace App.Geocoding {
             Zennetia.GeoBase.Internal.GBError error;
             System.IntPtr errorInfo;
             if (Zennetia.GeoBase.Settings.LoadError == null) {
-                result = GetHandleTargetFn.Invoke(handle, out error, out errorInfo);
+                result = getBKResultIterator.Invoke(handle, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -219,7 +219,7 @@ namespace App.Geocoding {
             Zennetia.GeoBase.Internal.GBError error;
             System.IntPtr errorInfo;
             if (Zennetia.GeoBase.Settings.LoadError == null) {
-                result = GetFeatureCountFn.Invoke(feature, out error, out errorInfo);
+                result = bkResultIteratorMoveNext.Invoke(feature, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -235,7 +235,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                GetFeatureDataFn.Invoke(feature, out data, out length, out error, out errorInfo);
+                bkResultGetResult.Invoke(feature, out data, out length, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -253,7 +253,7 @@ namespace App.Geocoding {
                 void* flagsPointer = flags;
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                SetFeatureFlagsFn.Invoke(feature, flagsPointer, out error, out errorInfo);
+                bkResultGetResultItems.Invoke(feature, flagsPointer, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -264,7 +264,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                ClearFeatureFn.Invoke(feature, out error, out errorInfo);
+                freeBKResultIterator.Invoke(feature, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -276,7 +276,7 @@ namespace App.Geocoding {
             Zennetia.GeoBase.Internal.GBError error;
             System.IntPtr errorInfo;
             if (Zennetia.GeoBase.Settings.LoadError == null) {
-                result = CreateContextFn.Invoke(out error, out errorInfo);
+                result = ddgcSplitChars.Invoke(out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -288,7 +288,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                AttachContextFn.Invoke(context, owner, out error, out errorInfo);
+                stripAccentsUtf32.Invoke(context, owner, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -300,7 +300,7 @@ namespace App.Geocoding {
             Zennetia.GeoBase.Internal.GBError error;
             System.IntPtr errorInfo;
             if (Zennetia.GeoBase.Settings.LoadError == null) {
-                result = GetLastErrorCodeFn.Invoke(out error, out errorInfo);
+                result = getGlobalWaitingThreadsCount.Invoke(out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -320,7 +320,7 @@ namespace App.Geocoding {
                     // returning.
                     Zennetia.GeoBase.Internal.GBError error;
                     System.IntPtr errorInfo;
-                    SetDataPathFn.Invoke(pathBytes, out error, out errorInfo);
+                    setLoggingFolder.Invoke(pathBytes, out error, out errorInfo);
                     NativeErrorChecker.CheckError(error, errorInfo);
                     // Returning from inside the fixed block skips the throw below; control reaches
                     // that throw only when LoadError was not null.
@@ -336,7 +336,7 @@ namespace App.Geocoding {
             Zennetia.GeoBase.Internal.GBError error;
             System.IntPtr errorInfo;
             if (Zennetia.GeoBase.Settings.LoadError == null) {
-                result = GetSizeFn.Invoke(handle, out error, out errorInfo);
+                result = deleteHBITMAP.Invoke(handle, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -352,7 +352,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                SetRangeFn.Invoke(source, destination, start, length, out error, out errorInfo);
+                blit.Invoke(source, destination, start, length, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -369,7 +369,7 @@ namespace App.Geocoding {
                     System.IntPtr errorInfo;
                     // handle is passed by ref, so the engine may replace the caller's value;
                     // callers must read it back after this returns.
-                    OpenFileFn.Invoke(ref handle, fileNameBytes, out error, out errorInfo);
+                    geoBaseCreateIndexDirect.Invoke(ref handle, fileNameBytes, out error, out errorInfo);
                     NativeErrorChecker.CheckError(error, errorInfo);
                     return;
                 }
@@ -382,7 +382,7 @@ namespace App.Geocoding {
             Zennetia.GeoBase.Internal.GBError error;
             System.IntPtr errorInfo;
             if (Zennetia.GeoBase.Settings.LoadError == null) {
-                result = GetVersionFn.Invoke(out error, out errorInfo);
+                result = buildStreetsIndex.Invoke(out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -398,7 +398,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                SetAllocInfoCallbackFn.Invoke(callback, out error, out errorInfo);
+                getAllocatorInformation.Invoke(callback, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -409,7 +409,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                SetTrackedAllocCallbackFn.Invoke(callback, out error, out errorInfo);
+                getTrackedAllocs.Invoke(callback, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -424,7 +424,7 @@ namespace App.Geocoding {
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 Zennetia.GeoBase.Internal.GBError error;
                 System.IntPtr errorInfo;
-                GetLinkExtraDataFn.Invoke(feature, index, out data, out error, out errorInfo);
+                getLinkExtraData.Invoke(feature, index, out data, out error, out errorInfo);
                 NativeErrorChecker.CheckError(error, errorInfo);
             } else {
                 throw Zennetia.GeoBase.Settings.LoadError;
@@ -439,7 +439,7 @@ namespace App.Geocoding {
                 // The query is pinned only for the duration of the call, and result is read inside
                 // the block so the pointer is not used after unpinning.
                 fixed (byte* queryBytes = System.Text.Encoding.UTF8.GetBytes(query + "\0")) {
-                    result = ExecuteIntQueryFn.Invoke(indexId, queryBytes, option, out error, out errorInfo);
+                    result = stringBTreeHasTree.Invoke(indexId, queryBytes, option, out error, out errorInfo);
                     NativeErrorChecker.CheckError(error, errorInfo);
                 }
             } else {
@@ -457,7 +457,7 @@ namespace App.Geocoding {
             System.IntPtr errorInfo;
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 fixed (byte* queryBytes = System.Text.Encoding.UTF8.GetBytes(query + "\0")) {
-                    result = ExecuteUIntQueryFn.Invoke(indexId, queryBytes, option, flags, out error, out errorInfo);
+                    result = getNextStringBTreeOffset.Invoke(indexId, queryBytes, option, flags, out error, out errorInfo);
                     NativeErrorChecker.CheckError(error, errorInfo);
                 }
             } else {
@@ -479,7 +479,7 @@ namespace App.Geocoding {
                             // meta is passed by ref and carries search state; the same struct must
                             // be handed to SearchStringBTreeNext for later calls to continue this
                             // search.
-                            SearchStringBTreeFn.Invoke(indexId, keyBytes, prefixBytes, suffixBytes, option, flags, ref meta, out error, out errorInfo);
+                            stringBTreePrefixSearch.Invoke(indexId, keyBytes, prefixBytes, suffixBytes, option, flags, ref meta, out error, out errorInfo);
                             NativeErrorChecker.CheckError(error, errorInfo);
                             return;
                         }
@@ -500,7 +500,7 @@ namespace App.Geocoding {
             System.IntPtr errorInfo;
             if (Zennetia.GeoBase.Settings.LoadError == null) {
                 fixed (byte* keyBytes = System.Text.Encoding.UTF8.GetBytes(key + "\0")) {
-                    result = SearchStringBTreeNextFn.Invoke(indexId, keyBytes, ref meta, buffer, bufferSize, out error, out errorInfo);
+                    result = stringBTreeRead.Invoke(indexId, keyBytes, ref meta, buffer, bufferSize, out error, out errorInfo);
                     NativeErrorChecker.CheckError(error, errorInfo);
                 }
             } else {
@@ -517,7 +517,7 @@ namespace App.Geocoding {
                 // value is encoded with a trailing NUL; the returned int comes from the engine and
                 // is passed on unchanged.
                 fixed (byte* valueBytes = System.Text.Encoding.UTF8.GetBytes(value + "\0")) {
-                    result = ValidateStringFn.Invoke(indexId, valueBytes, out error, out errorInfo);
+                    result = stringBTreeIsFileSupported.Invoke(indexId, valueBytes, out error, out errorInfo);
                     NativeErrorChecker.CheckError(error, errorInfo);
                 }
             } else {

@@ -31,7 +31,7 @@ namespace App.Geocoding
                     // not kept after this method.
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    caeb2e00907ab912ae3d6be972c43ebb2.Invoke(
+                    loadPng.Invoke(
                         handle,
                         out first,
                         out second,
@@ -41,7 +41,7 @@ namespace App.Geocoding
                     // the checker throws, first and second still leave the method assigned,
                     // because the native call already filled them, but callers must not read them
                     // in that case.
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -74,14 +74,14 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    ca86834b48ba884d7eaef7e6098fd432c.Invoke(
+                    inflatePngGdi.Invoke(
                         handle,
                         out first,
                         out second,
                         out resultHandle,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -112,14 +112,14 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    c3e6d2d2534419ad8563a2cbc9b123594.Invoke(
+                    inflatePngRaw.Invoke(
                         handle,
                         out first,
                         out second,
                         out resultHandle,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -144,10 +144,10 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    IntPtr ret = c3141438914d18732b3b276e87be3d48e.Invoke(
+                    IntPtr ret = geoBaseUtilSanityCheckStructUnpacking.Invoke(
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                     // ret is returned only after the error check has passed. If that check is
                     // moved below this line, a failed create would hand back a pointer the native
                     // side already reported as bad.
@@ -178,12 +178,12 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    IntPtr ret = c882c02a47025e0ac8af18409812d211e.Invoke(
+                    IntPtr ret = createNameInformation.Invoke(
                         fileNo,
                         id,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                     return ret;
                 }
                 finally
@@ -208,11 +208,11 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    cf56183afa4784ff755b719bd9ebf97df.Invoke(
+                    deleteNameInformation.Invoke(
                         handle,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -240,12 +240,12 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    caea26840e840d7a09727e252d014b4d1.Invoke(
+                    getMoreNameInformation.Invoke(
                         handle,
                         out nameInfo,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -276,14 +276,14 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    ced5a3638302ab6f87b1452ba02d0c10c.Invoke(
+                    getNormalizedString.Invoke(
                         fileNo,
                         input,
                         output,
                         length,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -313,14 +313,14 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    c9dd4a4b3d56b638f39ee2a6e426d024d.Invoke(
+                    getNormalizedStringSet.Invoke(
                         fileNo,
                         input,
                         output,
                         length,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -350,14 +350,14 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    IntPtr ret = cd2ad4650d1b402d7ac12741fece2089f.Invoke(
+                    IntPtr ret = createWordLevenshtein.Invoke(
                         handle,
                         firstValue,
                         secondValue,
                         thirdValue,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                     return ret;
                 }
                 finally
@@ -385,12 +385,12 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    int ret = c773fec321d11a59d7efd0c2bb201afaf.Invoke(
+                    int ret = wordLevenshteinGetDistance.Invoke(
                         first,
                         second,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                     return ret;
                 }
                 finally
@@ -411,11 +411,11 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    c312d5213f508c9f432780f8d025fef26.Invoke(
+                    freeWordLevenshtein.Invoke(
                         handle,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -446,14 +446,14 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    c7bc67aedbba9617f8ee872f568102318.Invoke(
+                    geoBaseVMInit.Invoke(
                         handle,
                         qualifiers,
                         callback,
                         value,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -478,11 +478,11 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    c05b12ced7115d27f56ad2121d81166d7.Invoke(
+                    setBufferedReadsDisabled.Invoke(
                         enabled,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -506,11 +506,11 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    c79f566bd9dc28174b09da87c6334dc75.Invoke(
+                    gbfsSetDecompressionCacheSize.Invoke(
                         level,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -535,10 +535,10 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    c77587e8dfc3073f2102f9db46ac061e9.Invoke(
+                    gbfsEnableProfiling.Invoke(
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -566,12 +566,12 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    c47eba0aaf108a85156d91381dbfeaeae.Invoke(
+                    gbfsDecompress.Invoke(
                         first,
                         second,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -602,7 +602,7 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    int ret = cc0bed48226947f750fc05ce5aa966a18.Invoke(
+                    int ret = geoBaseGetCorrectedLocationPoints.Invoke(
                         linkId,
                         point,
                         precision,
@@ -610,7 +610,7 @@ namespace App.Geocoding
                         out secondPoint,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                     return ret;
                 }
                 finally
@@ -639,14 +639,14 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    c0431d52f223f5ad6c40d91e5114a59e9.Invoke(
+                    geoBaseReverseGeoCoderUtilsGetDistanceToStreet.Invoke(
                         linkId,
                         point,
                         out signedValue,
                         out unsignedValue,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -677,7 +677,7 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    ca43f771bb633517c0cabcb26814f74a2.Invoke(
+                    geoBaseGetDistanceToLinkWithNumber.Invoke(
                         linkId,
                         point,
                         linkNo,
@@ -685,7 +685,7 @@ namespace App.Geocoding
                         out unsignedValue,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {
@@ -715,14 +715,14 @@ namespace App.Geocoding
                 {
                     GBError gbErr;
                     IntPtr gbErrMessage;
-                    c2aaf529fe7e95b0e5dd7b9b275c7b4e9.Invoke(
+                    geoBaseUtilGetXXHash64Value.Invoke(
                         hVM,
                         min,
                         max,
                         out result,
                         out gbErr,
                         out gbErrMessage);
-                    NativeErrorChecker.cbbaa6fc3f21f88bf3413e0be7c9b4c6d(gbErr, gbErrMessage);
+                    NativeErrorChecker.Check(gbErr, gbErrMessage);
                 }
                 finally
                 {

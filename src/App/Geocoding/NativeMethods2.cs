@@ -26,7 +26,7 @@ namespace App.Geocoding
         /// <summary>
         /// Static constructor runs native initialization before any delegate field is used.
         /// </summary>
-        static NativeMethods2() { NativeMethods.Initialize(); }
+        static NativeMethods2() { NativeMethods.EnsureLoaded(); }
 
         internal static unsafe IntPtr OpenOrCreateHandle(string _filename)
         {

@@ -9,14 +9,14 @@ namespace App.Geocoding
     /// </summary>
     internal class RouteHandle : NativeHandleBase
     {
-        private ContractionHierarchyRoute.RouteCalculationCallback callback;
+        private ContractionHierarchyRoute.PathCallback callback;
         private IntPtr handle = IntPtr.Zero;
 
         private RouteHandle()
         {
         }
 
-        internal RouteHandle(ContractionHierarchyRoute.RouteCalculationCallback callback)
+        internal RouteHandle(ContractionHierarchyRoute.PathCallback callback)
         {
             this.callback = callback;
         }

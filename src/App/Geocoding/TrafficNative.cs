@@ -53,7 +53,7 @@ namespace App.Geocoding {
         /// Runs NativeMethods.Initialize before any static member of this class is used, so the
         /// NativeImport fields are set up before the first wrapper reads them.
         /// </summary>
-        static TrafficNative() { NativeMethods.Initialize(); }
+        static TrafficNative() { NativeMethods.EnsureLoaded(); }
 
         /* Constructors/destructors */
         internal static IntPtr CreateTraffic()
@@ -100,7 +100,7 @@ namespace App.Geocoding {
         }
 
         /* Functions */
-        internal unsafe static void FillLinkSpeedsMph(IntPtr traffic, Traffic.LinkInfo* linkInfo, int numLinkInfos)
+        internal unsafe static void FillLinkSpeedsMph(IntPtr traffic, Zennetia.GeoBase.Traffic.LinkInfo* linkInfo, int numLinkInfos)
         {
             if (Settings.LoadError != null) throw Settings.LoadError;
             // The native side receives just an untyped pointer and a count. The caller must keep
@@ -112,7 +112,7 @@ namespace App.Geocoding {
             NativeErrorHandler.Check(delegateError, delegateErrorMessage);
         }
 
-        internal unsafe static void FillSourceLinkSpeedsMph(IntPtr source, Traffic.LinkInfo* linkInfos, int numLinkInfos)
+        internal unsafe static void FillSourceLinkSpeedsMph(IntPtr source, Zennetia.GeoBase.Traffic.LinkInfo* linkInfos, int numLinkInfos)
         {
             if (Settings.LoadError != null) throw Settings.LoadError;
             // The same buffer rules as FillLinkSpeedsMph apply here: the pointer must be pinned

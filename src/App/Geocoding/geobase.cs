@@ -59,7 +59,7 @@ namespace App.Geocoding
         /// </summary>
         static NativeGeoBaseMethods()
         {
-            NativeMethods.Initialize();
+            NativeMethods.EnsureLoaded();
         }
         public NativeGeoBaseMethods()
         {

@@ -822,7 +822,7 @@ namespace Zennetia.GeoBase.Internal
             using (var ddgc = new DrillDownGeoCoder((Country)search.country))
             {
                 var treeFile = ((Country)search.country).ToString() + "_regionbkt.gbd";
-                if (NativeMethods.FileExists(treeFile) != 1)
+                if (NativeMethods.ParseResourceId(treeFile) != 1)
                     treeFile = "regionbkt.gbd";
 
                 using (var tree = new RegionTree(treeFile, (Country)search.country))
@@ -3915,7 +3915,7 @@ namespace Zennetia.GeoBase.Internal
                         var stateBuff = new byte[4];
                         var addr = default(GBMarshalHelper.gb_address);
 
-                        NativeMethods.gb_queryaddr(searchFile, cityId, ref citynameptr, stateBuff, ref addr);
+                        NativeMethods.SearchAddress(searchFile, cityId, ref citynameptr, stateBuff, ref addr);
 
                         var cityNameString = StringUtil.IntPtrToANSIString(citynameptr);
 

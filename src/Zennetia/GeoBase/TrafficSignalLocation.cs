@@ -1,0 +1,12 @@
+namespace Zennetia.GeoBase
+{
+    /// <summary>
+    /// Where on a link a traffic signal stands.
+    /// </summary>
+    public enum TrafficSignalLocation
+    {
+        None,
+        Start,
+        End
+    }
+}
