@@ -81,14 +81,19 @@ namespace Zennetia.GeoBase
         private static IntPtr Load(string name)
         {
             string file = IsWindows ? name + ".dll" : "lib" + name + ".so";
-            string error = null;
-            foreach (string dir in new[] { nativePath, NativeImportAttribute.GetAssemblyPath(), AppDomain.CurrentDomain.BaseDirectory, null })
+            var paths = new List<string>();
+            foreach (string dir in new[] { nativePath, NativeImportAttribute.GetAssemblyPath(), AppDomain.CurrentDomain.BaseDirectory })
             {
-                string path = dir == null ? file : Path.Combine(dir, file);
-                if (dir != null && (dir.Length == 0 || !File.Exists(path)))
+                if (!string.IsNullOrEmpty(dir) && File.Exists(Path.Combine(dir, file)))
                 {
-                    continue;
+                    paths.Add(Path.Combine(dir, file));
                 }
+            }
+            // Last, the bare name, which the system loader looks up itself.
+            paths.Add(file);
+            string error = null;
+            foreach (string path in paths)
+            {
                 IntPtr handle = IsWindows ? LoadLibrary(path) : dlopen(path, RTLD_NOW);
                 if (handle != IntPtr.Zero)
                 {
