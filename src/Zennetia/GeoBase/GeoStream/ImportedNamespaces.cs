@@ -10,7 +10,3 @@ namespace Zennetia.GeoBase.GeoStream.Common
 namespace Zennetia.GeoBase.GeoStream.Server.SuperTileCache
 {
 }
-
-namespace Zennetia.GeoBase.IO
-{
-}
