@@ -4,6 +4,11 @@ namespace Zennetia.GeoBase.Exceptions
 {
     public class GeoBaseInternalException : Exception
     {
+        public GeoBaseInternalException(string message)
+            : base(message)
+        {
+        }
+
         public GeoBaseInternalException(InternalExceptions reason)
             : base("GeoBase internal error: " + reason)
         {
