@@ -53,7 +53,7 @@ namespace App.Geocoding
             mRoutesAction = routesAction;
         }
 
-        public override int MaxStops
+        public override int RequestWeight
         {
             get
             {
@@ -62,7 +62,7 @@ namespace App.Geocoding
             }
         }
 
-        public override string ResourceName
+        public override string ApiPath
         {
             get { return "/path"; }
         }
@@ -73,10 +73,10 @@ namespace App.Geocoding
             get { return (LatLon[])mStops.Clone(); }
         }
 
-        internal override XmlElement ToXmlElement(XmlDocument doc)
+        internal override XmlElement ToXml(XmlDocument doc)
         {
             XmlElement root = doc.CreateElement(TAG_NAME);
-            root.SetAttribute(XML_ATTR_VERSION, ATTR_VERSION);
+            root.SetAttribute(XmlVersionAttribute, ATTR_VERSION);
             VehicleSpecXml.WriteVehicleSpec(mVehicle, root);
             RoutingStrategyXml.WriteRoutingStrategy(mRouteStrategy, root);
             StopsXml.WriteStops(root, mStops);
@@ -84,14 +84,14 @@ namespace App.Geocoding
             return root;
         }
 
-        internal override JSONObject ToJSON()
+        internal override JSONObject ToJson()
         {
             Set<Country> countries;
             // EncodeStops also reports the countries the stops fall in, and these go into the
             // request header built next.
             EncodedStops encoded = LatLonJsonParser.EncodeStops(mStops, out countries);
 
-            JSONObject root = CreateRoutingJson(JSON_TYPE, JSON_VERSION, countries, mVehicle, mRouteStrategy);
+            JSONObject root = BuildRequestJson(JSON_TYPE, JSON_VERSION, countries, mVehicle, mRouteStrategy);
             root.put(JSON_PATHGEOM, JSON_INTERS);
             root.put(JSON_COSTYPES, JSON_COST);
             root.put(JSON_STOPS, encoded);
@@ -101,28 +101,28 @@ namespace App.Geocoding
 
         #region Response functions
 
-        internal override void LaunchCallback(XmlElement root)
+        internal override void ParseXml(XmlElement root)
         {
             // Any root other than the expected response element is read as a server error reply
             // and turned into an exception.
             if (root.Name != TAG_RSP_NAME)
                 throw ServerErrorFactory.CreateException(root);
 
-            mRoutesAction(PathXmlReader.ParsePaths(root));
+            mRoutesAction(RouteSegmentReader.ReadSegments(root));
         }
 
-        internal override void LaunchStreamCallback(BodyStream body)
+        internal override void ReadBinary(BodyStream body)
         {
             // This request only takes XML or JSON replies, never a body stream.
             throw new NotSupportedException();
         }
 
-        internal override void LaunchJsonCallback(JSONObject result)
+        internal override void ParseJson(JSONObject result)
         {
             // An error description takes precedence over every other check, so a failed call
             // reports the server's own message.
-            if (result.has(JSON_ERROR_DESCRIPTION))
-                throw new ServerException((String)result[JSON_ERROR_DESCRIPTION], null, string.Empty, string.Empty, string.Empty);
+            if (result.has(ErrorKey))
+                throw new ServerException((String)result[ErrorKey], null, string.Empty, string.Empty, string.Empty);
 
             // Type, Paths, Distances and Times are all checked before parsing, so a partial reply
             // throws a ServerException instead of failing inside the path reader.

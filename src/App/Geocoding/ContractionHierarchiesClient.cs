@@ -28,7 +28,7 @@ namespace App.Geocoding
                 try
                 {
                     var requestVersion = new Version(versionText);
-                    if (!ApiVersionChecker.IsSupported(requestVersion))
+                    if (!ApiVersionChecker.IsSupportedVersion(requestVersion))
                     {
                         // Thrown only so the catch below reports an unsupported version with the
                         // same message as an unparsable one.
@@ -36,7 +36,7 @@ namespace App.Geocoding
                     }
                     innerClient = new MockHierarchyClient
                     {
-                        MockPath = uri.Substring(separator + 2),
+                        MockDirectory = uri.Substring(separator + 2),
                         Client = this,
                         RequestVersion = requestVersion
                     };
@@ -112,9 +112,9 @@ namespace App.Geocoding
             TimeSpan requestTimeout = Timeout;
             // A request's own timeout is used only when the client timeout is TimeSpan.MaxValue
             // and the request value is not negative.
-            if (requestTimeout == TimeSpan.MaxValue && request.TimeoutMilliseconds >= 0)
+            if (requestTimeout == TimeSpan.MaxValue && request.RequestWeight >= 0)
             {
-                requestTimeout = TimeSpan.FromMilliseconds(request.TimeoutMilliseconds);
+                requestTimeout = TimeSpan.FromMilliseconds(request.RequestWeight);
             }
             CalculateRoute(request, requestTimeout, null);
         }

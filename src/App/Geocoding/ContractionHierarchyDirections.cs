@@ -28,7 +28,7 @@ namespace App.Geocoding
             }
             var request = new LocalRouteRequest(points.ToArray(), route.Strategy, route.VehicleSpec, new Action<RoutePath[]>(OnPathsReceived), null)
             {
-                CustomRoutingAccessKeys = route.CustomRoutingAccessKeys
+                AccessKeys = route.CustomRoutingAccessKeys
             };
             // A new client is built per directions object, so uri format errors surface here as
             // InternalRoutingException.

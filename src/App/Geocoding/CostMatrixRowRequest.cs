@@ -98,7 +98,7 @@ namespace App.Geocoding
             var stops = LatLonJsonParser.EncodeStops(_stops, out countries);
             var json = BuildRequestJson(c_JSONQueryTag, c_JSONVersionAttribute, countries, _vehicleSpec, _routingStrategy);
             // Always the fixed flag string; the costs handed to the caller are then narrowed by
-            // IncludedCosts when parsing.
+            // PenaltyTranscoder when parsing.
             json.put(c_JSONCostType, c_JSONAtd);
             json.put(c_stopsAttr, stops);
             json.put(c_JSONStartIndexAttr, _startIndex);
@@ -109,14 +109,14 @@ namespace App.Geocoding
             if (dataPacket.Name != c_responseTag)
                 throw ServerErrorFactory.CreateException(dataPacket);
 
-            var costs = CostReader.ParseXmlCosts(dataPacket, IncludedCosts);
+            var costs = CostReader.ParseXmlCosts(dataPacket, PenaltyTranscoder);
 
             _setResult(costs);
         }
 
         internal override void ReadBinary(BodyStream rsp) {
             int row;
-            var costs = ContractionHierarchyReader.ReadCostRow(rsp, out row, IncludedCosts);
+            var costs = ContractionHierarchyReader.ReadCostRow(rsp, out row, PenaltyTranscoder);
             _setResult(costs);
         }
 
@@ -141,7 +141,7 @@ namespace App.Geocoding
             if (!matrix.has(_startIndex.ToString()))
                 throw new ServerException("CostMatrixRowResponse does not contain results for row: " + _startIndex.ToString());
 
-            var costs = CostJsonReader.ParseCosts(matrix.get<JSONObject>(_startIndex.ToString()), costTypes, IncludedCosts);
+            var costs = CostJsonReader.ParseCosts(matrix.get<JSONObject>(_startIndex.ToString()), costTypes, PenaltyTranscoder);
             _setResult(costs);
         }
     }

@@ -22,7 +22,7 @@ namespace App.Geocoding
         /// records of the given types.
         /// </summary>
         internal static Cost[] ParseBinaryCosts(byte[] data, int resultLength, CostType[] types,
-                                                IPenaltyTranscoder penaltyTranscoder)
+                                                IPenaltyTranscoder PenaltyTranscoder)
         {
             Cost[] costs = new Cost[resultLength];
 
@@ -31,7 +31,7 @@ namespace App.Geocoding
                 {
                     for (int i = 0; i < resultLength; i++)
                     {
-                        costs[i] = Cost.ReadCost(reader, types, penaltyTranscoder);
+                        costs[i] = Cost.ReadCost(reader, types, PenaltyTranscoder);
                     }
                 }
 
@@ -42,7 +42,7 @@ namespace App.Geocoding
 
         #region Xml Parsing
 
-        internal static Cost[] ParseXmlCosts(XmlElement element, IPenaltyTranscoder penaltyTranscoder)
+        internal static Cost[] ParseXmlCosts(XmlElement element, IPenaltyTranscoder PenaltyTranscoder)
         {
             CostType[] requestedTypes;
 
@@ -65,11 +65,11 @@ namespace App.Geocoding
             // ignored.
             int count = data.Length / itemWidth;
 
-            return ParseBinaryCosts(data, count, requestedTypes, penaltyTranscoder);
+            return ParseBinaryCosts(data, count, requestedTypes, PenaltyTranscoder);
         }
 
         internal static Cost[] ReadXmlCosts(XmlReader reader, int resultLength,
-                                            IPenaltyTranscoder penaltyTranscoder)
+                                            IPenaltyTranscoder PenaltyTranscoder)
         {
             // This path always assumes the default types, regardless of what was requested.
             CostType[] requestedTypes = CostType.Default;
@@ -82,7 +82,7 @@ namespace App.Geocoding
             // costs.
             if ((size = reader.ReadElementContentAsBase64(data, 0, data.Length)) > 0)
             {
-                return ParseBinaryCosts(data, resultLength, requestedTypes, penaltyTranscoder);
+                return ParseBinaryCosts(data, resultLength, requestedTypes, PenaltyTranscoder);
             }
             return new Cost[resultLength];
         }
@@ -120,18 +120,18 @@ namespace App.Geocoding
             callback = resultCallback;
         }
 
-        public override int ExpectedResponseSize
+        public override int RequestWeight
         {
             // Size hint grows linearly with stop count, for example 10 stops give 480000 bytes.
             get { return clatlons.Length*48000; }
         }
 
-        public override string RelativeUrl
+        public override string ApiPath
         {
             get { return @"/matrix"; }
         }
 
-        public override ResponseFormat GetResponseFormat(Version serverVersion)
+        public override ResponseFormat GetFormat(Version serverVersion)
         {
             // Binary is requested whatever the server version is.
             return ResponseFormat.Binary;
@@ -147,7 +147,7 @@ namespace App.Geocoding
         internal override XmlElement ToXml(XmlDocument doc)
         {
             XmlElement root = doc.CreateElement(_strCostMatrixTopLevelElementName);
-            root.SetAttribute(VersionAttributeName, _strCostMatrixTopLevelElementVersion);
+            root.SetAttribute(XmlVersionAttribute, _strCostMatrixTopLevelElementVersion);
 
             VehicleSpecXml.WriteVehicleSpec(cvehicleSpec, root);
             RoutingStrategyXml.WriteRoutingStrategy(croutingStrategy, root);
@@ -161,7 +161,7 @@ namespace App.Geocoding
             Set<Country> countries;
             EncodedStops locations = LatLonJsonParser.EncodeStops(clatlons, out countries);
 
-            JSONObject request = getBaseJsonObject(_strJSONCostMatrixRequestName,
+            JSONObject request = BuildRequestJson(_strJSONCostMatrixRequestName,
                                                    _strJSONCostMatrixRequestVersion, countries,
                                                    cvehicleSpec, croutingStrategy);
             // The JSON request always asks for the fixed "ATD" flag set, independent of the types
@@ -174,11 +174,11 @@ namespace App.Geocoding
 
         internal override void ParseJson(JSONObject jsonObject)
         {
-            if (jsonObject.has(TopLevelErrorElementName))
+            if (jsonObject.has(ErrorKey))
             {
                 // An error member takes priority over every other check, so a server error reply
                 // is surfaced as such.
-                throw new ServerException((string)jsonObject[TopLevelErrorElementName]);
+                throw new ServerException((string)jsonObject[ErrorKey]);
             }
 
             if (!jsonObject.has("Type"))
@@ -203,9 +203,14 @@ namespace App.Geocoding
                 if (!matrix.has(rowInd.ToString()))
                     throw new ServerException("CostMatrixResponse does not contain results for row: " + rowInd);
                 Cost[] costs = CostJsonReader.ParseCosts(matrix.get<JSONObject>(rowInd.ToString()),
-                                                         requestedTypes, penaltyTranscoder);
+                                                         requestedTypes, PenaltyTranscoder);
                 callback(rowInd, costs);
             }
+        }
+
+        internal override void ParseXml(XmlElement element)
+        {
+            throw new NotSupportedException();
         }
 
         internal void ReadXmlResponse(BodyStream xmlDocumentStream)
@@ -242,13 +247,13 @@ namespace App.Geocoding
                 // loop index.
                 for (int i = 0; i < clatlons.Length; i++)
                 {
-                    Cost[] result = CostReader.ReadXmlCosts(xml, clatlons.Length, penaltyTranscoder);
+                    Cost[] result = CostReader.ReadXmlCosts(xml, clatlons.Length, PenaltyTranscoder);
                     callback(i, result);
                 }
             }
         }
 
-        internal override void ProcessResponse(BodyStream response)
+        internal override void ReadResponse(BodyStream response)
         {
             switch (response.Format)
             {
@@ -262,25 +267,25 @@ namespace App.Geocoding
                     ParseJson(responseText);
                     break;
                 case ResponseFormat.Binary:
-                    ReadBinaryResponse(response);
+                    ReadBinary(response);
                     break;
             }
 
             //if we got an update push it into the cache
-            if (response.NetworkId != null && networkChangedCallback != null)
+            if (response.NetworkId != null && RouteCallback != null)
             {
                 response.Close();
-                cacheNewNetwork(response.NetworkId.Value, response.Client);
+                SubmitRoute(response.NetworkId.Value, response.Client);
             }
         }
-        internal override void ReadBinaryResponse(BodyStream response)
+        internal override void ReadBinary(BodyStream response)
         {
             int row;
             // Reads one row per stop, but the row index comes from the stream, so rows may arrive
             // in any order.
             for (int i = 0; i < clatlons.Length; i++)
             {
-                Cost[] result = ContractionHierarchyReader.ReadCostRow(response, out row, penaltyTranscoder);
+                Cost[] result = ContractionHierarchyReader.ReadCostRow(response, out row, PenaltyTranscoder);
                 callback(row, result);
             }
         }

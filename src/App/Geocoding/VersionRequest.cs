@@ -21,21 +21,21 @@ namespace App.Geocoding
             this.setVersionCallback = setVersionCallback;
         }
 
-        public override int Timeout { get { return 4000; } }
-        public override string Path { get { return "/version"; } }
-        public override string Method { get { return "GET"; } }
-        public override void WriteRequestBody(Stream outStream) { throw new NotSupportedException(); }
-        public override void ReadResponseBody(Stream inStream) { throw new NotSupportedException(); }
-        internal override XmlElement WriteXml(XmlDocument xml) { throw new NotSupportedException(); }
+        public override int RequestWeight { get { return 4000; } }
+        public override string ApiPath { get { return "/version"; } }
+        public override string HttpMethod { get { return "GET"; } }
+        public void WriteRequestBody(Stream outStream) { throw new NotSupportedException(); }
+        public void ReadResponseBody(Stream inStream) { throw new NotSupportedException(); }
+        internal override XmlElement ToXml(XmlDocument xml) { throw new NotSupportedException(); }
         internal override JSONObject ToJson() { throw new NotSupportedException(); }
-        internal override void ReadXml(XmlElement node) { throw new NotSupportedException(); }
-        internal override void WriteRequestStream(BodyStream stream) { throw new NotSupportedException(); }
+        internal override void ParseXml(XmlElement node) { throw new NotSupportedException(); }
+        internal override void ReadBinary(BodyStream stream) { throw new NotSupportedException(); }
 
-        internal override void ValidateResponse(JSONObject jsonValue)
+        internal override void ParseJson(JSONObject jsonValue)
         {
-            if (jsonValue.has(JsonErrorMessageKey))
+            if (jsonValue.has(ErrorKey))
             {
-                throw new ServerException((string)jsonValue[JsonErrorMessageKey], null, string.Empty, string.Empty, string.Empty);
+                throw new ServerException((string)jsonValue[ErrorKey], null, string.Empty, string.Empty, string.Empty);
             }
 
             if (!jsonValue.has(XAPIVersionHeaderField))
@@ -60,7 +60,7 @@ namespace App.Geocoding
                 var ver = new Version(value);
                 // An unsupported version goes through the same catch as an unparsable one, so both
                 // yield the same ServerException.
-                if (!ApiVersionChecker.IsVersionSupported(ver)) { throw new FormatException(); }
+                if (!ApiVersionChecker.IsSupportedVersion(ver)) { throw new FormatException(); }
                 setVersionCallback(ver);
             }
             catch (FormatException)
@@ -69,7 +69,7 @@ namespace App.Geocoding
             }
         }
 
-        internal override void ReadResponseStream(BodyStream inStream)
+        internal override void ReadResponse(BodyStream inStream)
         {
             var reader = new StreamReader(inStream);
             var result = reader.ReadToEnd();
@@ -87,7 +87,7 @@ namespace App.Geocoding
                 return;
             }
 
-            ValidateResponse(obj);
+            ParseJson(obj);
         }
     }
 }

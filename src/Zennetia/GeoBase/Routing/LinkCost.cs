@@ -13,5 +13,11 @@ namespace Zennetia.GeoBase.Routing
 
         public uint Time;
         public uint Meters;
+
+        /// <summary>The cost went through a link the route may not use, so it has no finite time.</summary>
+        public bool ProhibitedLink
+        {
+            get { return Time == uint.MaxValue; }
+        }
     }
 }
