@@ -98,7 +98,7 @@ namespace App.Geocoding
             var stops = LatLonJsonParser.EncodeStops(_stops, out countries);
             var json = BuildRequestJson(c_JSONQueryTag, c_JSONVersionAttribute, countries, _vehicleSpec, _routingStrategy);
             // Always the fixed flag string; the costs handed to the caller are then narrowed by
-            // PenaltyTranscoder when parsing.
+            // IncludedCosts when parsing.
             json.put(c_JSONCostType, c_JSONAtd);
             json.put(c_stopsAttr, stops);
             json.put(c_JSONStartIndexAttr, _startIndex);

@@ -22,7 +22,7 @@ namespace App.Geocoding
         /// records of the given types.
         /// </summary>
         internal static Cost[] ParseBinaryCosts(byte[] data, int resultLength, CostType[] types,
-                                                IPenaltyTranscoder PenaltyTranscoder)
+                                                IPenaltyTranscoder penaltyTranscoder)
         {
             Cost[] costs = new Cost[resultLength];
 
@@ -31,7 +31,7 @@ namespace App.Geocoding
                 {
                     for (int i = 0; i < resultLength; i++)
                     {
-                        costs[i] = Cost.ReadCost(reader, types, PenaltyTranscoder);
+                        costs[i] = Cost.ReadCost(reader, types, penaltyTranscoder);
                     }
                 }
 
@@ -42,7 +42,7 @@ namespace App.Geocoding
 
         #region Xml Parsing
 
-        internal static Cost[] ParseXmlCosts(XmlElement element, IPenaltyTranscoder PenaltyTranscoder)
+        internal static Cost[] ParseXmlCosts(XmlElement element, IPenaltyTranscoder penaltyTranscoder)
         {
             CostType[] requestedTypes;
 
@@ -65,11 +65,11 @@ namespace App.Geocoding
             // ignored.
             int count = data.Length / itemWidth;
 
-            return ParseBinaryCosts(data, count, requestedTypes, PenaltyTranscoder);
+            return ParseBinaryCosts(data, count, requestedTypes, penaltyTranscoder);
         }
 
         internal static Cost[] ReadXmlCosts(XmlReader reader, int resultLength,
-                                            IPenaltyTranscoder PenaltyTranscoder)
+                                            IPenaltyTranscoder penaltyTranscoder)
         {
             // This path always assumes the default types, regardless of what was requested.
             CostType[] requestedTypes = CostType.Default;
@@ -82,7 +82,7 @@ namespace App.Geocoding
             // costs.
             if ((size = reader.ReadElementContentAsBase64(data, 0, data.Length)) > 0)
             {
-                return ParseBinaryCosts(data, resultLength, requestedTypes, PenaltyTranscoder);
+                return ParseBinaryCosts(data, resultLength, requestedTypes, penaltyTranscoder);
             }
             return new Cost[resultLength];
         }

@@ -292,6 +292,7 @@ namespace Zennetia.GeoBase.Routing
                 meters += points[i - 1].DistanceTo(points[i], DistanceUnit.METERS);
             LinkCost cost = prohibited ? LinkCost.Infinite : new LinkCost { Time = (uint)Math.Round(seconds * 100), Meters = (uint)Math.Round(meters) };
             LatLon last = points.Count > 0 ? points[points.Count - 1] : end.Location;
+            // The engine reports a violated constraint by its links only, so it counts as closed.
             ConstraintViolation[] violated = Array.ConvertAll(NativeRouting.MarshalConstraints(violations),
                 links => new ConstraintViolation(links, 0, TimeSpan.Zero));
             return new Directions(points.ToArray(), new IntersectionAppearance(last, cost), violated);
