@@ -105,7 +105,7 @@ namespace App.Geocoding
 					{
 						','
 					});
-					list.AddRange(profile.SubstituteDetector.FindSubstitutes(text, num2, text.Length, j == count - i, false, Zennetia.GeoBase.Normalization.NormalizationProfile.SubstituteType.Address, position, true));
+					list.AddRange(profile.SubstituteDetector.FindSubstitutions(text, num2, text.Length, j == count - i, false, Zennetia.GeoBase.Normalization.NormalizationProfile.SubstituteType.Address, position, true));
 					if (position == Zennetia.GeoBase.Normalization.NormalizationProfile.WordPosition.Any || position == Zennetia.GeoBase.Normalization.NormalizationProfile.WordPosition.Suffix)
 					{
 						string text2 = text.TrimEnd(Zennetia.GeoBase.DrillDownGeoCoder.SplitChars);
@@ -113,7 +113,7 @@ namespace App.Geocoding
 						{
 							// Passes the untrimmed length so the match still covers the trailing
 							// separators, and reports the piece as not last.
-							list.AddRange(profile.SubstituteDetector.FindSubstitutes(text2, num2, text.Length, false, false, Zennetia.GeoBase.Normalization.NormalizationProfile.SubstituteType.Address, position, false));
+							list.AddRange(profile.SubstituteDetector.FindSubstitutions(text2, num2, text.Length, false, false, Zennetia.GeoBase.Normalization.NormalizationProfile.SubstituteType.Address, position, false));
 						}
 					}
 				}

@@ -2,12 +2,6 @@ namespace App.Geocoding
 {
     internal partial class AddressMatcher
     {
-        private AddressMatcher2 resolver;
-        public MatchLevel Level;
-        public PageIndex Index;
-        public bool IsReadOnly;
-        public int MaxDepth;
-        public Zennetia.GeoBase.Normalization.AddressFormatFlags AddressFormat;
 
         private System.Collections.Generic.List<AddressMatcher.AddressCandidate>
             FindMatches(

@@ -10,8 +10,6 @@ namespace App.Geocoding {
         /// Also the starting "best cost" sentinel in FindBestMatch, so any real candidate cost must
         /// be below Int32.MaxValue to be picked.
         /// </summary>
-        private const int NoNodeIndex = Int32.MaxValue;
-        internal List<AddressMatcher2.QueryNode> Nodes;
 
         /// <summary>
         /// Runs the match with a filter that accepts every state, so the result depends only on

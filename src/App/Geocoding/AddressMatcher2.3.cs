@@ -4,7 +4,7 @@ namespace App.Geocoding
     using System.Collections.Generic;
 
     using Zennetia.GeoBase;
-    using Zennetia.GeoBase.MathUtil;
+    using static Zennetia.GeoBase.MathUtil;
 
     internal partial class AddressMatcher2
     {

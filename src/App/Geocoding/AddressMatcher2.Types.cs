@@ -172,7 +172,10 @@ namespace App.Geocoding
 			/// <summary>
 			/// Every positive bit outside Mask: int.MaxValue 2147483647 minus 16860.
 			/// </summary>
-			AllFlags = 2147466787
+			AllFlags = 2147466787,
+			Compound = 512,
+			HasSplitChars = 4096,
+			Default3 = 8192
 		}
 
 		private delegate bool MatchFilter<T>(ref T obj);

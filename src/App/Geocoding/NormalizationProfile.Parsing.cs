@@ -52,7 +52,7 @@ namespace App.Geocoding
                 // the larger text this part came from.
                 candidate.Start += offset;
                 // The compound kind is cleared on every candidate after splitting.
-                candidate.Options.Kinds &= ~AddressMatcher2.SubstituteKind.Compound;
+                candidate.Options.DefaultSubstitute &= ~AddressMatcher2.SubstituteKind.Compound;
             }
             return candidates;
         }
@@ -254,10 +254,10 @@ namespace App.Geocoding
             // A null remainder yields one empty substitute, so the cross product below never comes
             // out empty because of a missing part.
             var combinedSubs = new List<string>(ArrayUtils.ConvertAll<NormalizationProfile.SubstituteVariant, string>(
-                GetSubstitutes(potentialStreet.Remainder, precommandSubstitutes), p => p.Name));
+                GetSubstitutes(potentialStreet.Remainder, precommandSubstitutes), p => p.Substitute));
 
             var combinedPostSubs = new List<string>(ArrayUtils.ConvertAll<NormalizationProfile.SubstituteVariant, string>(
-                GetSubstitutes(potentialStreet.SubstitutedRemainder, postcommandSubstitutes), p => p.Name));
+                GetSubstitutes(potentialStreet.SubstitutedRemainder, postcommandSubstitutes), p => p.Substitute));
 
             //Combine all possible permutations and return.
             foreach (string sub in combinedSubs)
@@ -290,21 +290,21 @@ namespace App.Geocoding
                     {
                         // Only substitute sets that list the word itself among their values are
                         // used; sets whose values lack it contribute nothing.
-                        NormalizationProfile.SubstituteVariant match = substitute.Values.Find(v => v.Name == name);
+                        NormalizationProfile.SubstituteVariant match = substitute.Values.Find(v => v.Substitute == name);
                         if (match != null)
                         {
-                            bool isReverse = match.IsReverse;
+                            bool isReverse = match.ComponentSubstitution;
                             // A one-way substitute yields only its replacement; otherwise every
                             // spelling in the set is returned, reversed if either it or the
                             // matched spelling is.
                             if (substitute.IsUnidirectional)
                             {
-                                substitutes.Add(new NormalizationProfile.SubstituteVariant(substitute.Replacement, isReverse));
+                                substitutes.Add(new NormalizationProfile.SubstituteVariant(substitute.Substitute, isReverse));
                             }
                             else
                             {
                                 substitutes.AddRange(ArrayUtils.ConvertAll<NormalizationProfile.SubstituteVariant, NormalizationProfile.SubstituteVariant>(
-                                    substitute.Values, v => new NormalizationProfile.SubstituteVariant(v.Name, v.IsReverse | isReverse)));
+                                    substitute.Values, v => new NormalizationProfile.SubstituteVariant(v.Substitute, v.ComponentSubstitution | isReverse)));
                             }
                         }
                     }
