@@ -111,7 +111,8 @@ namespace App.Geocoding
 
         protected override int GetWordEnd(List<int> indices, int index, int length)
         {
-            return length - 1;
+            // The length of the words, as the end is taken relative to their start.
+            return length - indices[indices.Count - 1 - index];
         }
 
         protected override NormalizationProfile.SubstituteType PrimaryWordType
