@@ -1,5 +1,7 @@
 namespace Zennetia.GeoBase.Routing
 {
+    using System;
+    using System.Collections.Generic;
     using Zennetia.GeoBase.Internal;
 
     /// <summary>
@@ -20,5 +22,27 @@ namespace Zennetia.GeoBase.Routing
 
         [Serialize]
         public LatLon endLocation;
+
+        /// <summary>
+        /// Reads the engine's constraint list: a null-terminated array of LinkConstraintData pointers.
+        /// </summary>
+        internal static unsafe ConstraintLinks[] FromNative(IntPtr constraints)
+        {
+            var result = new List<ConstraintLinks>();
+            for (var entry = (LinkConstraintData**)constraints; entry != null && *entry != null; entry++)
+            {
+                var links = new ulong[(*entry)->numLinks];
+                for (int i = 0; i < links.Length; i++)
+                    links[i] = (*entry)->links[i];
+                result.Add(new ConstraintLinks
+                {
+                    fromLinkId = (*entry)->fromLinkId,
+                    links = links,
+                    startLocation = (*entry)->startLocation,
+                    endLocation = (*entry)->endLocation
+                });
+            }
+            return result.ToArray();
+        }
     }
 }
