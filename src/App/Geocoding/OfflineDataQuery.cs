@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
@@ -26,6 +27,14 @@ namespace App.Geocoding
         private delegate void FeatureQuery(out IntPtr handle, out IntPtr results);
 
         private unsafe delegate T FeatureReader<T>(GBMarshalHelper.NativeFeature* feature);
+
+        /// <summary>A node of the engine's result list (LinkedList&lt;NativeFeature*&gt;).</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private unsafe struct FeatureListNode
+        {
+            public GBMarshalHelper.NativeFeature* feature;
+            public FeatureListNode* next;
+        }
 
         #region Speed limits
 
@@ -60,7 +69,7 @@ namespace App.Geocoding
             try
             {
                 var list = new List<T>();
-                for (var node = (GBMarshalHelper.NativeFeatureList*)results; node != null; node = node->next)
+                for (var node = (FeatureListNode*)results; node != null; node = node->next)
                     list.Add(read(node->feature));
                 return list;
             }
@@ -231,38 +240,38 @@ namespace App.Geocoding
         }
 
         /// <summary>
-        /// The POIs in bbox of the types given (all when none) whose name contains nameSubstring,
-        /// in the countries given (any when none). The callback sees each: Continue keeps it, Skip
-        /// drops it, Stop ends the query; at most maxPoiReturn are kept.
+        /// The POIs in bbox of the types given (all, of type Other, when none) whose name contains
+        /// nameSubstring, in the countries given (any when none). Each type is asked for with its own
+        /// bit of the engine's category mask, so each POI knows its type. The callback sees each:
+        /// Continue keeps it, Skip drops it, Stop ends the query; at most maxPoiReturn are kept.
         /// </summary>
-        public static unsafe Poi[] QueryPoiIncremental(BoundingBox bbox, PoiType[] types, string nameSubstring, Country[] countries,
+        public static Poi[] QueryPoiIncremental(BoundingBox bbox, PoiType[] types, string nameSubstring, Country[] countries,
             Func<Poi, DataQuery.PoiCallbackResult> resultsCallback, int maxPoiReturn)
         {
-            uint mask = 0;
-            if (types != null)
-                foreach (PoiType type in types)
-                    mask |= 1u << (int)type;
             Rectangle rect = bbox.Rectangle;
-            List<Poi> found = Query<Poi>(delegate(out IntPtr h, out IntPtr r)
-            {
-                NativeMethods.BeginNamedTypeSearch(out h, out r, PoiTable, mask, ref rect);
-            }, feature => new Poi((PointFeature)GISObject.FromNative(feature), (PoiType)feature->m_category));
-
             var result = new List<Poi>();
-            foreach (Poi poi in found)
+            foreach (PoiType type in types == null || types.Length == 0 ? new PoiType[] { PoiType.Other } : types)
             {
-                if (result.Count >= maxPoiReturn)
-                    break;
-                if (!string.IsNullOrEmpty(nameSubstring)
-                    && (poi.Name == null || poi.Name.IndexOf(nameSubstring, StringComparison.OrdinalIgnoreCase) < 0))
-                    continue;
-                if (countries != null && countries.Length > 0 && Array.IndexOf(countries, CountryAt(poi.Location)) < 0)
-                    continue;
-                DataQuery.PoiCallbackResult next = resultsCallback(poi);
-                if (next == DataQuery.PoiCallbackResult.Stop)
-                    break;
-                if (next == DataQuery.PoiCallbackResult.Continue)
-                    result.Add(poi);
+                uint mask = types == null || types.Length == 0 ? 0u : 1u << (int)type;
+                foreach (PointFeature point in Features<PointFeature>(delegate(out IntPtr h, out IntPtr r)
+                {
+                    NativeMethods.BeginNamedTypeSearch(out h, out r, PoiTable, mask, ref rect);
+                }))
+                {
+                    var poi = new Poi(point, type);
+                    if (result.Count >= maxPoiReturn)
+                        return result.ToArray();
+                    if (!string.IsNullOrEmpty(nameSubstring)
+                        && (poi.Name == null || poi.Name.IndexOf(nameSubstring, StringComparison.OrdinalIgnoreCase) < 0))
+                        continue;
+                    if (countries != null && countries.Length > 0 && Array.IndexOf(countries, CountryAt(poi.Location)) < 0)
+                        continue;
+                    DataQuery.PoiCallbackResult next = resultsCallback(poi);
+                    if (next == DataQuery.PoiCallbackResult.Stop)
+                        return result.ToArray();
+                    if (next == DataQuery.PoiCallbackResult.Continue)
+                        result.Add(poi);
+                }
             }
             return result.ToArray();
         }
@@ -322,7 +331,7 @@ namespace App.Geocoding
             } while (count > features.Length);
             var links = new List<StreetLink>();
             for (int i = 0; i < count; i++)
-                links.AddRange(Street.LinksOf(features[i]));
+                links.AddRange(Street.LinksOf(features[i], LocalStreetLink.StreetName(features[i])));
             return links.ToArray();
         }
 

@@ -2,6 +2,7 @@ namespace Zennetia.GeoBase
 {
     using System;
     using System.Collections.Generic;
+    using System.Runtime.InteropServices;
     using System.Text;
     using Zennetia.GeoBase.Internal;
 
@@ -38,8 +39,8 @@ namespace Zennetia.GeoBase
 
         internal abstract FeatureType FeatureType { get; }
 
-        /// <summary>The geometry as point runs: the rings of a polygon, one run for a line or a point.</summary>
-        internal abstract LatLon[][] Parts { get; }
+        /// <summary>The geometry as one run of points: a polygon's ring, a line, or one point.</summary>
+        internal abstract LatLon[] NativePoints { get; }
 
         /// <summary>
         /// Copies the feature into memory of the engine's allocator, for a user repository query.
@@ -47,28 +48,17 @@ namespace Zennetia.GeoBase
         internal unsafe GBMarshalHelper.NativeFeature* ToNative(IntPtr alloc)
         {
             var native = (GBMarshalHelper.NativeFeature*)GBMarshalHelper.Alloc(alloc, sizeof(GBMarshalHelper.NativeFeature));
-            LatLon[][] parts = Parts;
-            int count = 0;
-            foreach (LatLon[] part in parts)
-                count += part.Length;
-            native->m_type = FeatureType;
-            native->m_numParts = parts.Length;
-            native->m_parts = (int*)GBMarshalHelper.Alloc(alloc, sizeof(int) * parts.Length);
-            native->m_numPoints = count;
-            native->m_points = (LatLon*)GBMarshalHelper.Alloc(alloc, sizeof(LatLon) * count);
-            count = 0;
-            for (int i = 0; i < parts.Length; i++)
-            {
-                native->m_parts[i] = count;
-                foreach (LatLon point in parts[i])
-                    native->m_points[count++] = point;
-            }
-            native->m_name = IntPtr.Zero;
+            LatLon[] points = NativePoints;
+            native->type = FeatureType;
+            native->numPoints = points.Length;
+            native->points = (LatLon*)GBMarshalHelper.Alloc(alloc, sizeof(LatLon) * points.Length);
+            for (int i = 0; i < points.Length; i++)
+                native->points[i] = points[i];
             if (Name != null)
             {
                 byte[] bytes = Encoding.UTF8.GetBytes(Name + "\0");
-                native->m_name = (IntPtr)GBMarshalHelper.Alloc(alloc, bytes.Length);
-                System.Runtime.InteropServices.Marshal.Copy(bytes, 0, native->m_name, bytes.Length);
+                native->name = (IntPtr)GBMarshalHelper.Alloc(alloc, bytes.Length);
+                Marshal.Copy(bytes, 0, native->name, bytes.Length);
             }
             return native;
         }
@@ -78,22 +68,17 @@ namespace Zennetia.GeoBase
         /// </summary>
         internal static unsafe GISObject FromNative(GBMarshalHelper.NativeFeature* native)
         {
-            var parts = new LatLon[native->m_numParts][];
-            for (int i = 0; i < parts.Length; i++)
-            {
-                int end = i + 1 < parts.Length ? native->m_parts[i + 1] : native->m_numPoints;
-                parts[i] = new LatLon[end - native->m_parts[i]];
-                for (int j = 0; j < parts[i].Length; j++)
-                    parts[i][j] = native->m_points[native->m_parts[i] + j];
-            }
+            var points = new LatLon[native->numPoints];
+            for (int i = 0; i < points.Length; i++)
+                points[i] = native->points[i];
             GISObject result;
-            if ((native->m_type & FeatureType.Polygon) != 0)
-                result = new Polygon(parts);
-            else if ((native->m_type & FeatureType.Line) != 0)
-                result = new Line(ArrayUtils.Concat(parts));
+            if ((native->type & FeatureType.Polygon) != 0)
+                result = new Polygon(points);
+            else if ((native->type & FeatureType.Line) != 0)
+                result = new Line(points);
             else
-                result = new PointFeature(native->m_numPoints > 0 ? native->m_points[0] : LatLon.Empty);
-            result.Name = StringUtil.PtrToString(native->m_name);
+                result = new PointFeature(points.Length > 0 ? points[0] : LatLon.Empty);
+            result.Name = StringUtil.PtrToString(native->name);
             return result;
         }
     }

@@ -15,8 +15,8 @@ namespace Zennetia.GeoBase
         /// <summary>A label for a feature, placed at its first point.</summary>
         public LabelFeature(GISObject feature)
         {
-            LatLon[][] parts = feature.Parts;
-            Location = parts.Length > 0 && parts[0].Length > 0 ? parts[0][0] : LatLon.Empty;
+            LatLon[] points = feature.NativePoints;
+            Location = points.Length > 0 ? points[0] : LatLon.Empty;
             Name = feature.Name;
             Attributes = feature.Attributes;
         }

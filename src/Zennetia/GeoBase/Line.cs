@@ -25,9 +25,9 @@ namespace Zennetia.GeoBase
             get { return FeatureType.Line; }
         }
 
-        internal override LatLon[][] Parts
+        internal override LatLon[] NativePoints
         {
-            get { return new LatLon[][] { Points }; }
+            get { return Points; }
         }
     }
 }

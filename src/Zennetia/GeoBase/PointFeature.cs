@@ -25,9 +25,9 @@ namespace Zennetia.GeoBase
             get { return FeatureType.Point; }
         }
 
-        internal override LatLon[][] Parts
+        internal override LatLon[] NativePoints
         {
-            get { return new LatLon[][] { new LatLon[] { Location } }; }
+            get { return new LatLon[] { Location }; }
         }
     }
 }

@@ -3,7 +3,7 @@ namespace Zennetia.GeoBase
     using Zennetia.GeoBase.Internal;
 
     /// <summary>
-    /// An area feature: its outer ring first, then its holes.
+    /// An area feature: its boundary ring.
     /// </summary>
     [JSONSerializable]
     public class Polygon : GISObject
@@ -12,38 +12,36 @@ namespace Zennetia.GeoBase
         {
         }
 
-        public Polygon(LatLon[][] rings)
+        public Polygon(LatLon[] points)
         {
-            Rings = rings;
+            Points = points;
         }
 
         [Serialize]
-        public LatLon[][] Rings { get; set; }
+        public LatLon[] Points { get; set; }
 
         internal override FeatureType FeatureType
         {
             get { return FeatureType.Polygon; }
         }
 
-        internal override LatLon[][] Parts
+        internal override LatLon[] NativePoints
         {
-            get { return Rings; }
+            get { return Points; }
         }
 
         /// <summary>
-        /// Whether the point is inside the polygon: inside an odd number of its rings (even-odd rule).
+        /// Whether the point is inside the ring (even-odd rule).
         /// </summary>
         public bool Contains(LatLon point)
         {
             bool inside = false;
-            foreach (LatLon[] ring in Rings)
+            LatLon[] ring = Points;
+            for (int i = 0, j = ring.Length - 1; i < ring.Length; j = i++)
             {
-                for (int i = 0, j = ring.Length - 1; i < ring.Length; j = i++)
-                {
-                    if ((ring[i].y > point.y) != (ring[j].y > point.y)
-                        && point.x < (double)(ring[j].x - ring[i].x) * (point.y - ring[i].y) / (ring[j].y - ring[i].y) + ring[i].x)
-                        inside = !inside;
-                }
+                if ((ring[i].y > point.y) != (ring[j].y > point.y)
+                    && point.x < (double)(ring[j].x - ring[i].x) * (point.y - ring[i].y) / (ring[j].y - ring[i].y) + ring[i].x)
+                    inside = !inside;
             }
             return inside;
         }

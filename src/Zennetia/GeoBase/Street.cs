@@ -13,11 +13,11 @@ namespace Zennetia.GeoBase
         [Serialize]
         public string Name { get; set; }
 
-        /// <summary>The postcode id on the left side.</summary>
+        /// <summary>The postcode id on the left side (not in the engine's street record).</summary>
         [Serialize]
         public uint LeftZip { get; set; }
 
-        /// <summary>The postcode id on the right side.</summary>
+        /// <summary>The postcode id on the right side (not in the engine's street record).</summary>
         [Serialize]
         public uint RightZip { get; set; }
 
@@ -35,14 +35,8 @@ namespace Zennetia.GeoBase
         /// </summary>
         internal static unsafe Street FromNative(GBMarshalHelper.gb_street* native)
         {
-            FeatureInfo feature = native->featureInfo;
-            var street = new Street
-            {
-                Name = StringUtil.PtrToString(native->name),
-                LeftZip = native->leftZip,
-                RightZip = native->rightZip,
-                FeatureInfo = feature
-            };
+            FeatureInfo feature = native->feature;
+            var street = new Street { Name = StringUtil.PtrToString(native->name), FeatureInfo = feature };
             GBMarshalHelper.gb_streetpoints* points = NativeMethods.GetStreetPoints(feature);
             try
             {
@@ -55,21 +49,21 @@ namespace Zennetia.GeoBase
                 if (points != null)
                     NativeMethods.ReleaseStreetPoints((IntPtr)points);
             }
-            street.Links = LinksOf(feature);
+            street.Links = LinksOf(feature, street.Name);
             return street;
         }
 
         /// <summary>
         /// The links of the street at feature: one fewer than its link ends.
         /// </summary>
-        internal static unsafe StreetLink[] LinksOf(FeatureInfo feature)
+        internal static unsafe StreetLink[] LinksOf(FeatureInfo feature, string name)
         {
             GBMarshalHelper.NativeLineString* ends = NativeMethods.GetLineString(feature);
             try
             {
                 var links = new StreetLink[ends == null ? 0 : Math.Max(0, ends->numPoints - 1)];
                 for (int i = 0; i < links.Length; i++)
-                    links[i] = LocalStreetLink.GetStreetLink(feature, (uint)i);
+                    links[i] = LocalStreetLink.GetStreetLink(feature, (uint)i, name);
                 return links;
             }
             finally

@@ -2,6 +2,7 @@ namespace Zennetia.GeoBase.Routing
 {
     using System;
     using System.Collections.Generic;
+    using System.Runtime.InteropServices;
     using Zennetia.GeoBase.Internal;
 
     /// <summary>
@@ -43,6 +44,17 @@ namespace Zennetia.GeoBase.Routing
                 });
             }
             return result.ToArray();
+        }
+
+        /// <summary>One constraint as the engine lists it.</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private unsafe struct LinkConstraintData
+        {
+            public ulong fromLinkId;
+            public LatLon startLocation;
+            public LatLon endLocation;
+            public int numLinks;
+            public ulong* links;
         }
     }
 }
