@@ -1,5 +1,6 @@
 namespace Zennetia.GeoBase
 {
+    using Zennetia.GeoBase.Addresses;
     using Zennetia.GeoBase.Internal;
 
     /// <summary>
@@ -47,6 +48,15 @@ namespace Zennetia.GeoBase
                     return new string[0];
                 return ArrayUtils.ConvertAll<NameInfo, string>(ExtendedNameInfo, info => info.Name);
             }
+        }
+
+        /// <summary>
+        /// The address as structured address data, for the address formatter.
+        /// </summary>
+        public StructuredAddressData GetStructuredAddress()
+        {
+            return new StructuredAddressData(string.Empty, string.Empty, Number ?? string.Empty, string.Empty, string.Empty, Names,
+                SubRegions ?? new string[0], City ?? string.Empty, Regions ?? new string[0], PostalCode ?? string.Empty, Country, LatLon.Empty);
         }
 
         /// <summary>
