@@ -199,8 +199,8 @@ namespace App.Geocoding
             {
                 FeatureInfo feature = *(FeatureInfo*)obj;
                 List<uint> offsets;
-                if (!offsetsByFile.TryGetValue((uint)feature.file, out offsets))
-                    offsetsByFile[(uint)feature.file] = offsets = new List<uint>();
+                if (!offsetsByFile.TryGetValue(feature.file, out offsets))
+                    offsetsByFile[feature.file] = offsets = new List<uint>();
                 offsets.Add(feature.offset);
             };
             ((LocalRepository)Repository.CurrentThreadRepository).QueryBTree(index, key, found);
