@@ -25,7 +25,7 @@ namespace Zennetia.GeoBase
             {
                 if (NativeMethods.ReverseGeocodeWithArgs(ref address, ref entry, ref request) == 0)
                     return null;
-                return new GeoCodeFull(ToAddress(address), NearestLink(entry.street, entry.location), entry.location);
+                return new GeoCodeFull(ToAddress(address), NearestLink(entry.street, StringUtil.PtrToString(address.street), entry.location), entry.location);
             }
             finally
             {
@@ -40,7 +40,6 @@ namespace Zennetia.GeoBase
 
         private static Address ToAddress(GBMarshalHelper.gb_address native)
         {
-            string street = StringUtil.PtrToString(native.street);
             string region = StringUtil.PtrToString(native.region);
             return new Address
             {
@@ -52,18 +51,18 @@ namespace Zennetia.GeoBase
                 SubRegions = native.subregion_count > 0
                     ? GBMarshalHelper.gb_address.ExtractConsecutiveNativeStrings((uint)native.subregion_count, native.subregions)
                     : new string[0],
-                ExtendedNameInfo = street == null ? new Address.NameInfo[0] : new[] { new Address.NameInfo(street) }
+                ExtendedNameInfo = native.street == IntPtr.Zero ? new Address.NameInfo[0] : new[] { new Address.NameInfo(StringUtil.PtrToString(native.street)) }
             };
         }
 
         /// <summary>
         /// The link of the street at feature that passes nearest to location.
         /// </summary>
-        private static StreetLink NearestLink(FeatureInfo feature, LatLon location)
+        private static StreetLink NearestLink(FeatureInfo feature, string name, LatLon location)
         {
             StreetLink nearest = null;
             double best = double.MaxValue;
-            foreach (StreetLink link in Street.LinksOf(feature))
+            foreach (StreetLink link in Street.LinksOf(feature, name))
             {
                 foreach (LatLon point in link.Points)
                 {
