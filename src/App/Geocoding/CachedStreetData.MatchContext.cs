@@ -20,12 +20,12 @@ namespace App.Geocoding
             internal bool TryMatch(StreetData streetData)
             {
                 CachedStreetData candidate = streetData as CachedStreetData;
-                candidate.Locality = (Query.c7bad7dd1da9b90cc26a91daab7ad882f ?? new AddressRange());
+                candidate.Locality = (Query.Address ?? new AddressRange());
                 if (Owner.TryReusePrevious(candidate, Query))
                 {
                     return true;
                 }
-                candidate.Tags = Query.c6631bbfde3833fe791a59df4994923c4;
+                candidate.Tags = Query.Tariffs;
                 candidate.IgnoreCase = Query.c271146a043c7c1c1d7b1a3245b5c46c4;
                 string[] names = new string[0];
                 RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce link = null;
@@ -58,7 +58,7 @@ namespace App.Geocoding
                     }
                 }
                 // The refresh runs even when the candidate turns out to be a worse duplicate.
-                bool isWorseDuplicate = Owner.IsWorseDuplicate(candidate.Name, Query.c464417ab0a3df3e5807da5a58d777ba7, candidate.Match.cf65817aa5ca6d7235b657b28f204b92e);
+                bool isWorseDuplicate = Owner.IsWorseDuplicate(candidate.Name, Query.Offset, candidate.Match.cf65817aa5ca6d7235b657b28f204b92e);
                 candidate.c9bff8611c32286c1cd0be64e4148bb58();
                 return !isWorseDuplicate;
             }

@@ -289,7 +289,7 @@ namespace App.Geocoding
                 matchCache = new Dictionary<ulong, CachedMatch>();
                 lazySkippedKeys = new Set<ulong>();
             }
-            return (CachedStreetData)cba3075c26e0ac03bb2358b13a0a8f7f5(matchContext.Query.c464417ab0a3df3e5807da5a58d777ba7, new StreetData.c1b15c1424411a0c14c50d26a0cf85499(matchContext.TryMatch));
+            return (CachedStreetData)cba3075c26e0ac03bb2358b13a0a8f7f5(matchContext.Query.Offset, new StreetData.c1b15c1424411a0c14c50d26a0cf85499(matchContext.TryMatch));
         }
         /// <summary>
         /// Reuses the previous result when the cross street and locality are unchanged, and only
@@ -335,11 +335,11 @@ namespace App.Geocoding
         /// </summary>
         private RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce ResolveCrossStreet(CachedStreetData streetData, BTreeRowContext query, bool skipRegion, CachedStreetData.RegionValidator validator, CachedStreetData.ValidationCallback callback)
         {
-            if (query.c464417ab0a3df3e5807da5a58d777ba7 == query.cb4b723e7e5897fbb1bdc63d2a82a617d.c464417ab0a3df3e5807da5a58d777ba7)
+            if (query.Offset == query.cb4b723e7e5897fbb1bdc63d2a82a617d.c464417ab0a3df3e5807da5a58d777ba7)
             {
                 return new RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce
                 {
-                    c9faa2b3a9557980ab531bc80594fe2e1 = query.c464417ab0a3df3e5807da5a58d777ba7,
+                    c9faa2b3a9557980ab531bc80594fe2e1 = query.Offset,
                     ce6d233bff2bcf92ad99cb2c5e1504b70 = true
                 };
             }
@@ -363,7 +363,7 @@ namespace App.Geocoding
             RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce link = new RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce
             {
                 ce4b1578c0c32ba498e4edc1f7db7417d = query.cb4b723e7e5897fbb1bdc63d2a82a617d.ce4b1578c0c32ba498e4edc1f7db7417d,
-                c9faa2b3a9557980ab531bc80594fe2e1 = query.c464417ab0a3df3e5807da5a58d777ba7,
+                c9faa2b3a9557980ab531bc80594fe2e1 = query.Offset,
                 c405025dcb4b21f73804347c1645884a3 = query.cb4b723e7e5897fbb1bdc63d2a82a617d.c464417ab0a3df3e5807da5a58d777ba7,
                 c5d542fc4a081f9cd7153df8119d08525 = query.cb4b723e7e5897fbb1bdc63d2a82a617d.c3c9a835a98d3d8e24e1ad169393d0249,
                 c02447c46496bdf8d3f93a09b8929693d = query.cb4b723e7e5897fbb1bdc63d2a82a617d.c1194ad077df34ac8a4bee49d8418dc1a
@@ -372,7 +372,7 @@ namespace App.Geocoding
             streetData.crossStreet = query.cb4b723e7e5897fbb1bdc63d2a82a617d;
             // The tags are copied into a new list so that appending the cross-street tags does not
             // change the query's own list.
-            streetData.Tags = new List<Tariff>(query.c6631bbfde3833fe791a59df4994923c4);
+            streetData.Tags = new List<Tariff>(query.Tariffs);
             streetData.Tags.AddRange(crossStreetData.Tags);
             return link;
         }

@@ -141,7 +141,7 @@ namespace App.Geocoding
                 BTreeRowContext context = new BTreeRowContext
                 {
                     Offset = row.Offset,
-                    SubStreet = searchRequest.SubStreet,
+                    Address = searchRequest.SubStreet,
                     IsPrefix = isPrefixSearch
                 };
                 AutocompleteGeocoderBase.SearchOutcome outcome = BuildOutcome(context, searchRequest, options, budget, excludedResults, result, matches,
