@@ -183,7 +183,7 @@ namespace App.Geocoding
             postcode = primaryPostcode;
             if (postcode != null)
             {
-                return DefaultProfiles.c0369f98868886a9edcbdbe4618f315dc(ccd567c39c042074974e7ab909a660d1c, Country, postcode, StreetNumber, Names);
+                return DefaultProfiles.GetLocalizedName(RepositoryId, Country, postcode, StreetNumber, Names);
             }
             return postcode;
         }
@@ -309,7 +309,7 @@ namespace App.Geocoding
             bool crossStreetDiffers = false;
             if (crossStreetFilter.Query.cb4b723e7e5897fbb1bdc63d2a82a617d != null)
             {
-                crossStreetDiffers = (previous.CrossStreet == null || !previous.CrossStreet.ccf60928fb845083bdec372bd414df875.Exists(new Predicate<RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce>(crossStreetFilter.MatchesCrossStreet)));
+                crossStreetDiffers = (previous.CrossStreet == null || !previous.CrossStreet.Intersections.Exists(new Predicate<RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce>(crossStreetFilter.MatchesCrossStreet)));
             }
             else if (previous.CrossStreet != null)
             {
@@ -359,7 +359,7 @@ namespace App.Geocoding
             crossStreetData.cd8cf8fd0eaa7841dc7bd9d689f0d1ecb();
             query.cb4b723e7e5897fbb1bdc63d2a82a617d.c81454436705a7c1067a7413fe0d4f6ea = crossStreetData.CollatedName;
             query.cb4b723e7e5897fbb1bdc63d2a82a617d.c272259af7b7239f0120586c965dc8b4b = crossStreetData.Tags;
-            query.cb4b723e7e5897fbb1bdc63d2a82a617d.cb09c42e5cc080683e89a3a633f36769d = crossStreetData;
+            query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName = crossStreetData;
             RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce link = new RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce
             {
                 ce4b1578c0c32ba498e4edc1f7db7417d = query.cb4b723e7e5897fbb1bdc63d2a82a617d.ce4b1578c0c32ba498e4edc1f7db7417d,
@@ -382,9 +382,9 @@ namespace App.Geocoding
         /// </summary>
         private bool ValidateCrossStreet(CachedStreetData streetData, BTreeRowContext query, RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce link, string[] streetNames)
         {
-            Set<string> crossPrimaryNames = new Set<string>(query.cb4b723e7e5897fbb1bdc63d2a82a617d.cb09c42e5cc080683e89a3a633f36769d.PrimaryNames);
+            Set<string> crossPrimaryNames = new Set<string>(query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName.PrimaryNames);
             Set<string> primaryNames = new Set<string>(streetData.PrimaryNames);
-            Set<string> crossNames = new Set<string>(query.cb4b723e7e5897fbb1bdc63d2a82a617d.cb09c42e5cc080683e89a3a633f36769d.Names);
+            Set<string> crossNames = new Set<string>(query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName.Names);
             Set<string> names = new Set<string>(streetNames);
             // A street cannot cross itself, so shared primary names reject the pair.
             if (crossPrimaryNames.Intersects(primaryNames))
@@ -402,7 +402,7 @@ namespace App.Geocoding
                 link.cc1e5883d48e5f117316b74a9e2df36f5 = true;
             }
             link.cfffbfebdcf42c56df407b33170a2bf85 = streetData.HasPrimaryMatch;
-            link.c62671b17720fcde660e273f0d6f88e1f = query.cb4b723e7e5897fbb1bdc63d2a82a617d.cb09c42e5cc080683e89a3a633f36769d.HasPrimaryMatch;
+            link.c62671b17720fcde660e273f0d6f88e1f = query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName.HasPrimaryMatch;
             bool isDuplicate;
             streetData.crossStreetId = RegisterCrossStreet(link, crossPrimaryNames, primaryNames, out isDuplicate);
             return !isDuplicate;
@@ -415,14 +415,14 @@ namespace App.Geocoding
         {
             if ((allowedMatches & AutocompleteGeocoder.AllowedMatches.NearbyRegions) == 0)
             {
-                if (Match.c38b68e33266354f4a311f23a08f38457.Exists(Predicates.Instance.IsNearbyRegion))
+                if (Match.Matches.Exists(Predicates.Instance.IsNearbyRegion))
                 {
                     return true;
                 }
             }
             if ((allowedMatches & AutocompleteGeocoder.AllowedMatches.PostCodeErrors) == 0
-                && Match.c3b4aa74d61cc93dd720c2dd1f288a9df >= PostCodeMatchKind.Mismatch
-                && Match.c3b4aa74d61cc93dd720c2dd1f288a9df <= PostCodeMatchKind.Unmatched)
+                && Match.Rank >= PostCodeMatchKind.Mismatch
+                && Match.Rank <= PostCodeMatchKind.Unmatched)
             {
                 return true;
             }
@@ -562,7 +562,7 @@ namespace App.Geocoding
                         existing.cachedSecondLocation = point.Second;
                         existing.cachedFeature = new FeatureInfo
                         {
-                            file = ccd567c39c042074974e7ab909a660d1c,
+                            file = RepositoryId,
                             offset = offset
                         };
                     }
@@ -592,7 +592,7 @@ namespace App.Geocoding
         {
             CachedStreetData other = streetData as CachedStreetData;
             CachedStreetData existing = (CachedStreetData)ca61c1d0937d1352645fa3c517bdd8b32[name];
-            foreach (Street current in other.cce2cd6a7c9ccfa67d35082d8cd5a13fa)
+            foreach (Street current in other.Streets)
             {
                 existing.AddStreetCore(current);
             }
@@ -617,7 +617,7 @@ namespace App.Geocoding
             {
                 // Keeps the better postcode kind, which is the lower enum value, when the two
                 // matches are equivalent.
-                equivalentMatch.c3b4aa74d61cc93dd720c2dd1f288a9df = (PostCodeMatchKind)Math.Min((int)mergedMatch.c3b4aa74d61cc93dd720c2dd1f288a9df, (int)equivalentMatch.c3b4aa74d61cc93dd720c2dd1f288a9df);
+                equivalentMatch.Rank = (PostCodeMatchKind)Math.Min((int)mergedMatch.Rank, (int)equivalentMatch.Rank);
                 if (equivalentMatch.c39250ca7e8423fac0b53e7da345cf5f6 != mergedMatch.c39250ca7e8423fac0b53e7da345cf5f6)
                 {
                     if (equivalentMatch.c39250ca7e8423fac0b53e7da345cf5f6 == null)
@@ -646,7 +646,7 @@ namespace App.Geocoding
                 {
                     existing.CopyFrom(other);
                 }
-                else if (!takeLocality && mergedMatch.c347eecb6b618fcbfd00a3982312a124e.Count > existing.Match.c347eecb6b618fcbfd00a3982312a124e.Count
+                else if (!takeLocality && mergedMatch.TokenIndices.Count > existing.Match.TokenIndices.Count
                     && !existing.Locality.Equals(other.Locality))
                 {
                     existing.CopyFrom(other);
@@ -675,10 +675,10 @@ namespace App.Geocoding
             Match = source.Match;
             c735aeac5869e9989d784ae41eee4bcff = new Set<uint>(source.c735aeac5869e9989d784ae41eee4bcff);
             zipCounts = new Dictionary<uint, int>(source.zipCounts);
-            cf6c5d7bfd9a7fefce84dd9268199e283 = null;
+            RegionNames = null;
             cb7b4709058609caaf9a11c0af22cae80();
-            cf6c5d7bfd9a7fefce84dd9268199e283 = source.cf6c5d7bfd9a7fefce84dd9268199e283;
-            c6c66093b9627e2d71a42df8358137432 = source.c6c66093b9627e2d71a42df8358137432;
+            RegionNames = source.RegionNames;
+            RegionTokens = source.RegionTokens;
             sortedPostcodes = null;
             primaryPostcode = source.primaryPostcode;
         }
@@ -699,8 +699,8 @@ namespace App.Geocoding
         /// </summary>
         private bool AreEquivalent(RegionMatchSet first, RegionMatchSet second)
         {
-            return ArrayUtils.AreEqual(first.c347eecb6b618fcbfd00a3982312a124e, second.c347eecb6b618fcbfd00a3982312a124e) 
-                && ArrayUtils.AreEqual(first.c38b68e33266354f4a311f23a08f38457, second.c38b68e33266354f4a311f23a08f38457);
+            return ArrayUtils.AreEqual(first.TokenIndices, second.TokenIndices) 
+                && ArrayUtils.AreEqual(first.Matches, second.Matches);
         }
         /// <summary>
         /// True when there is nothing to compare, meaning no number zips or no candidate zips, or
@@ -769,9 +769,9 @@ namespace App.Geocoding
                 c277d46760868830387316d6eb6a76a87 = LatLon.Empty;
                 if (numberZip > 0u && (numberZip == street.LeftZip || numberZip == street.RightZip))
                 {
-                    GBMarshalHelper.ce4e7cff2accfb15d4be035c5f323f6f7 zipData = GBMarshalHelper.ReadFakeZipCached(ccd567c39c042074974e7ab909a660d1c, (int)numberZip);
-                    cf6c5d7bfd9a7fefce84dd9268199e283 = zipData.c5db8403ddf12fb8ce17caec85a2b2853;
-                    c6c66093b9627e2d71a42df8358137432 = zipData.ce803ce9cf0c22dda4366741057690248;
+                    GBMarshalHelper.FakeZip zipData = GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)numberZip);
+                    RegionNames = zipData.Names;
+                    RegionTokens = zipData.Regions;
                     primaryPostcode = zipData.c348c0f757712f2f362940ef1139f7159;
                 }
             }
@@ -800,7 +800,7 @@ namespace App.Geocoding
         {
             FeatureInfo featureInfo = new FeatureInfo
             {
-                file = ccd567c39c042074974e7ab909a660d1c,
+                file = RepositoryId,
                 offset = offset
             };
             // Resolves which side of the link holds the house number. Returns 0 when the number is
@@ -876,9 +876,9 @@ namespace App.Geocoding
             if (numberZips.Count == 0)
             {
                 uint zip = GetPrimaryZip();
-                GBMarshalHelper.ce4e7cff2accfb15d4be035c5f323f6f7 zipData = GBMarshalHelper.ReadFakeZipCached(ccd567c39c042074974e7ab909a660d1c, (int)zip);
-                cf6c5d7bfd9a7fefce84dd9268199e283 = zipData.c5db8403ddf12fb8ce17caec85a2b2853;
-                c6c66093b9627e2d71a42df8358137432 = zipData.ce803ce9cf0c22dda4366741057690248;
+                GBMarshalHelper.FakeZip zipData = GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)zip);
+                RegionNames = zipData.Names;
+                RegionTokens = zipData.Regions;
             }
         }
         internal override void SetPostcode(uint zip, string postcode)
@@ -902,7 +902,7 @@ namespace App.Geocoding
             {
                 return zip;
             }
-            if (cce2cd6a7c9ccfa67d35082d8cd5a13fa != null && cce2cd6a7c9ccfa67d35082d8cd5a13fa.Count > 0)
+            if (Streets != null && Streets.Count > 0)
             {
                 if (match != null && match.c39250ca7e8423fac0b53e7da345cf5f6 != null && match.c39250ca7e8423fac0b53e7da345cf5f6.Count > 0)
                 {
@@ -914,11 +914,11 @@ namespace App.Geocoding
                             return zip;
                         }
                     }
-                    if (!match.c39250ca7e8423fac0b53e7da345cf5f6.Contains(cce2cd6a7c9ccfa67d35082d8cd5a13fa[0].LeftZip))
+                    if (!match.c39250ca7e8423fac0b53e7da345cf5f6.Contains(Streets[0].LeftZip))
                     {
-                        return cce2cd6a7c9ccfa67d35082d8cd5a13fa[0].RightZip;
+                        return Streets[0].RightZip;
                     }
-                    return cce2cd6a7c9ccfa67d35082d8cd5a13fa[0].LeftZip;
+                    return Streets[0].LeftZip;
                 }
                 else
                 {
@@ -926,7 +926,7 @@ namespace App.Geocoding
                     {
                         return GetMostCommonZip(null);
                     }
-                    return cce2cd6a7c9ccfa67d35082d8cd5a13fa[0].LeftZip;
+                    return Streets[0].LeftZip;
                 }
             }
             return 0u;
@@ -988,8 +988,8 @@ namespace App.Geocoding
             // A change of the leading zip makes the cached name fields stale, so they are cleared.
             if (previousZip != currentZip)
             {
-                cf6c5d7bfd9a7fefce84dd9268199e283 = null;
-                c6c66093b9627e2d71a42df8358137432 = null;
+                RegionNames = null;
+                RegionTokens = null;
             }
         }
         private void RefreshNumberZips()
@@ -1022,18 +1022,18 @@ namespace App.Geocoding
             c9bff8611c32286c1cd0be64e4148bb58();
             c735aeac5869e9989d784ae41eee4bcff.Add(zip);
             sortedPostcodes = null;
-            GBMarshalHelper.ce4e7cff2accfb15d4be035c5f323f6f7 zipData = GBMarshalHelper.ReadFakeZipCached(ccd567c39c042074974e7ab909a660d1c, (int)zip);
+            GBMarshalHelper.FakeZip zipData = GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)zip);
             AddZipNames(zipData);
         }
-        private void AddZipNames(GBMarshalHelper.ce4e7cff2accfb15d4be035c5f323f6f7 zipData)
+        private void AddZipNames(GBMarshalHelper.FakeZip zipData)
         {
-            for (int i = 0; i < zipData.c5db8403ddf12fb8ce17caec85a2b2853.Length; i++)
+            for (int i = 0; i < zipData.Names.Length; i++)
             {
-                cdd77e9a63cc58dc4603e05d98c66a107[i].Add(zipData.c5db8403ddf12fb8ce17caec85a2b2853[i]);
+                HouseNumberAndExtensionVariations[i].Add(zipData.Names[i]);
             }
-            for (int j = 0; j < zipData.ce803ce9cf0c22dda4366741057690248.Length; j++)
+            for (int j = 0; j < zipData.Regions.Length; j++)
             {
-                cf00c1c476247bf9289c7c7ea90a69e89[j].Add(zipData.ce803ce9cf0c22dda4366741057690248[j]);
+                cf00c1c476247bf9289c7c7ea90a69e89[j].Add(zipData.Regions[j]);
             }
             if (!string.IsNullOrEmpty(zipData.c348c0f757712f2f362940ef1139f7159))
             {
@@ -1143,28 +1143,28 @@ namespace App.Geocoding
             {
                 return true;
             }
-            candidate.cba4bc9a3263ed82f0b05999b53e5d418();
+            candidate.Prepare();
             AutocompleteIndex.MatchResult matchResult = indexLoader(candidate);
-            if (matchResult != null && cf6c5d7bfd9a7fefce84dd9268199e283 == null)
+            if (matchResult != null && RegionNames == null)
             {
-                c6c66093b9627e2d71a42df8358137432 = matchResult.ce803ce9cf0c22dda4366741057690248;
-                cf6c5d7bfd9a7fefce84dd9268199e283 = matchResult.c5db8403ddf12fb8ce17caec85a2b2853;
+                RegionTokens = matchResult.Prefix;
+                RegionNames = matchResult.Suffix;
             }
             return matchResult != null;
         }
         private void LoadZip(uint zip, bool isFirst, ref MatchCandidate candidate, bool buildIndex)
         {
-            GBMarshalHelper.ce4e7cff2accfb15d4be035c5f323f6f7 zipData
-                = GBMarshalHelper.ReadFakeZipCached(ccd567c39c042074974e7ab909a660d1c, (int)zip);
+            GBMarshalHelper.FakeZip zipData
+                = GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)zip);
             if (isFirst)
             {
-                cdd77e9a63cc58dc4603e05d98c66a107 = new Set<string>[zipData.c5db8403ddf12fb8ce17caec85a2b2853.Length];
-                cf00c1c476247bf9289c7c7ea90a69e89 = new Set<string>[zipData.ce803ce9cf0c22dda4366741057690248.Length];
-                for (int i = 0; i < zipData.c5db8403ddf12fb8ce17caec85a2b2853.Length; i++)
+                HouseNumberAndExtensionVariations = new Set<string>[zipData.Names.Length];
+                cf00c1c476247bf9289c7c7ea90a69e89 = new Set<string>[zipData.Regions.Length];
+                for (int i = 0; i < zipData.Names.Length; i++)
                 {
-                    cdd77e9a63cc58dc4603e05d98c66a107[i] = new Set<string>();
+                    HouseNumberAndExtensionVariations[i] = new Set<string>();
                 }
-                for (int j = 0; j < zipData.ce803ce9cf0c22dda4366741057690248.Length; j++)
+                for (int j = 0; j < zipData.Regions.Length; j++)
                 {
                     cf00c1c476247bf9289c7c7ea90a69e89[j] = new Set<string>();
                 }
@@ -1173,17 +1173,17 @@ namespace App.Geocoding
             {
                 if (isFirst)
                 {
-                    candidate = new MatchCandidate(zipData.ce803ce9cf0c22dda4366741057690248.Length, zipData.c5db8403ddf12fb8ce17caec85a2b2853.Length, Country, 0);
+                    candidate = new MatchCandidate(zipData.Regions.Length, zipData.Names.Length, Country, 0);
                 }
-                candidate.c73c2d98df5873c137d0922c582a27827(zipData.ce803ce9cf0c22dda4366741057690248, zipData.c5db8403ddf12fb8ce17caec85a2b2853, zip);
+                candidate.c73c2d98df5873c137d0922c582a27827(zipData.Regions, zipData.Names, zip);
             }
             AddZipNames(zipData);
             // A zip that holds the house number always sets the names. Without an index, the first
             // zip loaded is the fallback.
-            if (numberZips.Contains(zip) || (!buildIndex && cf6c5d7bfd9a7fefce84dd9268199e283 == null))
+            if (numberZips.Contains(zip) || (!buildIndex && RegionNames == null))
             {
-                cf6c5d7bfd9a7fefce84dd9268199e283 = zipData.c5db8403ddf12fb8ce17caec85a2b2853;
-                c6c66093b9627e2d71a42df8358137432 = zipData.ce803ce9cf0c22dda4366741057690248;
+                RegionNames = zipData.Names;
+                RegionTokens = zipData.Regions;
                 if (numberZips.Contains(zip))
                 {
                     primaryPostcode = zipData.c348c0f757712f2f362940ef1139f7159;
@@ -1220,7 +1220,7 @@ namespace App.Geocoding
                 cachedNumber = number;
                 FeatureInfo featureInfo = new FeatureInfo
                 {
-                    file = ccd567c39c042074974e7ab909a660d1c
+                    file = RepositoryId
                 };
                 foreach (uint current in cb9c10bd17205bcaa1df56f6a9c4d74de)
                 {
@@ -1244,7 +1244,7 @@ namespace App.Geocoding
         {
             FeatureInfo featureInfo = new FeatureInfo
             {
-                file = ccd567c39c042074974e7ab909a660d1c,
+                file = RepositoryId,
                 offset = offset
             };
             return GetPointAlongLink(featureInfo, number);
@@ -1287,7 +1287,7 @@ namespace App.Geocoding
         /// </summary>
         public override string ToString()
         {
-            if (cf6c5d7bfd9a7fefce84dd9268199e283 == null)
+            if (RegionNames == null)
             {
                 return string.Empty;
             }
@@ -1345,7 +1345,7 @@ namespace App.Geocoding
         }
         private string GetZipPostcode(uint zip)
         {
-            return GBMarshalHelper.ReadFakeZipCached(ccd567c39c042074974e7ab909a660d1c, (int)zip).c348c0f757712f2f362940ef1139f7159;
+            return GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)zip).c348c0f757712f2f362940ef1139f7159;
         }
         /// <summary>
         /// Gives each split segment the match recorded for its first street offset and links it
@@ -1356,7 +1356,7 @@ namespace App.Geocoding
             CachedStreetData segment = (CachedStreetData)streetData;
             if (matchesBySegment != null)
             {
-                uint offset = segment.cce2cd6a7c9ccfa67d35082d8cd5a13fa[0].FeatureInfo.offset;
+                uint offset = segment.Streets[0].FeatureInfo.offset;
                 if (matchesBySegment.ContainsKey(offset))
                 {
                     segment.Match = matchesBySegment[offset];

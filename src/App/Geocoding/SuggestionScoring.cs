@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Geocoding;
+using Zennetia.GeoBase.Normalization;
 
 namespace App.Geocoding
 {
@@ -457,14 +458,14 @@ namespace App.Geocoding
                     if (suggestion.StreetNumberFull == null && query.QueryGraph == null)
                     {
                         if ((query.FormatFlags &
-                             MatchStatus.PrefixMatched) > 0 && // prefixMatched
+                             AddressFormatFlags.StreetNumFirstFlagged) > 0 && // prefixMatched
                             query.StreetNumber != null &&
                             name.StartsWith(query.StreetNumber, StringComparison.Ordinal))
                         {
                             searchedName = query.StreetNumber + " " + searchedName;
                         }
                         else if ((query.FormatFlags &
-                                  MatchStatus.SuffixMatched) > 0 && // suffixMatched
+                                  AddressFormatFlags.StreetNumLastFlagged) > 0 && // suffixMatched
                                  query.StreetNumber != null &&
                                  name.EndsWith(query.StreetNumber, StringComparison.Ordinal))
                         {
@@ -974,9 +975,9 @@ namespace App.Geocoding
                 {
                     // With no parsed post code, a query that has no post code text at all is not
                     // penalised, while text that did not parse gets half.
-                    if (string.IsNullOrEmpty(suggestion.QueryPostCodeData.PostCode))
+                    if (string.IsNullOrEmpty(suggestion.QueryPostCodeData.PostcodeText))
                     {
-                        return string.IsNullOrEmpty(suggestion.QueryPostCodeData.PostCodeText)
+                        return string.IsNullOrEmpty(suggestion.QueryPostCodeData.Query)
                             ? 1.0
                             : PartialScore;
                     }
@@ -1007,7 +1008,7 @@ namespace App.Geocoding
                                 return Math.Max(0, PartialScore * closeness);
                             }
 
-                            if (!string.IsNullOrEmpty(suggestion.QueryPostCodeData.PostCodeText))
+                            if (!string.IsNullOrEmpty(suggestion.QueryPostCodeData.Query))
                             {
                                 return 0;
                             }
