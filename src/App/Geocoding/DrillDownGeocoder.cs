@@ -19,7 +19,7 @@ namespace App.Geocoding {
         /// <summary>
         /// This caches fake-zip ids by region id, bounded to 100 entries.
         /// </summary>
-        private readonly System.Collections.Generic.IDictionary<int, uint[]> fakeZipCache;
+        private readonly BoundedCache<int, uint[]> fakeZipCache;
         
         private const int MaxStreetResults = 100;
         
