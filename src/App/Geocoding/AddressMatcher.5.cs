@@ -17,7 +17,11 @@ namespace App.Geocoding {
             Paused,
             Completed,
             Cancelled,
-            Failed
+            Failed,
+            None = Idle,
+            Standard = Running,
+            Substitution = Paused,
+            SubstitutionList = Paused
         }
         internal partial class RouteNodeComparers : ICountedItem {
             internal sealed partial class CostComparer {
@@ -66,7 +70,8 @@ namespace App.Geocoding {
         {
             Default,
             Forward,
-            Reverse
+            Reverse,
+            None = Default
         }
         internal delegate void CandidateSelector(BTreeRowContext candidate, out bool shouldContinueSearching, out bool skippedLazyLoadingNodes, CandidateVerifier verificationFunc);
         internal delegate Zennetia.GeoBase.LatLon[] GeometryCandidateSelector(uint candidate, bool linkEndsOnly, out int streetFlags, out bool isRoundabout);
