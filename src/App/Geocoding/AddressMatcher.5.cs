@@ -17,7 +17,8 @@ namespace App.Geocoding {
             Paused,
             Completed,
             Cancelled,
-            Failed
+            Failed,
+            None, Standard, Substitution, SubstitutionList
         }
         internal partial class RouteNodeComparers : ICountedItem {
             internal sealed partial class CostComparer {
@@ -66,7 +67,8 @@ namespace App.Geocoding {
         {
             Default,
             Forward,
-            Reverse
+            Reverse,
+            None
         }
         internal delegate void CandidateSelector(BTreeRowContext candidate, out bool shouldContinueSearching, out bool skippedLazyLoadingNodes, CandidateVerifier verificationFunc);
         internal delegate Zennetia.GeoBase.LatLon[] GeometryCandidateSelector(uint candidate, bool linkEndsOnly, out int streetFlags, out bool isRoundabout);

@@ -25,7 +25,7 @@ namespace App.Geocoding
                     {
                         // Only expanded-address substitutions that carry postcode data produce a
                         // match.
-                        if ((node.SubstituteType & SubstitutionType.ExpandedAddress) > 0)
+                        if ((node.SubstituteType & SubstituteKind.ExpandedAddress) > 0)
                         {
                             var postcode = node.ExtraData as AutocompleteQuery.PostcodeInfo;
 
@@ -122,7 +122,7 @@ namespace App.Geocoding
             var node = this.Nodes[state.NodeIndex3];
             // && binds before ||. Partial matching is allowed either when case is kept at the end
             // of the query, or for numbered-street and ordinal nodes.
-            var allowPartial = options.KeepCase && state.EndsQuery || (node.SubstituteType & (SubstitutionType.NumberedStreet | SubstitutionType.Ordinal)) > 0;
+            var allowPartial = options.KeepCase && state.EndsQuery || (node.SubstituteType & (SubstituteKind.NumberedStreet | SubstituteKind.Ordinal)) > 0;
             var startPosition = state.Position;
 
             state = this.AdvanceState(node, state, ref result, ref fuzzy);
@@ -329,7 +329,7 @@ namespace App.Geocoding
         {
             // Postcodes with a leading zero are not treated as substituted. They get the normal
             // match mode and keep RequireDigitMatches.
-            return (node.SubstituteType & SubstitutionType.ExpandedAddress) > 0 && !(node.ExtraData as AutocompleteQuery.PostcodeInfo).HasLeadingZero;
+            return (node.SubstituteType & SubstituteKind.ExpandedAddress) > 0 && !(node.ExtraData as AutocompleteQuery.PostcodeInfo).HasLeadingZero;
         }
 
         #endregion

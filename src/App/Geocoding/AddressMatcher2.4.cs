@@ -300,8 +300,8 @@ namespace App.Geocoding
 
                 // Both sides of this || test the same thing, so a Full format without
                 // StripPunctuation always rejects a number substitute.
-                if ((options.AddressFormat & AddressMatcher2.MatchOptions.FormatFlags.Full) > 0 &&
-                    !options.StripPunctuation || ((options.AddressFormat & AddressMatcher2.MatchOptions.FormatFlags.Full) > 0 &&
+                if ((options.AddressFormat & Zennetia.GeoBase.Normalization.AddressFormatFlags.NormalizeAdvancedHouseNumberingScheme) > 0 &&
+                    !options.StripPunctuation || ((options.AddressFormat & Zennetia.GeoBase.Normalization.AddressFormatFlags.NormalizeAdvancedHouseNumberingScheme) > 0 &&
                     !options.StripPunctuation))//not full using default
                 {
                     return null;
@@ -359,7 +359,7 @@ namespace App.Geocoding
             AddressMatcher2.LazyNodeState lazyState = node.ExtraData as AddressMatcher2.LazyNodeState;
             if (lazyState == null)
                 return true;
-            if (!lazyState.IsValidated)
+            if (!lazyState.IsEnabled)
             {
                 // Without force, an entry that has not been checked yet is not checked here; it
                 // sets skippedDuplicate and reports failure, and the caller then skips it.
@@ -372,8 +372,8 @@ namespace App.Geocoding
                 }
                 // invalid holds the Validator's result only on the call that runs it; later calls
                 // on the same entry leave invalid false even if that check failed.
-                invalid = !lazyState.Validator(this, state);
-                lazyState.IsValidated = true;
+                invalid = !lazyState.Accepts(this, state);
+                lazyState.IsEnabled = true;
             }
             // A node without a group makes this fail even after a passing check; nodes without a
             // LazyNodeState return true earlier and never reach this line.

@@ -398,12 +398,12 @@ namespace App.Geocoding
             bool hasPostcode)
         {
             SplitContext splitContext = new SplitContext(); 
-            splitContext.Kind = kind;
+            splitContext.SubstituteKind = kind;
             splitContext.Context = context;
 
             startsWithSpace = false;
             string[] parts;
-            if ((splitContext.Kind & UnsplitKinds) > 0)
+            if ((splitContext.SubstituteKind & UnsplitKinds) > 0)
             {
                 parts = new string[] { query };
             }

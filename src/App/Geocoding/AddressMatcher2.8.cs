@@ -51,6 +51,9 @@ AddressMatcher2.MatchState2 a = this;
 			public   const int MaxDepth = 2;
 			public   List<AddressMatcher2.QueryNode> Nodes = new System.Collections.Generic.List<AddressMatcher2.QueryNode>();
 			public   List<AddressMatcher2.QueryNode> PendingNodes = new System.Collections.Generic.List<AddressMatcher2.QueryNode>();
+			public   List<AddressMatcher2.QueryNode> AllNodes { get { return this.Nodes; } }
+			public   List<AddressMatcher2.QueryNode> References { get { return this.Nodes; } }
+			public   List<AddressMatcher2.QueryNode> BackwardNodes { get { List<AddressMatcher2.QueryNode> list = new List<AddressMatcher2.QueryNode>(this.Nodes); list.Reverse(); return list; } }
 			
 			public   void AddNode(AddressMatcher2.QueryNode node)
 			{
@@ -224,21 +227,21 @@ AddressMatcher2.MatchState2 a = this;
 				consumed += node.Query.Length - offset;
 				// Running past the last node means length was longer than the rest of the query.
 				if (node.Group == null) throw new ArgumentOutOfRangeException("Can't advance beyond the end of the query");
-				step.next = node.Group.FirstNode;
-				if (step.next == null) throw new ArgumentOutOfRangeException("Index must be less than the original query length");
-				siblings = ArrayUtils.FindAll<AddressMatcher2.QueryNode>(node.Group.Nodes, new Predicate<AddressMatcher2.QueryNode>(step.IsSibling));
+				step.ExcludedNode = node.Group.FirstNode;
+				if (step.ExcludedNode == null) throw new ArgumentOutOfRangeException("Index must be less than the original query length");
+				siblings = ArrayUtils.FindAll<AddressMatcher2.QueryNode>(node.Group.Nodes, new Predicate<AddressMatcher2.QueryNode>(step.IsNotSame));
 				consumed += node.Group.SeparatorLength;
-				node = step.next;
+				node = step.ExcludedNode;
 				offset = 0;
 			}
 			offset += length - consumed;
 			if (offset > 0) visit(node);
-			builder.state = new AddressMatcher2.MatchState2() { NodeIndex3 = node.NodeIndex, Offset = offset, Position = start.Position + length };
-			this.UpdateFlags(ref builder.state);
+			builder.Template = new AddressMatcher2.MatchState2() { NodeIndex3 = node.NodeIndex, Offset = offset, Position = start.Position + length };
+			this.UpdateFlags(ref builder.Template);
 			// Sibling states are offered only when the span ends exactly at a node start, where
 			// any sibling could continue the match.
-			alternates = offset > 0 ? new AddressMatcher2.MatchState2[0] : ArrayUtils.ConvertAll<AddressMatcher2.QueryNode, AddressMatcher2.MatchState2>(siblings, new Function<AddressMatcher2.MatchState2, AddressMatcher2.QueryNode>(builder.ToState));
-			return builder.state;
+			alternates = offset > 0 ? new AddressMatcher2.MatchState2[0] : ArrayUtils.ConvertAll<AddressMatcher2.QueryNode, AddressMatcher2.MatchState2>(siblings, new Function<AddressMatcher2.MatchState2, AddressMatcher2.QueryNode>(builder.CloneWithNodeIndex));
+			return builder.Template;
 		}
 		
 		private   void IndexNodes()

@@ -8,6 +8,8 @@ namespace App.Geocoding
 	{
 		private sealed partial class ExcludedIndexHolder
 		{
+			public Set<int> ExcludedIndices;
+
 			internal bool ContainsNode(QueryNode node)
 			{
 				return ExcludedIndices.Contains(node.NodeIndex);
@@ -120,6 +122,12 @@ namespace App.Geocoding
 		private sealed class SubstituteApplier
 		{
 			public SubstituteKind ClearMask;
+			public SubstituteKind kind;
+
+			internal void Apply(QueryNode node)
+			{
+				node.SubstituteType |= kind;
+			}
 
 			internal void ClearSubstituteFlag(QueryNode node)
 			{
@@ -136,7 +144,14 @@ namespace App.Geocoding
 			First = 1,
 			Second = 2,
 			Third = 4,
-			Fourth = 8
+			Fourth = 8,
+			Exact = 16,
+			DirectionalFound = 32,
+			QualifierFound = 64,
+			MarkOriginal = 128,
+			OriginalPathReached = 256,
+			StopAtOriginal = 512,
+			Advanced = 1024
 		}
 
 		[Flags]
@@ -175,7 +190,31 @@ namespace App.Geocoding
 			AllFlags = 2147466787,
 			Compound = 512,
 			HasSplitChars = 4096,
-			Default3 = 8192
+			Default3 = 8192,
+			Word = Primary,
+			Zone = Secondary,
+			ExpandedAddress = Tertiary,
+			Default2 = Quaternary,
+			Unit = Quinary,
+			NumberOrUnit = Combined,
+			NamedRegionUpToIncludingNamedRegionOf = Senary,
+			LazyCheck = Septenary,
+			Placeholder = Septenary,
+			Boundary = Septenary,
+			PartData = Octonary,
+			Parent = Octonary,
+			/// <summary> Data nodes with empty text: postcode, number, unit and part </summary>
+			RegionsUpToIncludingNamedRegion = Tertiary | Combined | Octonary,
+			Exclusive = Undenary,
+			Delimiter = Duodenary,
+			Substitutable = Default,
+			Continuation = 65536,
+			Blocked = 131072,
+			Substitute2 = Blocked,
+			NumberedStreet = 262144,
+			Ordinal = 524288,
+			Restricted = 1048576,
+			All = int.MaxValue
 		}
 
 		private delegate bool MatchFilter<T>(ref T obj);

@@ -36,8 +36,8 @@ namespace App.Geocoding
 		{
 			List<string> queries = new List<string>();
 			queries.Add(query.PrimaryQuery);
-			queries.AddRange(query.FirstVariant.Names);
-			queries = queries.ConvertAll(item => Alfa.Normalize(item, true));
+			queries.AddRange(query.FirstVariant.Parts);
+			queries = queries.ConvertAll(item => Zennetia.GeoBase.Geocoding.AutocompleteGeocoder.NormalizeQueryString(item, Zennetia.GeoBase.Geocoding.AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrie));
 			BuildTrie(queries, AddressMatcher2.SubstituteKind.Default3);
 		}
 
