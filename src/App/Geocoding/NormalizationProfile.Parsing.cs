@@ -94,6 +94,21 @@ namespace App.Geocoding
             return resultConstructed;
         }
 
+        public bool GetSanitisedBefore(string value, out string[] intersections, out Set<string> potentialSubsitutes)
+        {
+            return TryNormalize(value, out intersections, out potentialSubsitutes);
+        }
+
+        /// <summary>
+        /// True when a type word stands in front of the text.
+        /// </summary>
+        public bool IsBefore(string value)
+        {
+            string[] intersections;
+            Set<string> potentialSubsitutes;
+            return TryNormalize(value, out intersections, out potentialSubsitutes);
+        }
+
         /// <summary>
         /// Parse a string and return all the breakdowns which confirm a subsitution.
         /// </summary>
