@@ -107,6 +107,23 @@ namespace App.Geocoding
 		{
 			public AddressMatcher2 Owner;
 			public Dictionary<int, int> IndexMap;
+
+			/// <summary> The linked graph </summary>
+			public AddressMatcher2 Target
+			{
+				get { return Owner; }
+			}
+
+			/// <summary> Node index here to node index in Target </summary>
+			public Dictionary<int, int> NodeMap
+			{
+				get { return IndexMap; }
+			}
+
+			public Dictionary<int, int> Positions
+			{
+				get { return IndexMap; }
+			}
 		}
 	}
 }
