@@ -12,7 +12,7 @@ namespace App.Geocoding
             overflowed = false;
             outcome = new RegionMatchSet();
             postcode = new AutocompleteQuery.PostcodeInfo();
-            PriorityQueue<AutocompleteIndex.SearchState> queue = new PriorityQueue<AutocompleteIndex.SearchState>(AutocompleteIndex.StateComparers.CachedComparison ?? (AutocompleteIndex.StateComparers.CachedComparison = new Transform<int, AutocompleteIndex.SearchState, AutocompleteIndex.SearchState>(AutocompleteIndex.StateComparers.Instance.CompareStates)));
+            PriorityQueue<AutocompleteIndex.SearchState> queue = new PriorityQueue<AutocompleteIndex.SearchState>(AutocompleteIndex.NodeOrderComparer.Compare ?? (AutocompleteIndex.NodeOrderComparer.Compare = new Transform<int, AutocompleteIndex.SearchState, AutocompleteIndex.SearchState>(AutocompleteIndex.NodeOrderComparer.Instance.CompareCharge)));
             // The search starts from the given cursor and from every alternative cursor the graph
             // reports for it.
             List<AddressMatcher2.MatchState2> startCursors = new List<AddressMatcher2.MatchState2>() { cursor };

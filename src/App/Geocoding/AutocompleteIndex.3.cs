@@ -37,7 +37,7 @@ namespace App.Geocoding
                         // match kind and code instead of adding a region level.
                         queue.Enqueue(new SearchState(
 							handler, t, 999, null, handler.Edges,
-							null, result, code, SubstitutionIndex.CountryRegionLevel) {AnchorNode = state});
+							null, result, code, Normalization.CountryRegionLevel) {AnchorNode = state});
 
                         haveMatches = true;
                     }
@@ -60,7 +60,7 @@ namespace App.Geocoding
          CachedStreetData index,
          PriorityQueue<SearchState> queue)
         {
-            var context = new SearchContext();
+            var context = new ContextHolder();
             context.Index = index;
             var matchData = new AddressMatcher2.MatchOptions{KeepCase = true};
 
@@ -68,38 +68,38 @@ namespace App.Geocoding
 
             for (var i = 0; i < postcodes.Length; i++)
             {
-                var term = new SearchTerm();
+                var term = new NameQuery();
                 term.Owner = context;
-                term.Term = postcodes[i];
+                term.Name = postcodes[i];
 
                 var results = geocoderBase.QueryGraph.FindPostcodes(
-                    term.Term, null, handler.Location, AddressMatcher2.SubstituteKind.Secondary, matchData,
+                    term.Name, null, handler.Location, AddressMatcher2.SubstituteKind.Secondary, matchData,
                     AddressMatcher2.MatchFlags.None, true, null, null);
 
                 foreach (var found in results) {
-                    var termMatch = new TermMatch();
-                    termMatch.Source = term;
+                    var termMatch = new PostcodeQuery();
+                    termMatch.Parent = term;
                     var suffix = found.ExtractSuffix(geocoderBase.QueryGraph, handler.Location);
-                    termMatch.Postcode = geocoderBase.CreatePostcodeInfo(suffix, termMatch.Source.Term);
+                    termMatch.Postcode = geocoderBase.CreatePostcodeInfo(suffix, termMatch.Parent.Name);
                     // -1 is passed on as the match code of the state built from this match.
-                    termMatch.Code = -1;
+                    termMatch.Number = -1;
 
                     // Bound as a delegate, so the match text is built only if ClassifyMatch
                     // invokes it.
-                    Func<string> matchFunc = termMatch.BuildText;
+                    Func<string> matchFunc = termMatch.LookupName;
 
                     AutocompleteGeocoder.MatchFlags searchType =
                         AutocompleteGeocoder.MatchFlags.RangeMatch |
                             (found.Position.IsCaptured ? AutocompleteGeocoder.MatchFlags.CategoriseAsPlaceName : AutocompleteGeocoder.MatchFlags.None2);
 
-                    var searchResult = AutocompleteGeocoder.ClassifyMatch(matchFunc, termMatch.Source.Term, termMatch.Postcode, searchType, null);
+                    var searchResult = AutocompleteGeocoder.ClassifyMatch(matchFunc, termMatch.Parent.Name, termMatch.Postcode, searchType, null);
 
                     if (searchResult != PostCodeMatchKind.NoMatch)
                     {
                         queue.Enqueue(
                             new SearchState(
                                 handler, found.Position, 999, null, handler.Edges, null,
-                                searchResult, termMatch.Code, SubstitutionIndex.CountryRegionLevel) {AnchorNode = termMatch.Postcode});
+                                searchResult, termMatch.Number, Normalization.CountryRegionLevel) {AnchorNode = termMatch.Postcode});
 
                         // The first postcode match that classifies ends the whole scan, so later
                         // postcodes in sorted order are never tried.
@@ -125,7 +125,7 @@ namespace App.Geocoding
         }
         #endregion
 
-        private class SearchState
+        internal class SearchState
         {
             #region Constants
 
@@ -274,6 +274,12 @@ namespace App.Geocoding
             public bool HasAnchor
             {
                 get { return AnchorNode != null; }
+            }
+
+            /// <summary>The cost the search queue orders by: the lowest comes out first.</summary>
+            public double Charge
+            {
+                get { return Score; }
             }
 
             #endregion

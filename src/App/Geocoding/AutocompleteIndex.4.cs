@@ -48,9 +48,9 @@ namespace App.Geocoding
 				{
 					// An empty tariff list is passed so that only the match costs of the two
 					// streets are compared.
-					var mainCost = SumCosts(new List<Tariff>(), street.Match).Weight;
+					var mainCost = CombineCandidates(new List<Tariff>(), street.Match).Weight;
 					var crossCost =
-						SumCosts(new List<Tariff>(), street.CrossStreet.CrossStreetName.Match).
+						CombineCandidates(new List<Tariff>(), street.CrossStreet.CrossStreetName.Match).
 							Weight;
 					// Each placeholder's cost is its excess over the cheaper side, so a main cost
 					// of 5 and a cross cost of 3 give 2 and 0.
@@ -67,7 +67,7 @@ namespace App.Geocoding
 					// The street is rejected when the combined link is Valid, which includes the
 					// case where both links are Unset.
 					var link = CombineLinks(street.Match.Link, street.CrossStreet.CrossStreetName.Match.Link);
-					if (link == LinkGeometry.Valid)
+					if (link == PostCodeMatchKind.Valid)
 					{
 						return false;
 					}
@@ -96,7 +96,7 @@ namespace App.Geocoding
 				// This runs after any copy from the cross street, so the cost reflects the match
 				// that was kept.
 				var levels =
-					SumCosts(street.Tags, street.Match);
+					CombineCandidates(street.Tags, street.Match);
 				var candidate = new AddressMatcher.Candidate
 				{
 					Priority = priority,
@@ -124,24 +124,24 @@ namespace App.Geocoding
 				return true;
 			}
 			
-			private LinkGeometry CombineLinks(LinkGeometry first, LinkGeometry second)
+			private PostCodeMatchKind CombineLinks(PostCodeMatchKind first, PostCodeMatchKind second)
 			{
 				// Unset counts as absent, and otherwise the lower enum value wins, so Unset and X
 				// give X.
-				if (first == LinkGeometry.Unset &&
-					second == LinkGeometry.Unset)
+				if (first == PostCodeMatchKind.Unset &&
+					second == PostCodeMatchKind.Unset)
 				{
-					return LinkGeometry.Valid;
+					return PostCodeMatchKind.Valid;
 				}
-				if (first == LinkGeometry.Unset)
+				if (first == PostCodeMatchKind.Unset)
 				{
 					return second;
 				}
-				if (second == LinkGeometry.Unset)
+				if (second == PostCodeMatchKind.Unset)
 				{
 					return first;
 				}
-				return (LinkGeometry) Math.Min((int) first,
+				return (PostCodeMatchKind) Math.Min((int) first,
 					(int) second);
 			}
 			private LatLon GetStreetLocation(CachedStreetData street, uint featureId, out ushort number)
@@ -186,7 +186,7 @@ namespace App.Geocoding
 			{
 				var info = new FeatureInfo
 				{
-					file = cb8dd9e8bf29e69c124b0afa21ab6fbc9.RepositoryId,
+					file = owner.RepositoryId,
 					offset = feature
 				};
 				pointCount = 0;
@@ -223,33 +223,33 @@ namespace App.Geocoding
 				// The matcher is built on the first call and reused afterwards. Later calls only
 				// swap in the new selector, so the settings and cross-street resolution from the
 				// first call persist.
-				if (c08177a23bffdf6f628cdadbfcc537658 == null)
+				if (candidateSearch == null)
 				{
 					if (((int)matches & BlockSize) > 0 || query.CrossStreets != null)
 					{
 						ResolveCrossStreets(query, origin, matches, cancel,
 							graphFactory);
 					}
-					c08177a23bffdf6f628cdadbfcc537658 = new AddressMatcher(ce840428b4fc37f09e3c202f9e5e3c2dd, query.QueryGraph, comparers, origin, cancel, AddressMatcher2.SubstituteKind.Primary, AddressMatcher2.SubstituteKind.Zone
-						, cb8dd9e8bf29e69c124b0afa21ab6fbc9.BuildCountryList(), query.QueryGraph.Cursor, selector);
-					c08177a23bffdf6f628cdadbfcc537658.AllowPartial = ((int)matches & BlockSize) > 0;
+					candidateSearch = new AddressMatcher(dataStream, query.QueryGraph, comparers, origin, cancel, AddressMatcher2.SubstituteKind.Primary, AddressMatcher2.SubstituteKind.Zone
+						, owner.BuildCountryList(), query.QueryGraph.Cursor, selector);
+					candidateSearch.AllowPartial = ((int)matches & BlockSize) > 0;
 					if (((int)matches & 512) > 0)
 					{
-						c08177a23bffdf6f628cdadbfcc537658.MaxDepth = 1;
+						candidateSearch.MaxDepth = 1;
 					}
 					// Caching and freezing are turned off only for the High depth.
-					c08177a23bffdf6f628cdadbfcc537658.EnableCaching = depth != SearchDepth.High;
-					c08177a23bffdf6f628cdadbfcc537658.IsFrozen = depth != SearchDepth.High;
-					c08177a23bffdf6f628cdadbfcc537658.IsReadOnly = true;
-					c08177a23bffdf6f628cdadbfcc537658.AddressFormat = query.FormatFlags;
-					c08177a23bffdf6f628cdadbfcc537658.CandidateGeometryFunc = new AddressMatcher.GeometryCandidateSelector(QueryGeometry);
+					candidateSearch.EnableCaching = depth != SearchDepth.High;
+					candidateSearch.IsFrozen = depth != SearchDepth.High;
+					candidateSearch.IsReadOnly = true;
+					candidateSearch.AddressFormat = query.FormatFlags;
+					candidateSearch.CandidateGeometryFunc = new AddressMatcher.GeometryCandidateSelector(QueryGeometry);
 				}
 				else
 				{
-					c08177a23bffdf6f628cdadbfcc537658.CandidateFunc = selector;
+					candidateSearch.CandidateFunc = selector;
 				}
 				// Cancellation takes precedence over reporting too many results.
-				if (c08177a23bffdf6f628cdadbfcc537658.Search(maxResults) && !cancel.IsCancelled)
+				if (candidateSearch.Search(maxResults) && !cancel.IsCancelled)
 				{
 					return SearchResult.TooManyResults;
 				}
@@ -310,9 +310,9 @@ namespace App.Geocoding
 					Matches = matches,
 					Cancel = cancel
 				};
-				resolver.Graph.QueryGraph.ProcessNode(resolver.SourceNode, new Func<AddressMatcher2, AddressMatcher2.MatchState2, bool>(resolver.ResolveNode));
+				resolver.Graph.QueryGraph.FilterNodes(resolver.SourceNode, new Func<AddressMatcher2, AddressMatcher2.MatchState2, bool>(resolver.ResolveNode));
 			}
-			internal AddressMatcher ActiveSearch => c08177a23bffdf6f628cdadbfcc537658;
+			internal AddressMatcher ActiveSearch => candidateSearch;
 			
 			public void Dispose()
 			{
@@ -322,16 +322,16 @@ namespace App.Geocoding
 			
 			public void Dispose3(bool disposing)
 			{
-				if (disposing && ce840428b4fc37f09e3c202f9e5e3c2dd != null)
+				if (disposing && dataStream != null)
 				{
-					ce840428b4fc37f09e3c202f9e5e3c2dd.Dispose();
+					dataStream.Dispose();
 				}
 			}
 			
 			private partial class PlaceholderState
 			{
 				public int Cost;
-				public LinkGeometry Rank;
+				public PostCodeMatchKind Rank;
 			}
 		}
 	}

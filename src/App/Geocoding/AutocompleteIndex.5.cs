@@ -87,7 +87,7 @@ namespace App.Geocoding
                     }
                     // This short-circuits, so a cross-street match skips TryEvaluateCandidate and
                     // reports nothing further. A failed match never reaches it either.
-                    return result && (data.IsCrossStreetMatch || this.Owner.Searcher.TryEvaluateCandidate(data, this.Candidate.RowId, isDeadEnd, cost, this.Report));
+                    return result && (data.IsCrossStreetMatch || this.Owner.Searcher.TryAddCandidate(data, this.Candidate.RowId, isDeadEnd, cost, this.Report));
                 }
 
                 internal void MergeFlag(CachedStreetData data, bool truncated)
@@ -148,6 +148,35 @@ namespace App.Geocoding
             internal string[] Substitutions;
 
             internal int Position;
+
+            internal string[] Prefix
+            {
+                get { return Words; }
+                set { Words = value; }
+            }
+
+            internal string[] Suffix
+            {
+                get { return Substitutions; }
+                set { Substitutions = value; }
+            }
+
+            /// <summary>The cost of the match; Index, Score and ResultCount are names for Position.</summary>
+            internal int Index
+            {
+                get { return Position; }
+                set { Position = value; }
+            }
+
+            internal int Score
+            {
+                get { return Position; }
+            }
+
+            internal int ResultCount
+            {
+                get { return Position; }
+            }
         }
 
         internal partial class GraphHandle : AutocompleteGeocoderBase.IStreetIndexSearch, IDisposable
@@ -318,7 +347,7 @@ namespace App.Geocoding
                     // the rest are still linked.
                     if (level.NodeIndex3 >= 0)
                     {
-                        graph.AddLink(node, level, result.Text, result.Flags, result.Tokens);
+                        graph.AddNames(node, level, result.Text, result.Flags, result.Tokens);
                     }
                 }
                 // With no results at all, the node is marked Substitute2 in this graph.

@@ -18,7 +18,7 @@ namespace App.Geocoding
                 public string[] Tokens;
             }
 
-            private class Candidate
+            internal class Candidate
             {
                 public RegionHierarchy Address;
                 public CodeTable.Entry Zone;
@@ -177,7 +177,7 @@ namespace App.Geocoding
                 // Possibility matches allow a tolerance of 1; all other modes require 0.
                 int tolerance = (allowedMatches & AutocompleteGeocoder.AllowedMatches.Possibility) > 0 ? 1 : 0;
                 bool ambiguous, exhausted;
-                AutocompleteIndex.MatchResult result = this.index.ResolveCandidate(candidate, query, ref state, null, numberFilter, postcodeFilter, tolerance, true, out match, out postcode, out ambiguous, out exhausted);
+                AutocompleteIndex.MatchResult result = this.index.FindRoute(candidate, query, ref state, null, numberFilter, postcodeFilter, tolerance, true, out match, out postcode, out ambiguous, out exhausted);
                 bool resolved = result != null;
                 if (resolved)
                 {

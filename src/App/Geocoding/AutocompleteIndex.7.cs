@@ -21,7 +21,7 @@ namespace App.Geocoding {
                     // verification, never stops the scan. Only Accept can end it.
                     proceed = true;
                     if (region != null) {
-                        var counts = AutocompleteIndex.SumCosts(region.Tariffs, region.Match);
+                        var counts = AutocompleteIndex.CombineCandidates(region.Tariffs, region.Match);
                         var candidate = new AddressMatcher.Candidate() {
                             Priority = (ushort) (region.Tier + 1),
                             Depth = extraDepth + counts.Weight,
@@ -50,7 +50,7 @@ namespace App.Geocoding {
                     return value;
                 }
 
-                private int CompareDistances(AutocompleteIndex.GraphHandle.Candidate left, AutocompleteIndex.GraphHandle.Candidate right) {
+                internal int CompareDistances(AutocompleteIndex.GraphHandle.Candidate left, AutocompleteIndex.GraphHandle.Candidate right) {
                     // Distances are computed from each candidate's Flags, with the second argument
                     // false on both sides, so the two values stay comparable.
                     var leftDistance = RegionMatchSet.cef0f127671e070fa1fe4e4f1472c466f(left.Flags, false);
@@ -58,7 +58,7 @@ namespace App.Geocoding {
                     return leftDistance.CompareTo(rightDistance);
                 }
 
-                private bool ShouldSkip(AutocompleteQuery query, AutocompleteIndex.SearchNode node, PriorityQueue<AutocompleteIndex.SearchNode> frontierNodes) {
+                internal bool ShouldSkip(AutocompleteQuery query, AutocompleteIndex.SearchState node, PriorityQueue<AutocompleteIndex.SearchState> frontierNodes) {
                     // Always returns false, so no node is ever skipped by this check.
                     return false;
                 }
@@ -101,7 +101,7 @@ namespace App.Geocoding {
                             tariff.Threshold = region.Threshold;
                         }
 
-                        counts = AutocompleteIndex.SumCosts(region.Tariffs, region.Match);
+                        counts = AutocompleteIndex.CombineCandidates(region.Tariffs, region.Match);
                         candidate = new AddressMatcher.Candidate() {
                             Priority = (ushort) (region.Tier +
                                 1),
@@ -197,14 +197,14 @@ namespace App.Geocoding {
                 return matchKind;
             }
 
-            internal bool MatchesNode(AutocompleteQuery query, AutocompleteIndex.SearchNode node, PriorityQueue<AutocompleteIndex.SearchNode> frontierNodes) {
-                return this.Owner.FilterNode(query, node, Index, frontierNodes);
+            internal bool MatchesNode(AutocompleteQuery query, AutocompleteIndex.SearchState node, PriorityQueue<AutocompleteIndex.SearchState> frontierNodes) {
+                return this.Owner.MatchSearchTerms(query, node, Index, frontierNodes);
             }
 
             internal AutocompleteIndex.MatchResult FindNext(MatchCandidate candidate) {
                 // Only the first searched name is passed, so SearchedNames must hold at least one
                 // entry. Outcome, Data, FlagA and FlagB are overwritten on every call.
-                var result = this.Owner.SearchNext(candidate, this.Query, ref this.Cursor, this.Index.SearchedNames[0], this.Selector, this.Filter, this.MaxCount, this.AllowPrefix, out this.Outcome, out this.Data, out this.FlagA, out this.FlagB);
+                var result = this.Owner.FindRoute(candidate, this.Query, ref this.Cursor, this.Index.SearchedNames[0], this.Selector, this.Filter, this.MaxCount, this.AllowPrefix, out this.Outcome, out this.Data, out this.FlagA, out this.FlagB);
                 // A null result leaves Count at 0.
                 this.Count = result != null ? result.ResultCount : 0;
                 return result;
@@ -213,13 +213,13 @@ namespace App.Geocoding {
 
         private delegate PostCodeMatchKind StreetNumberFilter(AutocompleteQuery.PostcodeInfo postCodeData, bool allowPrefixMatch, out int numberToUseForLocation);
 
-        private delegate bool PostcodeMatchFilter(AutocompleteQuery query, AutocompleteIndex.SearchNode node, PriorityQueue<AutocompleteIndex.SearchNode> frontierNodes);
+        private delegate bool PostcodeMatchFilter(AutocompleteQuery query, AutocompleteIndex.SearchState node, PriorityQueue<AutocompleteIndex.SearchState> frontierNodes);
 
         [Serializable]
         private sealed class NodeOrderComparer {
             public static readonly AutocompleteIndex.NodeOrderComparer Instance = new AutocompleteIndex.NodeOrderComparer();
-            public static Transform<int, AutocompleteIndex.SearchNode, AutocompleteIndex.SearchNode> Compare;
-            internal int CompareCharge(AutocompleteIndex.SearchNode left, AutocompleteIndex.SearchNode right) {
+            public static Transform<int, AutocompleteIndex.SearchState, AutocompleteIndex.SearchState> Compare;
+            internal int CompareCharge(AutocompleteIndex.SearchState left, AutocompleteIndex.SearchState right) {
                 // Returns 1 only when right has a strictly lower charge than left, and 0
                 // otherwise. It never returns a negative value, so equal charges and a lower left
                 // charge both give 0.
@@ -236,6 +236,13 @@ namespace App.Geocoding {
             internal bool IsMatch(MatchCandidate.Token token) {
                 // The comparison is exact and case-sensitive, using string equality.
                 return token.Text == this.Name;
+            }
+        }
+
+        private sealed class StopMatcher {
+            public string Word;
+            internal bool Matches(MatchCandidate.RoutePoint point) {
+                return point.Text == this.Word;
             }
         }
 

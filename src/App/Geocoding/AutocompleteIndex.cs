@@ -145,7 +145,7 @@ namespace App.Geocoding
         {
             foreach (AutocompleteQuery.StreetNumberMatch streetNumberMatch in preparedQuery.PossibleStreetNumbers)
             {
-                preparedQuery.QueryGraph.AddNumberQuery(streetNumberMatch.Index, streetNumberMatch.Length,
+                preparedQuery.QueryGraph.AddEntry(streetNumberMatch.Index, streetNumberMatch.Length,
                                         streetNumberMatch.SubStreet);
             }
 
@@ -165,7 +165,7 @@ namespace App.Geocoding
 
         private List<AddressCandidate> FindPrimaryQueryNodes(AutocompleteQuery preparedQuery)
         {
-            return preparedQuery.QueryGraph.FindPrimaryQueryNodes(preparedQuery.PossiblePrimaryQueries,
+            return preparedQuery.QueryGraph.ResolveMatches(preparedQuery.PossiblePrimaryQueries,
                                                                        TypeBeforeDetector);
         }
 
@@ -190,12 +190,12 @@ namespace App.Geocoding
 
                     // Every prefix of every primary match adds its secondary queries to one list,
                     // so the graph receives them in a single AddPrefixQueries call.
-                    normalQueries.AddRange(preparedQuery.QueryGraph.GetSecondaryQueries(termsToConsider[i],
+                    normalQueries.AddRange(preparedQuery.QueryGraph.LookupEntries(termsToConsider[i],
                                                                         primaryMatch.Offset, directionalQueries,
                                                                         TypeAfterDetector, allowStreetType));
                 }
             }
-            preparedQuery.QueryGraph.AddPrefixQueries(normalQueries, preparedQuery.PossiblePrimaryQueries);
+            preparedQuery.QueryGraph.PrepareResults(normalQueries, preparedQuery.PossiblePrimaryQueries);
         }
 
         private static void AddExclusionRegexQueries(AutocompleteQuery preparedQuery)
@@ -246,8 +246,8 @@ namespace App.Geocoding
             {
                 // The first street of the pair is added as its own query, and the result is joined
                 // with the span of the whole match.
-                preparedQuery.QueryGraph.AddAndQuery(crossStreetMatch.Index, crossStreetMatch.Length,
-                                                              preparedQuery.QueryGraph.AddQuery(crossStreetMatch.FirstIndex,
+                preparedQuery.QueryGraph.AddChild(crossStreetMatch.Index, crossStreetMatch.Length,
+                                                              preparedQuery.QueryGraph.Subgraph(crossStreetMatch.FirstIndex,
                                                                                      crossStreetMatch.FirstLength),
                                                               minLength);
 
@@ -386,7 +386,7 @@ namespace App.Geocoding
         private bool TryResolveMatches(AutocompleteQuery preparedQuery, AddressMatcher2.MatchState2 state, CachedStreetData queryResult, bool allowPrefix, AutocompleteGeocoder.AllowedMatches allowedMatches, out RegionMatchSet outputMatch, out AutocompleteQuery.PostcodeInfo outputRegion, out bool buildingNumberMatched, out bool anotherMatchIsImpossible, out int preferredMatch)
         {
             GeocodeContext context = new GeocodeContext();
-            context.Session = this;
+            context.Owner = this;
             context.Index = queryResult;
             context.Query = preparedQuery;
             context.Cursor = state;

@@ -8,7 +8,7 @@ namespace Zennetia.GeoBase
     /// The records and callbacks the native geocoder exchanges with the managed side. Strings are
     /// ANSI C strings owned by the engine unless stated otherwise; coordinates are fixed point.
     /// </summary>
-    internal static class GBMarshalHelper
+    internal static partial class GBMarshalHelper
     {
         /// <summary>
         /// Zeroed memory from a native allocator; it lives as long as the allocator.
