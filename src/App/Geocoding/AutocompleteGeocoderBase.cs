@@ -201,10 +201,10 @@ namespace App.Geocoding
                     // digits that differ from it. For example, "12 main" against street "12th st"
                     // passes, but 15 against "12th st" fails. StreetNumberEnd applies the same
                     // test to the end of the name.
-                    if ((query.FormatFlags & AutocompleteGeocoder.FindType.StreetNumber) > 0)
+                    if ((query.FormatFlags & AddressFormatFlags.StreetNumFirst) > 0)
                         ret = !LeadingNumberPattern.Match(streetName).Success
                             || streetName.StartsWith(address.StreetNumber, StringComparison.Ordinal);
-                    else if ((query.FormatFlags & AutocompleteGeocoder.FindType.StreetNumberEnd) > 0)
+                    else if ((query.FormatFlags & AddressFormatFlags.StreetNumLastFlagged) > 0)
                         ret = !TrailingNumberPattern.Match(streetName).Success
                             || streetName.EndsWith(address.StreetNumber, StringComparison.Ordinal);
                 }

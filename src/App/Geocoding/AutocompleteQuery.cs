@@ -799,7 +799,7 @@ namespace App.Geocoding {
 				}
 				aRestartLength += aLastIndexStartReached;
 				
-				QueryGraph.SetIsSufficient(aRestartLength, aRestartData);
+				QueryGraph.AddSearchQuery(aRestartLength, aRestartData);
 			}
 		}
 		

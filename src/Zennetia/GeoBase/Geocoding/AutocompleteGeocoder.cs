@@ -1392,7 +1392,7 @@ namespace Zennetia.GeoBase.Geocoding
                 {
                     // The query is prepared again for each record's settings before the length
                     // check, so PrimaryQuery reflects that record.
-                    normalizedQuery.PreparePerCombination(repo, country, record.UsesFuzzyMatching, record.RepositoryId, record.Normalization);
+                    normalizedQuery.Init(repo, country, record.UsesFuzzyMatching, record.RepositoryId, record.Normalization);
 
                     if (normalizedQuery.PrimaryQuery.Length >= 2) // has to be at least two letters to start a search
                     {
@@ -2059,6 +2059,9 @@ namespace Zennetia.GeoBase.Geocoding
             SpellingErrors = 512,
             WordErrors = 1024,
             PostCodeErrors = 2048,
+            FuzzyMatch = 4096,
+            SingleMatch = 8192,
+            Possibility = 16384,
         }
 
         [Flags]
@@ -2070,6 +2073,7 @@ namespace Zennetia.GeoBase.Geocoding
             Regions = 4,
             PostCodes = 8,
             CrossStreets = 16,
+            StreetNumber = StreetsWithoutNumberMatch,
         }
 
         [Flags]
@@ -2096,6 +2100,7 @@ namespace Zennetia.GeoBase.Geocoding
         public enum ResultType
         {
             None = 0,
+            Standard = None,
             Street = 1,
             Region = 2,
             PostCode = 3,
@@ -2116,6 +2121,8 @@ namespace Zennetia.GeoBase.Geocoding
             Fuzzy = 1,
             StrictLength = 2,
             Geo = 4,
+            RangeMatch = 8,
+            CategoriseAsPlaceName = 16,
         }
     }
 }
