@@ -8,6 +8,15 @@ namespace Zennetia.GeoBase
     /// </summary>
     public static class GeoCoder
     {
+        /// <summary>
+        /// The address nearest location; null when the engine finds none.
+        /// </summary>
+        public static Address ReverseGeoCode(LatLon location)
+        {
+            GeoCodeFull full = ReverseGeoCodeFull(location);
+            return full == null ? null : full.Address;
+        }
+
         public static GeoCodeFull ReverseGeoCodeFull(LatLon location)
         {
             return ReverseGeoCodeFull(new ReverseGeoCodeArgs(location));
