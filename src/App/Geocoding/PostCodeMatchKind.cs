@@ -2,7 +2,8 @@ namespace App.Geocoding
 {
     /// <summary>
     /// How a postcode or region text matched. A lower value is a better match; Exact is the default,
-    /// and Mismatch to Unmatched are postcode errors. Several names are synonyms of one kind.
+    /// Mismatch to Unmatched are postcode errors and Valid is what two Unset links combine to.
+    /// Several names are synonyms of one kind.
     /// </summary>
     internal enum PostCodeMatchKind
     {
@@ -28,6 +29,7 @@ namespace App.Geocoding
         Unknown = NotSpecified,
         NoMatch = 14,
         Mismatch = 15,
-        Unmatched = 16
+        Unmatched = 16,
+        Valid = 17
     }
 }

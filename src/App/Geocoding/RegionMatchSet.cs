@@ -25,7 +25,8 @@ namespace App.Geocoding
 
         public int MatchScore;
 
-        public LinkGeometry Link;
+        /// <summary>How the street's link matched; two Unset links combine to Valid.</summary>
+        public PostCodeMatchKind Link;
 
         /// <summary>Whether primary query tokens were left that map to no region.</summary>
         public bool HasUnmatchedTokens;

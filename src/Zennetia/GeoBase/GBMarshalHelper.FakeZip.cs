@@ -71,12 +71,6 @@ namespace Zennetia.GeoBase
             }
         }
 
-        /// <summary>The street record at feature, or null.</summary>
-        internal static Street QueryStreet(FeatureInfo feature)
-        {
-            return Street.FromFeature(feature);
-        }
-
         /// <summary>
         /// Where the house number lies on the street at feature (First) and the point on the street
         /// line it is projected from (Second); both Empty when the street does not hold the number.
