@@ -399,11 +399,12 @@ namespace Zennetia.GeoBase
         /// </summary>
         internal StreetData cba3075c26e0ac03bb2358b13a0a8f7f5(uint offset, c1b15c1424411a0c14c50d26a0cf85499 accept)
         {
-            StreetData candidate = cae854b07a9ab4853077473a65cc3e1bf(new uint[] { offset }, null);
             if (previousByOffset == null)
             {
                 previousByOffset = new Dictionary<uint, StreetData>();
+                ca61c1d0937d1352645fa3c517bdd8b32 = new Dictionary<string, StreetData>();
             }
+            StreetData candidate = cae854b07a9ab4853077473a65cc3e1bf(new uint[] { offset }, null);
             StreetData previous;
             previousByOffset.TryGetValue(offset, out previous);
             candidate.c5531248f37b3b103216f4a99b7967539 = previous;
@@ -412,10 +413,6 @@ namespace Zennetia.GeoBase
                 return null;
             }
             previousByOffset[offset] = candidate;
-            if (ca61c1d0937d1352645fa3c517bdd8b32 == null)
-            {
-                ca61c1d0937d1352645fa3c517bdd8b32 = new Dictionary<string, StreetData>();
-            }
             string name = candidate.Name;
             if (ca61c1d0937d1352645fa3c517bdd8b32.ContainsKey(name))
             {
