@@ -49,7 +49,7 @@ namespace App.Geocoding
                 {
                     Index = match.Index,
                     Length = match.Length,
-                    DigitType = unitWords[match.Groups["word"].Value]
+                    DigitType = new AddressUnit(unitWords[match.Groups["word"].Value], match.Groups["unit"].Value)
                 });
             }
             return matches;
@@ -59,7 +59,7 @@ namespace App.Geocoding
         {
             public int Index;
             public int Length;
-            public UnitType DigitType;
+            public AddressUnit DigitType;
         }
     }
 }

@@ -4,6 +4,7 @@ using Zennetia.GeoBase;
 using Zennetia.GeoBase.Database;
 using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Indexes;
+using InputFlags = Zennetia.GeoBase.Normalization.AddressFormatFlags;
 
 namespace App.Geocoding
 {

@@ -226,8 +226,8 @@ namespace Zennetia.GeoBase.Normalization
                     ExclusionRegexes.Add(new StreetNumberPriorityRegex
                     {
                         Regex = new Regex(statement.ReadText(0), RegexOptions.IgnoreCase),
-                        WordMatchMusts = statement.ReadInt(1),
-                        TokenMatchMusts = statement.ReadInt(2)
+                        WordMatchMusts = statement.ReadInt(1) != 0,
+                        TokenMatchMusts = statement.ReadInt(2) != 0
                     });
                 }
             }
@@ -400,14 +400,14 @@ namespace Zennetia.GeoBase.Normalization
         }
 
         /// <summary>
-        /// A pattern whose matches are excluded from a query, with the words and tokens a match must
-        /// keep.
+        /// A pattern whose matches are excluded from a query, and whether a match must keep its word
+        /// (space) and token (comma) boundaries.
         /// </summary>
         internal class StreetNumberPriorityRegex
         {
             public Regex Regex;
-            public int WordMatchMusts;
-            public int TokenMatchMusts;
+            public bool WordMatchMusts;
+            public bool TokenMatchMusts;
         }
     }
 }
