@@ -72,7 +72,7 @@ namespace App.Geocoding
                 term.Owner = context;
                 term.Name = postcodes[i];
 
-                var results = geocoderBase.QueryGraph.FindPostcodes(
+                var results = geocoderBase.QueryGraph.MatchText(
                     term.Name, null, handler.Location, AddressMatcher2.SubstituteKind.Secondary, matchData,
                     AddressMatcher2.MatchFlags.None, true, null, null);
 

@@ -151,7 +151,7 @@ namespace App.Geocoding
 
             foreach (AddressUnitDetector.UnitMatch unitTypeMatch in preparedQuery.PossibleUnits)
             {
-                preparedQuery.QueryGraph.AddUnitQuery(unitTypeMatch.Index, unitTypeMatch.Length,
+                preparedQuery.QueryGraph.AddAddress(unitTypeMatch.Index, unitTypeMatch.Length,
                                         unitTypeMatch.DigitType);
             }
         }
@@ -202,7 +202,7 @@ namespace App.Geocoding
         {
             foreach (AutocompleteQuery.ExclusionMatch exclusionMatch in preparedQuery.ExclusionRegexMatches)
             {
-                preparedQuery.QueryGraph.AddExclusionQuery(exclusionMatch.Index, exclusionMatch.Length,
+                preparedQuery.QueryGraph.InsertNode(exclusionMatch.Index, exclusionMatch.Length,
                                              exclusionMatch.Rule.WordMatchMusts, exclusionMatch.Rule.TokenMatchMusts, exclusionMatch);
                     
             }
@@ -216,7 +216,7 @@ namespace App.Geocoding
             List<AddressCandidate> candidates = AddressCandidate.GetCandidates(preparedQuery.QueryGraph.FullPath, Normalization);
             foreach (AddressCandidate candidate in candidates)
             {
-                preparedQuery.QueryGraph.RemoveQuery(candidate);
+                preparedQuery.QueryGraph.Update(candidate);
             }
         }
 
