@@ -22,7 +22,6 @@ namespace App.Geocoding
         private readonly AutocompleteGeocoder.AllowedMatches allowedMatches;
         private readonly AutocompleteGeocoder.ExcludedResults excludedResults;
         private readonly TimeSpan searchPeriod;
-        private readonly bool isQueryCountry;
 
         private AutocompleteGeocoderBase.IStreetIndexSearch regionSearch;
         private AutocompleteQuery regionQuery;
@@ -66,7 +65,6 @@ namespace App.Geocoding
             this.allowedMatches = allowedMatches;
             this.excludedResults = excludedResults;
             this.searchPeriod = searchPeriod;
-            this.isQueryCountry = isQueryCountry;
             IncrementalResultsCallback = incrementalResultsCallback;
             if (record.IsExcluded(this.query))
             {
@@ -82,11 +80,6 @@ namespace App.Geocoding
         public Country SearchCountry
         {
             get { return country; }
-        }
-
-        public bool IsQueryCountry
-        {
-            get { return isQueryCountry; }
         }
 
         public bool UsesFuzzyMatching
