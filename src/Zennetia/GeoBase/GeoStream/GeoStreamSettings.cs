@@ -11,7 +11,7 @@ using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Geocoding.Plugins;
 using Zennetia.GeoBase.GeoStream.Logging;
 using Zennetia.GeoBase.GeoStream.Server.Config;
-using Zennetia.GeoBase.Graphics;
+using Zennetia.GeoBase.GeoStream.Server;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Routing;
 using Zennetia.GeoBase.Util;

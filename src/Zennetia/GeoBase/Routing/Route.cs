@@ -18,6 +18,11 @@ namespace Zennetia.GeoBase.Routing
 
         private readonly LocalRoute route = new LocalRoute();
 
+        /// <summary>
+        /// The memory a route calculation may use, in megabytes (RoutingMemoryLimit); 0 for no limit.
+        /// </summary>
+        public static int MemoryLimit { get; set; }
+
         public RouteStop Start
         {
             get { return route.Start; }
