@@ -130,6 +130,16 @@ namespace GeoBase.Tests
         }
 
         [Fact]
+        public void RegistryLoadsDataSetsFromRepositoryConfig()
+        {
+            string config = Path.Combine(dir, "repository.config");
+            File.WriteAllText(config, "<DataSets Default=\"Main\"><DataSet Name=\"Main\" FileName=\"test.gbfs\"/></DataSets>");
+            DataSetRegistry.LoadConfig(config);
+            var repository = (SimpleRepository)DataSetRegistry.DefaultDataSet.Repository;
+            Assert.Equal("(c) Test data", repository.CopyrightString);
+        }
+
+        [Fact]
         public void DataQueryOnALocalRepositoryRunsOffline()
         {
             using (var repository = new SimpleRepository(file))
