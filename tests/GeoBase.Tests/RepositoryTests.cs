@@ -115,7 +115,7 @@ namespace GeoBase.Tests
         {
             using (var repository = new SimpleRepository(file))
                 Assert.Throws<FileNotFoundException>(() => repository.GetFileStream("nope.xml"));
-            Assert.ThrowsAny<Exception>(() => new SimpleRepository(Path.Combine(dir, "none.gbfs")));
+            Assert.Throws<GeoBaseInternalException>(() => new SimpleRepository(Path.Combine(dir, "none.gbfs")));
         }
 
         [Fact]
