@@ -113,7 +113,7 @@ V(_interop_GeoBaseQueryLines, (P handle, P results, P table, f64 simpMeters, P r
 V(_interop_GeoBaseQueryLinesNearest, (P handle, P results, P table, f64 simpMeters, LatLon loc, E))
 R(i32, _interop_GeoBaseQueryLinkInfo, (FeatureInfo street, u32 link_no, P result, P points, P num_points,
     u32 max_points, E), 0)
-V(_interop_GeoBaseQueryLinks, (P rect, P buffer, P buffersize, E))
+EXPORT void _interop_GeoBaseQueryLinks(P rect, P buffer, i32 *buffersize, E) { *buffersize = 0; OK; }
 V(_interop_GeoBaseQueryPointAddresses, (P handle, P results, P rect, E))
 V(_interop_GeoBaseQueryPointAddressesDisplay, (P handle, P results, P rect, E))
 V(_interop_GeoBaseQueryPoints, (P handle, P results, P table, u32 maxPop, P rect, E))
