@@ -69,7 +69,7 @@ namespace App.Geocoding
             DateTime expiresAfter = _geoStreamRenderer.ExpiresAfter == TimeSpan.MaxValue ?
                 DateTime.MaxValue : DateTime.Now + _geoStreamRenderer.ExpiresAfter;
 
-            SuperTile tile = GetSuperTile(parameters: null, requestString: string.Empty,
+            SuperTile tile = GetSuperTile(parameters: null, wmsLayer: string.Empty,
                 renderer: _geoStreamRenderer,
                 cacheSettings: new TileCacheSettings
                     {

@@ -84,10 +84,10 @@ namespace Zennetia.GeoBase.GeoStream.Server.ExternalMapFetchers
                 pair.IgnoreCache = ignoreCache;
                 pair.FailureHandler = failureHandler;
                 GBThread.CreateThread(
-                    RequestImage,
+                    () => RequestImage(pair),
                     null,
                     "RequestImage Thread",
-                    ThreadPriority.Normal).Start(pair);
+                    ThreadPriority.Normal).Start();
             }
 
             // A single overall timeout covers all parts together, not one timeout per part.

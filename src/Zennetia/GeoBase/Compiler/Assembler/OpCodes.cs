@@ -1,0 +1,7 @@
+namespace Zennetia.GeoBase.Compiler.Assembler
+{
+    internal enum OpCodes
+    {
+        createBrush
+    }
+}
