@@ -20,6 +20,9 @@ namespace Zennetia.GeoBase
         [Serialize]
         public StreetLink[] Links { get; set; }
 
+        [Serialize, OptionalMember]
+        public Country Country { get; set; }
+
         /// <summary>The id of the first link.</summary>
         public ulong LinkId
         {

@@ -17,5 +17,17 @@ namespace Zennetia.GeoBase
         public ReverseGeoCodeMode Mode { get; set; }
 
         public double Heading { get; set; }
+
+        /// <summary>The street names of the previous address, to prefer staying on that street.</summary>
+        public string[] LastNames { get; set; }
+
+        /// <summary>How far from Location a street may be, in meters; 0 for no limit.</summary>
+        public double MaxDistance { get; set; }
+
+        /// <summary>Whether to fall back to the nearest address in any country.</summary>
+        public bool Global { get; set; }
+
+        /// <summary>How near a cross street must be, in meters, to be reported.</summary>
+        public double CrossStreetDist { get; set; }
     }
 }

@@ -7,7 +7,13 @@ namespace Zennetia.GeoBase.Mapping.VectorStyles
     /// </summary>
     internal abstract class VectorDefinition : IJSONSerializable
     {
+        protected const string NameKey = "name";
+        protected const string VersionKey = "version";
+
         public string Name { get; set; }
+
+        /// <summary>The version as "major.minor.revision".</summary>
+        public string Version { get; set; }
 
         public ISerializationStrategy SerializationStrategy { get; protected set; }
 
@@ -15,6 +21,18 @@ namespace Zennetia.GeoBase.Mapping.VectorStyles
 
         public abstract JSONObject ToJSON();
 
-        public abstract void FromJSON(JSONObject source);
+        /// <summary>
+        /// Reads the name and version written under NameKey and VersionKey.
+        /// </summary>
+        public virtual void FromJSON(JSONObject source)
+        {
+            Name = source.Get<string>(NameKey, null);
+            Version = source.Get<string>(VersionKey, null);
+        }
+
+        /// <summary>
+        /// Whether the supplement can be combined into this definition; message says why not.
+        /// </summary>
+        public abstract bool CanCombine(Supplement supplement, out string message);
     }
 }
