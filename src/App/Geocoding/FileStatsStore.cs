@@ -70,7 +70,7 @@ namespace App.Geocoding
 
         private StatsStorage Init(string pFilePath, string pStorageKey)
         {
-            var storage = new LocalStatsStorage(pFilePath, mLogger, pStorageKey);
+            StatsStorage storage = new LocalStatsStorage(pFilePath, mLogger, pStorageKey);
 
             if (GeoStreamSettings.SkipStatisticsDataSourcePluginCheck)
             {
@@ -340,7 +340,7 @@ namespace App.Geocoding
         {
             // An empty entry's time is the slot's minute offset from midnight, index 30 giving
             // 02:30.
-            return _BlockToString(index, Server.Stats.Statistics.GetEmptyBlock(baseDate.Date.AddMinutes(index*5)));
+            return _BlockToString(index, Server.Statistics.GetEmptyBlock(baseDate.Date.AddMinutes(index*5)));
         }
 
         /// <summary>
@@ -513,7 +513,7 @@ namespace App.Geocoding
 
                         for (; mapIndex < count; mapIndex++)
                         {
-                            var blankSb = Server.Stats.Statistics.GetEmptyBlock(dateTime.Date.AddMinutes(multiple * blocks.Count));
+                            var blankSb = Server.Statistics.GetEmptyBlock(dateTime.Date.AddMinutes(multiple * blocks.Count));
                             _TryAddBlock(blankSb, blocks, mapIndex, collation);
                         }
 
@@ -592,7 +592,7 @@ namespace App.Geocoding
                 var startingIndex = blocks.Count*multiple;
                 while (startingIndex < 1440)
                 {
-                    blocks.Add(Server.Stats.Statistics.GetEmptyBlock(dateTime.Date.AddMinutes(startingIndex)));
+                    blocks.Add(Server.Statistics.GetEmptyBlock(dateTime.Date.AddMinutes(startingIndex)));
                     startingIndex = startingIndex + multiple;
                 }
             }
@@ -734,7 +734,7 @@ namespace App.Geocoding
         private StatBlock _LogFormatException(Exception exception, string pMessage, string pStatBlockString, DateTime pDateTime)
         {
             mLogger.LogException(exception, pMessage, pStatBlockString);
-            return Server.Stats.Statistics.GetEmptyBlock(pDateTime);
+            return Server.Statistics.GetEmptyBlock(pDateTime);
         }
 
         private string _BlockToString(int index, StatBlock value)

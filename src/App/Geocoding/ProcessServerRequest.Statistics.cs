@@ -3,16 +3,16 @@ using System.Collections.Generic;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.GeoStream;
 using Zennetia.GeoBase.GeoStream.Server;
-using Zennetia.GeoBase.GeoStream.Server.Statistics;
+using static Zennetia.GeoBase.GeoStream.Server.Statistics;
 using Zennetia.GeoBase.Nii.JSON;
 
 namespace App.Geocoding
 {
     internal static class StatsHelper
     {
-        internal static List<StatsSlot> BuildTimeSeries(DateTime start, DateTime end, Collation collation, string server)
+        internal static List<StatsPageKey> BuildTimeSeries(DateTime start, DateTime end, Collation collation, string server)
         {
-            var result = new List<StatsSlot>();
+            var result = new List<StatsPageKey>();
 
             for (var currentTime = start; currentTime < end; currentTime = currentTime.AddMinutes((int)collation))
             {
@@ -23,19 +23,19 @@ namespace App.Geocoding
             return result;
         }
 
-        internal static StatsSlot CreateBucket(DateTime time, Collation collation)
+        internal static StatsPageKey CreateBucket(DateTime time, Collation collation)
         {
             return CreateBucket(time, collation, null);
         }
 
-        internal static StatsSlot CreatePreviousBucket(DateTime time, Collation collation)
+        internal static StatsPageKey CreatePreviousBucket(DateTime time, Collation collation)
         {
             return CreateBucket(time.AddMinutes((-1) * (int)collation), collation);
         }
 
-        internal static StatsSlot CreateBucket(DateTime time, Collation collation, string server)
+        internal static StatsPageKey CreateBucket(DateTime time, Collation collation, string server)
         {
-            var single = new StatsSlot(time, collation) { Server = server };
+            var single = new StatsPageKey(time, collation) { Server = server };
             return single;
         }
 
