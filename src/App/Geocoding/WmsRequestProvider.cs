@@ -66,10 +66,10 @@ namespace App.Geocoding
                     switch(_srs)
                     {
                         case SRS.EPSG4326:
-                            minLong = topLeft.x;
-                            minLat = topLeft.y;
-                            maxLong = btmRight.x;
-                            maxLat = btmRight.y;
+                            minLong = topLeft.Lon;
+                            minLat = topLeft.Lat;
+                            maxLong = btmRight.Lon;
+                            maxLat = btmRight.Lat;
                             break;
 
                         case SRS.EPSG3857:
