@@ -64,7 +64,7 @@ namespace App.Geocoding
 				if(state == null)
 					return null;
 
-				return state.directions;
+				return state.Directions;
 			}
 		}
 
@@ -181,8 +181,8 @@ namespace App.Geocoding
 				// re-remembered U-turns keep their constraint links; with no previous route, an
 				// empty array is used.
 				ConstraintLinks [] constraintLinks;
-				if(state != null && state.directions != null && state.directions.m_allViolations != null)
-					constraintLinks = state.directions.m_allViolations;
+				if(state != null && state.Directions != null && state.Directions.m_allViolations != null)
+					constraintLinks = state.Directions.m_allViolations;
 				else
 					constraintLinks = new ConstraintLinks[0];
 

@@ -1,5 +1,4 @@
 using System;
-using Zennetia.GeoBase.Filtering;
 
 namespace Zennetia.GeoBase.Navigation
 {

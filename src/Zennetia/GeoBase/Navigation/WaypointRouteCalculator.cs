@@ -113,7 +113,7 @@ namespace Zennetia.GeoBase.Navigation
             if (generator == null)
                 return false;
 
-            bool changed = generator.ContinueRoute();
+            bool changed = generator.DescribeNext();
 
             return changed;
         }
@@ -129,7 +129,7 @@ namespace Zennetia.GeoBase.Navigation
                 if (generator == null)
                     return true;
 
-                return generator.RouteCompleted;
+                return generator.DescriptionCompleted;
             }
         }
 
@@ -144,7 +144,7 @@ namespace Zennetia.GeoBase.Navigation
             if (generator == null)
                 return false;
 
-            routeLegal = generator.RouteGenerationComplete();
+            routeLegal = generator.RouteIsLegal();
 
             return routeLegal;
         }

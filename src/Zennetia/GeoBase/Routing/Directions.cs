@@ -10,6 +10,7 @@ namespace Zennetia.GeoBase.Routing
     {
         protected internal LatLon[] points_cache;
         private ConstraintViolation[] violations = new ConstraintViolation[0];
+        internal ConstraintLinks[] m_allViolations = new ConstraintLinks[0];
 
         public Directions()
         {
@@ -20,6 +21,7 @@ namespace Zennetia.GeoBase.Routing
             points_cache = points;
             FinalAppearance = finalAppearance;
             this.violations = violations;
+            m_allViolations = Array.ConvertAll(violations, violation => violation.Links);
         }
 
         public LatLon[] Points

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using App.Geocoding;
 using Zennetia.GeoBase.Exceptions;
+using Zennetia.GeoBase.Internationalization;
 using CancellationToken = Zennetia.GeoBase.Concurrency.CancellationToken;
 
 namespace Zennetia.GeoBase.Routing
@@ -16,6 +17,12 @@ namespace Zennetia.GeoBase.Routing
         {
             AllRows,
             SingleRow
+        }
+
+        public enum RouteStates
+        {
+            None,
+            Navigation
         }
 
         protected internal readonly NativeRouting routing = new NativeRouting();
@@ -44,13 +51,13 @@ namespace Zennetia.GeoBase.Routing
         public RouteStop Start
         {
             get { return start; }
-            set { start = value; ForceRecalculate(); }
+            set { start = value; NetworkValid = false; ForceRecalculate(); }
         }
 
         public RouteStop End
         {
             get { return end; }
-            set { end = value; ForceRecalculate(); }
+            set { end = value; NetworkValid = false; ForceRecalculate(); }
         }
 
         /// <summary>
@@ -90,6 +97,13 @@ namespace Zennetia.GeoBase.Routing
         /// All stops (Start, Stops, End) with their cost-matrix rows, as CreateFullStops made them.
         /// </summary>
         public CalculatedStop[] FullStops { get; private set; }
+
+        public RouteProgress RouteProgress { get; set; }
+
+        /// <summary>
+        /// Whether the loaded network was loaded for the current Start and End.
+        /// </summary>
+        public bool NetworkValid { get; private set; }
 
         /// <summary>
         /// Only a ContractionHierarchyRoute can route over contraction hierarchies.
@@ -183,6 +197,23 @@ namespace Zennetia.GeoBase.Routing
                 GeoBaseNativeMethods.CalculateRoute(routing.RoutingPtr, first, native.Length, Strategy.Handle, quick, routeType, CancelHandle(cancelToken));
             }
             GeoBaseNativeMethods.SetRouteStops(routing.RoutingPtr, native, native.Length);
+            NetworkValid = true;
+        }
+
+        /// <summary>
+        /// Calculates the route for the generator (maxCost null: no limit); its violated U-turns are
+        /// remembered for later calculations.
+        /// </summary>
+        internal void Calculate(RouteStates state, RouteTypes routeType, LinkCost? maxCost, MessagesBundle messages, CancellationToken cancelToken)
+        {
+            directions = Calculate(routeType, maxCost ?? LinkCost.Infinite, cancelToken);
+            foreach (ConstraintLinks violation in directions.m_allViolations)
+                routing.RememberIllegalUturn(new RememberedUTurn(violation.startLocation), directions.m_allViolations);
+        }
+
+        internal RouteGenerator BeginGenerator()
+        {
+            return new RouteGenerator(directions);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Zennetia.GeoBase.Net;
 
 namespace Zennetia.GeoBase.Routing {
 	/// <summary>

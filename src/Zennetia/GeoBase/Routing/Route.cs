@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -45,6 +46,27 @@ namespace Zennetia.GeoBase.Routing
         {
             get { return route.VehicleSpec; }
             set { route.VehicleSpec = value; }
+        }
+
+        public IEnumerable<RouteStop> Stops
+        {
+            get { return route.Stops; }
+        }
+
+        public int StopCount
+        {
+            get { return route.Stops.Count; }
+        }
+
+        public RouteStop GetStop(int index)
+        {
+            return route.Stops[index];
+        }
+
+        public void DeleteStop(RouteStop stop)
+        {
+            route.Stops.Remove(stop);
+            route.ForceRecalculate();
         }
 
         internal LocalRoute InternalRoute
