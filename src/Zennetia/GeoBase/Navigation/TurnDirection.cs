@@ -1,0 +1,9 @@
+namespace Zennetia.GeoBase.Navigation
+{
+    public enum TurnDirection
+    {
+        None,
+        Left,
+        Right
+    }
+}
