@@ -15,5 +15,17 @@ namespace App.Geocoding
 		/// </summary>
 		internal ThreadResult Completion;
 		internal HttpStatusCode StatusCode = HttpStatusCode.OK;
+
+		internal ThreadResult AsyncResult
+		{
+			get { return Completion; }
+			set { Completion = value; }
+		}
+
+		internal HttpStatusCode HttpStatusCode
+		{
+			get { return StatusCode; }
+			set { StatusCode = value; }
+		}
 	}
 }

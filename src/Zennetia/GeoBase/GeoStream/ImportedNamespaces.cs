@@ -10,3 +10,16 @@ namespace Zennetia.GeoBase.GeoStream.Common
 namespace Zennetia.GeoBase.GeoStream.Server.SuperTileCache
 {
 }
+
+// Namespaces that DirectionOverlay.cs imports.
+namespace Zennetia.GeoBase.GeoStream.Common.Geometry
+{
+}
+
+namespace Zennetia.GeoBase.GeoStream.Server.Backend
+{
+}
+
+namespace Zennetia.GeoBase.GeoStream.GeoStreamAnalytics
+{
+}

@@ -69,7 +69,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
                 // serialized on the route itself.
                 lock( route )
                 {
-                    route.Calculate();
+                    route.GetDirections();
                 }
 
                 // stop must be present and in range for the route's directions, otherwise Parse or

@@ -36,5 +36,27 @@ namespace Zennetia.GeoBase.GeoStream.Server
             scales = (int[])allowedScales.Clone();
             underlays = configured;
         }
+
+        /// <summary>
+        /// Whether road tiles of this super tile size (mapScale, in pixels), display scale and style
+        /// are drawn over an image underlay.
+        /// </summary>
+        public static bool IsImageUnderlayRoad(int mapScale, int displayScale, string styleId)
+        {
+            return System.Array.IndexOf(scales, displayScale) >= 0 && GetUnderlayPath(mapScale, styleId) != null;
+        }
+
+        /// <summary>
+        /// The image file of the underlay for super tiles of this size and style; null for none.
+        /// </summary>
+        public static string GetUnderlayPath(int superTileSize, string styleId)
+        {
+            foreach (Underlay underlay in underlays)
+            {
+                if (underlay.SuperTileSize == superTileSize && (styleId == null || !underlay.DisabledStyles.Contains(styleId)))
+                    return underlay.Path;
+            }
+            return null;
+        }
     }
 }

@@ -390,7 +390,7 @@ namespace App.Geocoding
 
                 Map.Style = style;
 
-                if (renderer.RendererMapType == ExternalImageryRenderer.MapType.RoadMap)
+                if (renderer.RendererMapType == MapType.RoadMap)
                 {
                     // The parameter is only set when the style defines it; usedSatelliteParameter
                     // then feeds the satellite counters.

@@ -1,0 +1,25 @@
+namespace Zennetia.GeoBase.GeoStream.Server
+{
+    /// <summary>
+    /// The map styles tiles may be rendered with, by style id; the default style is "tileserve".
+    /// </summary>
+    internal static class MapStyleResolver
+    {
+        public static MapStyle GetDefaultStyle()
+        {
+            return GetStyle(TileBase.DEFAULT_STYLE_FILENAME);
+        }
+
+        /// <summary>
+        /// The style registered under the id; null when there is none.
+        /// </summary>
+        public static MapStyle GetStyle(string styleId)
+        {
+            MapStyle style;
+            lock (TileBase.StyleCache)
+            {
+                return TileBase.StyleCache.TryGetValue(styleId, out style) ? style : null;
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Zennetia.GeoBase.GeoStream.Server
+{
+    public enum TileRequestType
+    {
+        GBMap,
+        VectorGBMap,
+        External,
+        GSRenderer,
+        ImageUnderlay,
+        Traffic
+    }
+}
