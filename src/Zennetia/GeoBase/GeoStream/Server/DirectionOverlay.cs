@@ -76,7 +76,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
                 // the indexer throws.
                 int stop = int.Parse( Request["stop"] );
 
-                IMapRenderer stopRenderer = (IMapRenderer)route.GetDirections()[stop];
+                IMapRenderer stopRenderer = new DirectionsStopRenderer(route.GetDirections(), stop);
 
                 TileCacheSettings settings = new TileCacheSettings();
                 settings.Key = GetCacheKey( p );
