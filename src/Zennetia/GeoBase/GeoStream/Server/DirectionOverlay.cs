@@ -69,14 +69,14 @@ namespace Zennetia.GeoBase.GeoStream.Server
                 // serialized on the route itself.
                 lock( route )
                 {
-                    route.Calculate();
+                    route.GetDirections();
                 }
 
                 // stop must be present and in range for the route's directions, otherwise Parse or
                 // the indexer throws.
                 int stop = int.Parse( Request["stop"] );
 
-                IMapRenderer stopRenderer = (IMapRenderer)route.GetDirections()[stop];
+                IMapRenderer stopRenderer = new DirectionsStopRenderer(route.GetDirections(), stop);
 
                 TileCacheSettings settings = new TileCacheSettings();
                 settings.Key = GetCacheKey( p );
