@@ -23,3 +23,8 @@ namespace Zennetia.GeoBase.GeoStream.Server.Backend
 namespace Zennetia.GeoBase.GeoStream.GeoStreamAnalytics
 {
 }
+
+// Namespace that TileBase.cs imports.
+namespace Zennetia.GeoBase.Map
+{
+}

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Web;
 using App.Geocoding;
 using Zennetia.GeoBase.Exceptions;
+using Zennetia.GeoBase.GeoStream.Authentication;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Mapping.VectorStyles;
 using Zennetia.GeoBase.Nii.JSON;

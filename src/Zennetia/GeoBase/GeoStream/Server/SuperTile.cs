@@ -187,9 +187,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
 
         private static Map CreateMap(SuperTileParams superParams, MapType mapType)
         {
-            var map = new Map(mapType);
-            map.DisplayScale = superParams.DisplayScale;
-            map.Size = new Size(superParams.SuperTileSize, superParams.SuperTileSize);
+            var map = new Map(new Size(superParams.SuperTileSize, superParams.SuperTileSize), null, superParams.DisplayScale);
             map.ZoomToBoundingBox(superParams.BoundingBox, 0);
             return map;
         }

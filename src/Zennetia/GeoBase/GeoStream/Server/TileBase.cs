@@ -14,7 +14,7 @@ using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.GeoStream.Authentication;
 using Zennetia.GeoBase.ImageUtils;
 using Zennetia.GeoBase.Internal;
-using static Zennetia.GeoBase.Map;
+using Zennetia.GeoBase.Map;
 using Zennetia.GeoBase.Repositories;
 
 namespace Zennetia.GeoBase.GeoStream.Server {
