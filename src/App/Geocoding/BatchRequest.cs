@@ -20,6 +20,8 @@ namespace App.Geocoding
         private const string c_JSONQueryTag = "BatchRequest";
         private const string c_JSONVersionAttribute = "1.0";
         private const string c_requestName = "Requests";
+        private const string c_JSONResponseTag = "BatchResponse";
+        private const string c_responsesName = "Responses";
 
         public BatchRequest(params ApiRequest[] calls) : base(null) {
             _batchedCalls = new List<ApiRequest>(calls);
@@ -83,6 +85,30 @@ namespace App.Geocoding
             for (var i = 0; i < _batchedCalls.Count; i++) {
                 _batchedCalls[i].ParseXml((XmlElement)children[i]);
             }
+        }
+
+        /// <summary>
+        /// The JSON reply lists one response per request, in request order, under "Responses".
+        /// </summary>
+        internal override void ParseJson(JSONObject json) {
+            if (json.has(ErrorKey))
+                throw new ServerException((string)json[ErrorKey]);
+            if (!json.has(JsonTypeKey) || (string)json[JsonTypeKey] != c_JSONResponseTag)
+                throw new ServerException("Expected a " + c_JSONResponseTag);
+            var responses = json.get<EncodedStops>(c_responsesName);
+            if (responses.length() != _batchedCalls.Count) {
+                throw new SerializationException(
+                    string.Format("Incorrect number of responses for batch request. Expected {0} got {1}",
+                    _batchedCalls.Count, responses.length()));
+            }
+
+            for (var i = 0; i < _batchedCalls.Count; i++) {
+                _batchedCalls[i].ParseJson((JSONObject)responses[i]);
+            }
+        }
+
+        internal override void ReadBinary(BodyStream stream) {
+            throw new NotSupportedException();
         }
     }
 }

@@ -147,8 +147,8 @@ namespace App.Geocoding
             {
                 // ToString() uses the current culture, so the decimal separator depends on the
                 // machine's locale.
-                sb.Append(string.Format("&Addr{0}_Lon={1}", i, Addresses[i].Point.Lon.ToString()));
-                sb.Append(string.Format("&Addr{0}_Lat={1}", i, Addresses[i].Point.Lat.ToString()));
+                sb.Append(string.Format("&Addr{0}_Lon={1}", i, Addresses[i].Location.Lon.ToString()));
+                sb.Append(string.Format("&Addr{0}_Lat={1}", i, Addresses[i].Location.Lat.ToString()));
             }
 
             Dictionary<string, string> parameters = GetRequestParameters();

@@ -90,5 +90,9 @@ namespace App.Geocoding
             var profileID = json.get<string>(c_JSONProfileIdAttribute);
             _setProfileID(new Guid(profileID));
         }
+
+        internal override void ReadBinary(BodyStream stream) {
+            throw new NotSupportedException();
+        }
     }
 }

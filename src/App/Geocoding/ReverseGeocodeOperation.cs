@@ -70,7 +70,7 @@ namespace App.Geocoding
 				        Country = geoCodeFull.Address.Country,
 				        DisplayText = geoCodeFull.Address.FormattedAddress,
 				        DisplayTextWithCountry = geoCodeFull.Address.ToString(),
-				        Address = geoCodeFull.Address.ToGeocodeResult().FoundAddress,
+				        Address = geoCodeFull.Address.GetStructuredAddress(),
 			        };
 			        if (type != ResultType.ReverseGeocode)
 			        {

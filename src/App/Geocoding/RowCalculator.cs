@@ -63,7 +63,7 @@ namespace App.Geocoding
                 (originIndex, costs) => CalculateRow(destinations, originIndex, costs),
                 SetRouteAndCost, additionalCosts)
             {
-                VdxAccessKeys = ArrayUtils.ToArray<string>(routingStrategy.CustomRoutingAccessKeys)
+                AccessKeys = ArrayUtils.ToArray<string>(routingStrategy.CustomRoutingAccessKeys)
             };
             // TimeSpan.MaxValue is passed as the client's time span, and CalculateRoute is called
             // on a client built for this job's eOrS and jobIndex.

@@ -50,6 +50,18 @@ namespace Zennetia.GeoBase
             }
         }
 
+        /// <summary>The primary street name; null when the address has no street.</summary>
+        public string PrimaryName
+        {
+            get { return ExtendedNameInfo != null && ExtendedNameInfo.Length > 0 ? ExtendedNameInfo[0].Name : null; }
+        }
+
+        /// <summary>The address on one line, without the country.</summary>
+        public string FormattedAddress
+        {
+            get { return AddressFormatter.Default.GetLongLineForm(GetStructuredAddress(), string.Empty); }
+        }
+
         /// <summary>
         /// The address as structured address data, for the address formatter.
         /// </summary>
@@ -57,6 +69,12 @@ namespace Zennetia.GeoBase
         {
             return new StructuredAddressData(string.Empty, string.Empty, Number ?? string.Empty, string.Empty, string.Empty, Names,
                 SubRegions ?? new string[0], City ?? string.Empty, Regions ?? new string[0], PostalCode ?? string.Empty, Country, LatLon.Empty);
+        }
+
+        /// <summary>The address on one line, with the country.</summary>
+        public override string ToString()
+        {
+            return AddressFormatter.Default.GetLongLineFormWithCountry(GetStructuredAddress(), string.Empty);
         }
 
         /// <summary>

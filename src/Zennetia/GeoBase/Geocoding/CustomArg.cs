@@ -5,5 +5,14 @@ namespace Zennetia.GeoBase.Geocoding
     /// </summary>
     public class CustomArg
     {
+        public CustomArg(string name, object value)
+        {
+            Name = name;
+            Value = value;
+        }
+
+        public string Name { get; private set; }
+
+        public object Value { get; set; }
     }
 }

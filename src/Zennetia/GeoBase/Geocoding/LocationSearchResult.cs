@@ -5,5 +5,10 @@ namespace Zennetia.GeoBase.Geocoding
     /// </summary>
     public class LocationSearchResult
     {
+        public LocationSearchSuggestion[] Suggestions { get; set; }
+
+        public string[] Errors { get; set; }
+
+        public SearchResult Status { get; set; }
     }
 }

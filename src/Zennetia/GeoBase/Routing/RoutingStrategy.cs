@@ -18,6 +18,7 @@ namespace Zennetia.GeoBase.Routing
 
         private IntPtr handle;
         private DeadendUTurnBehavior deadendUTurns = DeadendUTurnBehavior.Allowed;
+        private string[] customRoutingAccessKeys = new string[0];
 
         public RoutingStrategy()
         {
@@ -57,6 +58,15 @@ namespace Zennetia.GeoBase.Routing
         public RoadCrossingBehavior RoadCrossingBehavior
         {
             get { return (RoadCrossingBehavior)GeneralCosts.roadCrossingBehavior; }
+        }
+
+        /// <summary>
+        /// The custom routing access keys a remote routing service applies with this strategy.
+        /// </summary>
+        public string[] CustomRoutingAccessKeys
+        {
+            get { return customRoutingAccessKeys; }
+            set { customRoutingAccessKeys = value ?? new string[0]; }
         }
 
         internal DeadendUTurnBehavior DeadendUTurns
