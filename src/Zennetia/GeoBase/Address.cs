@@ -13,7 +13,7 @@ namespace Zennetia.GeoBase
         public Country Country { get; set; }
 
         [Serialize]
-        public string Number { get; set; }
+        public int Number { get; set; }
 
         [Serialize]
         public string PostalCode { get; set; }
@@ -67,7 +67,7 @@ namespace Zennetia.GeoBase
         /// </summary>
         public StructuredAddressData GetStructuredAddress()
         {
-            return new StructuredAddressData(string.Empty, string.Empty, Number ?? string.Empty, string.Empty, string.Empty, Names,
+            return new StructuredAddressData(string.Empty, string.Empty, Number > 0 ? Number.ToString() : string.Empty, string.Empty, string.Empty, Names,
                 SubRegions ?? new string[0], City ?? string.Empty, Regions ?? new string[0], PostalCode ?? string.Empty, Country, LatLon.Empty);
         }
 

@@ -49,7 +49,7 @@ namespace Zennetia.GeoBase
 			_addr = new Address();
 
 			_addr.Country = suggestion.Country;
-			_addr.Number = suggestion.StreetNumber >= 0 ? suggestion.StreetNumber.ToString() : null;
+			_addr.Number = suggestion.StreetNumber;
 			_addr.PostalCode = suggestion.PostCode;
 			_addr.SubRegions = suggestion.Subregions;
 			_addr.Regions = suggestion.Regions;

@@ -48,7 +48,7 @@ namespace Zennetia.GeoBase
                 results.Add(new GeocodeAddress
                 {
                     Country = suggestion.Country,
-                    Number = data.StreetNumber,
+                    Number = suggestion.StreetNumber,
                     Street = data.StreetNames != null && data.StreetNames.Length > 0 ? data.StreetNames[0] : null,
                     City = data.City,
                     Region = regions.Length > (string.IsNullOrEmpty(data.City) ? 0 : 1) ? regions[regions.Length - 1] : null,
@@ -147,7 +147,7 @@ namespace Zennetia.GeoBase
             return new Address
             {
                 Country = (Country)native.country,
-                Number = native.number == 0 ? null : native.number.ToString(),
+                Number = native.number,
                 City = StringUtil.PtrToString(native.city),
                 PostalCode = StringUtil.PtrToString(native.postcode),
                 Regions = region == null ? new string[0] : new[] { region },

@@ -13,7 +13,7 @@ namespace Zennetia.GeoBase
         public Country Country { get; set; }
 
         [Serialize]
-        public string Number { get; set; }
+        public int Number { get; set; }
 
         [Serialize]
         public string Street { get; set; }

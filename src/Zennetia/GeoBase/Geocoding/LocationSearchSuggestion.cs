@@ -32,7 +32,7 @@ namespace Zennetia.GeoBase.Geocoding
 
         public string DisplayTextWithCountry { get; set; }
 
-        public string StreetNumber { get; set; }
+        public int StreetNumber { get; set; }
 
         public string StreetNumberFull { get; set; }
 
