@@ -11,7 +11,7 @@ namespace Zennetia.GeoBase.Navigation {
 
 	using App.Geocoding;
 	using Zennetia.GeoBase;
-	using Zennetia.GeoBase.Collections.Generic;
+	using Zennetia.GeoBase.Internationalization;
 	using Zennetia.GeoBase.Diagnostics;
 	using Zennetia.GeoBase.Exceptions;
 	using Zennetia.GeoBase.GeoStream;
@@ -784,7 +784,7 @@ namespace Zennetia.GeoBase.Navigation {
 		{
 			var pos = navigator.Gps.Position;
 
-			if (pos.quality.Mode == PositionQualityMode.NotFound) {
+			if (pos.quality.Mode == GpsFixType.FixNone) {
 				// The dash count cycles 1..3 with PositionNumber, so the searching text appears to
 				// move while no fix is found.
 				return string.Format("{0} {1} {0}", "-".PadLeft(pos.PositionNumber % 3 + 1, '-'), messagesBundle.GetString("Strings", "gb_searching_for_gps"));
@@ -1000,7 +1000,7 @@ namespace Zennetia.GeoBase.Navigation {
 				// branches index zoomLevels.
 				if (MapControlMode == MapMode.CrossoverZoom || zoomLevels.Count == 0) {
 					// Use the built-in zoom control, with the speed threshold as the switching threshold.
-					if (gpsPosition.quality.Mode == PositionQualityMode.NotFound || !gpsPosition.location.IsValid || speedKmH < 5)
+					if (gpsPosition.quality.Mode == GpsFixType.FixNone || !gpsPosition.location.IsValid || speedKmH < 5)
 						mapzoom = slowZoom;
 					else if (speedKmH < crossoverSpeedKilometersPerHour)
 						mapzoom = slowZoom;
@@ -1045,7 +1045,7 @@ namespace Zennetia.GeoBase.Navigation {
 				
 				// Recentring, heading and reverse geocoding are skipped without a valid fix, so
 				// the map stays where it was rather than jumping to an invalid point.
-				if (gpsPosition.quality.Mode != PositionQualityMode.NotFound && gpsPosition.location.IsValid) {
+				if (gpsPosition.quality.Mode != GpsFixType.FixNone && gpsPosition.location.IsValid) {
 					if (navigator.Location.IsValid) {
 						LatLon position = navigator.Location;
 						if (!FreeLook) {
@@ -1081,7 +1081,7 @@ namespace Zennetia.GeoBase.Navigation {
 				// limit.
 				var speedUnit = units == UnitSystem.Metric ? SpeedUnit.KilometersPerHour | SpeedUnit.Metric : SpeedUnit.MilesPerHour | SpeedUnit.Imperial;
 				if (lastGeoCode != null) {
-					address = lastGeoCode.Address;
+					address = lastGeoCode.Address.FormattedAddress;
 
 					if (lastGeoCode.StreetLink != null) {
 						speedLimit = (int)lastGeoCode.StreetLink.Flags.ImpliedSpeedLimit;

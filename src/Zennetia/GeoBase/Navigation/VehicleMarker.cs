@@ -248,7 +248,7 @@ namespace Zennetia.GeoBase.Navigation
                     {
                         // A lost fix always uses the off-course brush at the raw position and
                         // skips snapping, whatever DrawOffCourseMarker says.
-                        case FixMode.LOST:
+                        case GpsFixType.FixNone:
                             
                             DrawIcon(x, y, pos.heading, size, CircleMode.On, offBrush, graphics, rc);
 

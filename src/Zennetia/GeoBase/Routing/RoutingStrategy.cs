@@ -35,6 +35,12 @@ namespace Zennetia.GeoBase.Routing
             }
         }
 
+        /// <summary>Routes in country with the speeds of profile.</summary>
+        public void SetProfile(Country country, RoutingProfile profile)
+        {
+            GeoBaseNativeMethods.SetProfile(Handle, country, profile.Handle);
+        }
+
         /// <summary>
         /// Whether U-turns are allowed at dead ends (atDeadEnd) or anywhere else.
         /// </summary>

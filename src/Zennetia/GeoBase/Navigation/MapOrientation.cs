@@ -1,0 +1,8 @@
+namespace Zennetia.GeoBase.Navigation
+{
+    public enum MapOrientation
+    {
+        North,
+        VehicleHeading
+    }
+}
