@@ -1,4 +1,4 @@
-// Namespaces that GeoStreamRepository.cs and DataSetCache.cs import; no type of the tree lives in them yet.
+// Namespaces the tree's files import, declared here so that those using lines resolve.
 namespace Zennetia.GeoBase.GeoStream.Authentication
 {
 }
@@ -26,5 +26,18 @@ namespace Zennetia.GeoBase.GeoStream.GeoStreamAnalytics
 
 // Namespace that TileBase.cs imports.
 namespace Zennetia.GeoBase.Map
+{
+}
+
+// Namespaces that GeoCoderInt.cs, NavigationManager.cs, NavigationEvent.cs, NavigatorKnobs.cs and MovementInfo.cs import.
+namespace Zennetia.GeoBase.Collections.Generic
+{
+}
+
+namespace Zennetia.GeoBase.Filtering
+{
+}
+
+namespace Zennetia.GeoBase.Net
 {
 }

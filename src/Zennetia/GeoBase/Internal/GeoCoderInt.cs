@@ -1,6 +1,7 @@
 using System;
 using App.Geocoding;
 using Zennetia.GeoBase;
+using Zennetia.GeoBase.Collections;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Exceptions;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using App.Geocoding;
 using Zennetia.GeoBase.Exceptions;
+using Zennetia.GeoBase.Filtering;
 using Zennetia.GeoBase.Internal;
 using Zennetia.GeoBase.Internationalization;
 using Zennetia.GeoBase.Routing;

@@ -11,7 +11,7 @@ namespace Zennetia.GeoBase.Navigation {
 
 	using App.Geocoding;
 	using Zennetia.GeoBase;
-	using Zennetia.GeoBase.Internationalization;
+	using Zennetia.GeoBase.Collections.Generic;
 	using Zennetia.GeoBase.Diagnostics;
 	using Zennetia.GeoBase.Exceptions;
 	using Zennetia.GeoBase.GeoStream;

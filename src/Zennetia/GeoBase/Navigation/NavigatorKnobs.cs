@@ -1,4 +1,5 @@
 using System;
+using Zennetia.GeoBase.Filtering;
 
 namespace Zennetia.GeoBase.Navigation
 {

@@ -1,4 +1,5 @@
 using System;
+using Zennetia.GeoBase.Net;
 
 namespace Zennetia.GeoBase.Routing {
 	/// <summary>
