@@ -13,6 +13,7 @@ namespace Zennetia.GeoBase
         MATCH_SUBURB,
         MATCH_REGION,
         MATCH_FULL_POSTCODE,
-        MATCH_POINT_ADDRESS
+        MATCH_POINT_ADDRESS,
+        CrossStreetOffset
     }
 }

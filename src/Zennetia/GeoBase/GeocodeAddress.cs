@@ -59,6 +59,64 @@ namespace Zennetia.GeoBase
             set { }
         }
 
+        public int MinNumber { get; set; }
+
+        public int MaxNumber { get; set; }
+
+        internal Confidence ConfidenceData { get; set; }
+
+        /// <summary>The score of each address part behind Confidence.</summary>
+        public System.Collections.Generic.Dictionary<string, int> ConfidenceScores { get; set; }
+
+        /// <summary>The streets the address lies on in the local map data.</summary>
+        internal FeatureInfo[] StreetOffsets { get; set; }
+
+        internal Pair<int, int>[] _addressRanges;
+
+        internal int ResultIndex { get; set; }
+
+        /// <summary>
+        /// A part of the address by name ("street", "city", "region", "postcode"); the language is
+        /// that of the names (the address keeps one).
+        /// </summary>
+        public string this[string part, string language]
+        {
+            get
+            {
+                switch (part)
+                {
+                    case "street": return Street;
+                    case "city": return City;
+                    case "region": return Region;
+                    case "postcode": return PostalCode;
+                    default: return null;
+                }
+            }
+            set
+            {
+                switch (part)
+                {
+                    case "street": Street = value; break;
+                    case "city": City = value; break;
+                    case "region": Region = value; break;
+                    case "postcode": PostalCode = value; break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes the names the native geocoder found (street, city, region, postcode, subregions).
+        /// </summary>
+        internal virtual void PostInit(gb_geocode_addr addr)
+        {
+            Street = StringUtil.IntPtrToANSIString(addr.street) ?? string.Empty;
+            City = StringUtil.IntPtrToANSIString(addr.city) ?? string.Empty;
+            Region = StringUtil.IntPtrToANSIString(addr.state) ?? string.Empty;
+            PostalCode = StringUtil.IntPtrToANSIString(addr.post_code) ?? string.Empty;
+            Subregions = addr.subregions == System.IntPtr.Zero ? new string[0]
+                : GBMarshalHelper.gb_address.ExtractConsecutiveNativeStrings((uint)addr.subregion_count, addr.subregions);
+        }
+
         public Address ToAddress()
         {
             return new Address

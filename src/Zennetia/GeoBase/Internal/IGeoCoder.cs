@@ -7,5 +7,11 @@ namespace Zennetia.GeoBase.Internal
     public interface IGeoCoder
     {
         Country Country { get; }
+
+        /// <summary>The address (of this country's kind) for a native geocoder result.</summary>
+        GeocodeAddress CreateAddress(gb_geocode_addr addr);
+
+        /// <summary>Splits a one-line address into its possible parsings and their native queries.</summary>
+        gb_geocode_addr[] SplitAddress(string address, out StreetAddressMatch[] matches);
     }
 }

@@ -53,6 +53,30 @@ namespace Zennetia.GeoBase.Internal
             subregions = Free(subregions);
         }
 
+        /// <summary>
+        /// A copy with its own copies of the strings Cleanup frees (street, city, state, post_code,
+        /// subregions), so each copy can be cleaned up on its own.
+        /// </summary>
+        public gb_geocode_addr Clone()
+        {
+            var copy = this;
+            copy.street = Copy(street);
+            copy.city = Copy(city);
+            copy.state = Copy(state);
+            copy.post_code = Copy(post_code);
+            if (subregions != IntPtr.Zero)
+            {
+                var names = GBMarshalHelper.gb_address.ExtractConsecutiveNativeStrings((uint)subregion_count, subregions);
+                copy.subregions = StringUtil.ANSIStringToIntPtr(string.Join("\0", names));
+            }
+            return copy;
+        }
+
+        private static IntPtr Copy(IntPtr text)
+        {
+            return text == IntPtr.Zero ? IntPtr.Zero : StringUtil.ANSIStringToIntPtr(StringUtil.IntPtrToANSIString(text));
+        }
+
         private static IntPtr Free(IntPtr text)
         {
             if (text != IntPtr.Zero)
