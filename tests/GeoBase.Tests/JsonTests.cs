@@ -3,6 +3,7 @@ using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.GeoStream.Server;
+using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Serialization;
 
 namespace GeoBase.Tests
@@ -28,12 +29,16 @@ namespace GeoBase.Tests
         [Fact]
         public void AttributeSerializedObjectRoundTripsThroughJsonText()
         {
-            var scores = new ConfidenceScores { Number = 1f, Name = 0.5f, Postcode = 0.25f };
+            var args = new StructuredGeoCodeArgs { Country = Country.UK, MaxResults = 3, City = "Leeds", PostalCode = "LS1" };
 
-            string text = JSONFormatter.Serialize((object)scores);
-            var back = (ConfidenceScores)JSONFormatter.Deserialize(text, typeof(ConfidenceScores));
+            string text = JSONFormatter.Serialize((object)args);
+            var back = Assert.IsType<StructuredGeoCodeArgs>(JSONFormatter.Deserialize(text, typeof(GeoCodeArgs)));
 
-            Assert.Equal(scores, back);
+            Assert.Equal(Country.UK, back.Country);
+            Assert.Equal(3, back.MaxResults);
+            Assert.Equal("Leeds", back.City);
+            Assert.Equal("LS1", back.PostalCode);
+            Assert.True(back.UseInternalGeocoder);
         }
 
         [Fact]
