@@ -1,15 +1,13 @@
-using System.Collections.Generic;
 using Zennetia.GeoBase;
 
 namespace App.Geocoding
 {
     /// <summary>
     /// A street found by a country index search: its names, the region it was searched in, and
-    /// the offsets (in DataFile) and fake zips of its pieces.
+    /// the fake zips of its pieces (read from DataFile).
     /// </summary>
     internal class StreetCandidate : StreetData
     {
-        private readonly List<uint> offsets = new List<uint>();
         private readonly Set<uint> zips = new Set<uint>();
         private bool isOutsideRegion;
 
@@ -41,11 +39,6 @@ namespace App.Geocoding
 
         internal int FoundOrder { get; set; }
 
-        internal uint[] Offsets
-        {
-            get { return offsets.ToArray(); }
-        }
-
         internal uint[] FakeZips
         {
             get { return zips.ToArray(); }
@@ -62,8 +55,6 @@ namespace App.Geocoding
 
         internal void AddOffset(uint offset, uint[] fakeZips)
         {
-            if (!offsets.Contains(offset))
-                offsets.Add(offset);
             if (fakeZips != null)
                 zips.AddRange(fakeZips);
         }

@@ -47,12 +47,6 @@ namespace Zennetia.GeoBase.Normalization
             }
         }
 
-        internal NormalizationProfile(Country country, DBConnection database)
-            : this()
-        {
-            Load(database, country);
-        }
-
         /// <summary>
         /// A profile without substitutes, for queries not bound to a repository.
         /// </summary>
