@@ -1,4 +1,5 @@
 using System;
+using Zennetia.GeoBase.Internal;
 
 namespace Zennetia.GeoBase
 {
@@ -7,6 +8,7 @@ namespace Zennetia.GeoBase
     /// AllowCrossAntimeridian, P1 east of P2 means the box crosses longitude 180. A box with both
     /// corners Empty is empty, and Add or a point list fills it.
     /// </summary>
+    [JSONSerializable]
     public class BoundingBox
     {
         private const long FullCircle = (long)(360 * LatLon.Scale);
@@ -41,10 +43,13 @@ namespace Zennetia.GeoBase
             return new BoundingBox(points);
         }
 
+        [Serialize]
         public LatLon P1 { get; set; }
 
+        [Serialize]
         public LatLon P2 { get; set; }
 
+        [Serialize]
         public bool AllowCrossAntimeridian { get; set; }
 
         public LatLon BottomLeft

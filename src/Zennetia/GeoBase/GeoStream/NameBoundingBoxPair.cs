@@ -14,6 +14,12 @@ namespace Zennetia.GeoBase.GeoStream
         [Serialize]
         private RepositoryBoundingBoxData[] boundingBoxData;
 
+        internal NameBoundingBoxPair(string dataSetName, RepositoryBoundingBoxData[] boundingBoxData)
+        {
+            this.dataSetName = dataSetName;
+            this.boundingBoxData = boundingBoxData;
+        }
+
         public string DataSetName
         {
             get { return dataSetName; }

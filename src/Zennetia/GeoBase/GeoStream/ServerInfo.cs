@@ -17,6 +17,13 @@ namespace Zennetia.GeoBase.GeoStream
         [Serialize]
         private Dictionary<string, string> mapStyleHashes;
 
+        internal ServerInfo(string defaultDataSetName, NameBoundingBoxPair[] dataSetsRepositoryData, Dictionary<string, string> mapStyleHashes)
+        {
+            this.defaultDataSetName = defaultDataSetName;
+            this.dataSetsRepositoryData = dataSetsRepositoryData;
+            this.mapStyleHashes = mapStyleHashes;
+        }
+
         public string DefaultDataSetName
         {
             get { return defaultDataSetName; }

@@ -76,6 +76,13 @@ namespace Zennetia.GeoBase.GeoStream.Server
             return PerformDataQueryOperation(()=>DataQuery.QueryStreets(bbox, (StreetType)Enum.Parse(typeof(StreetType), type)));
         }
 
+        [JsonRpcMethod("QueryStreets", false)]
+        public Street[] QueryStreets(LatLon[] points, string type)
+        {
+            CheckAuthorization();
+            return PerformDataQueryOperation(()=>DataQuery.QueryStreets(points, (StreetType)Enum.Parse(typeof(StreetType), type)));
+        }
+
 		[Unobfuscated]        
         [JsonRpcMethod("QueryStreetLinks", false)]
         public List<StreetLink> QueryStreetLinks(LatLon[] points)

@@ -391,5 +391,14 @@ namespace Zennetia.GeoBase.GeoStream.Server
         }
 
         #endregion
+
+        /// <summary>
+        /// The hash of the request's data sets, as hexadecimal text (GeoStreamRepository.DatasetHashCode).
+        /// </summary>
+        [JsonRpcMethod("getDatasetHashCode", true)]
+        internal string GetDatasetHashCode()
+        {
+            return Repositories.Repository.CurrentThreadRepository.DatasetHashCodeString;
+        }
     }
 }
