@@ -1,6 +1,6 @@
 /* Stand-in for the GeoBase native engine (libgeobase.so): the entry points whose engine work
- * (geocoding, reverse geocoding, routing, rendering, traffic, R-tree, indexes) the stand-in does
- * not have. Each has the C signature of its managed delegate and succeeds with an empty result:
+ * (geocoding, reverse geocoding, road-network routing, rendering, traffic, R-tree, indexes) the
+ * stand-in does not have; the plain router (sessions, stops, routes, matrix) is in routing.c. Each has the C signature of its managed delegate and succeeds with an empty result:
  * 0 (no results, end of iteration, not found), NULL, or a dummy handle for create/open calls;
  * callbacks are never called. Generated from the [NativeImport] delegate types. */
 #include "geobase.h"
@@ -24,13 +24,11 @@ R(i32, _interop_CloseRST, (P handle, E), 1)
 H(_interop_CreateNameInformation, (i32 fileNo, u32 rawOffset, E))
 H(_interop_CreatePostcodeReader, (i32 fileNo, i32 country, E))
 R(i32, _interop_CreateRST, (P name, i32 pagelen, i32 unique, E), 1)
-H(_interop_CreateRouting, (E))
 H(_interop_CreateWordLevenshtein, (P query, i32 maxEditDistance, i32 missingWordCost, i32 extraWordCost, E))
 R(P, _interop_DdgcSplitChars, (E), 0)
 R(i32, _interop_DeleteHBITMAP, (P bitmap, E), 0)
 V(_interop_DeleteNameInformation, (P ni, E))
 V(_interop_DeleteNativeLineRenderer, (P rend, E))
-V(_interop_DeleteRouting, (P routing, E))
 V(_interop_DisposePostcodeReader, (P victim, E))
 V(_interop_EnableFilePageCache, (E))
 R(i32, _interop_FillLinkLocFromId, (u32 linkId, P lat, P lon, E), 0)
@@ -238,13 +236,6 @@ V(_interop_RethrowStartupError, (E))
 V(_interop_RoutingAddStopNode, (P routing, P stop, i32 stopIndex, i32 isWaypoint, P cancelHandle, E))
 V(_interop_RoutingAddStreetLinksAroundLocations, (P routing, i32 routeType, P stops, i32 numStops, i32 quick,
     P cancelHandle, E))
-V(_interop_RoutingBuildStopNodes, (P routing, P stops, i32 numStops, E))
-V(_interop_RoutingCalculateMatrix, (P routing, P stops, i32 numStops, P aStop, i32 stopNum, P strat,
-    i32 CalcTimeDist, i32 maxStops, LinkCost maxCost, i32 obeyConstraints, P indexesToCalculate,
-    i32 numIndexesToCalculate, P cancelHandle, E))
-R(i32, _interop_RoutingCalculateRoute, (P routing, P strategy, i32 startLegIndex, i32 numberOfLegs,
-    i32 legStartSecs, i32 routeType, LinkCost maxCost, i32 maxMemoryUsage, P startAppPtr, P endAppPtr,
-    P seconds, i32 illegal_retry, P violations, P culled, P cancelHandle, E), 0)
 V(_interop_RoutingClearNetwork, (P routing, E))
 V(_interop_RoutingCreateConstraintWithSpeedLimit, (P router, u64 fromLink, P linkids, i32 length,
     LatLon startLoc, LatLon firstInterLoc, LatLon endLoc, u32 speedMph, E))
@@ -269,7 +260,6 @@ V(_interop_RoutingGetDiscardedAPMessage, (P routing, i32 entryIdx, P managedMess
 R(P, _interop_RoutingGetDiscardedAPsPtr, (P routing, i32 entryIdx, E), 0)
 V(_interop_RoutingGetFullStops, (P routing, P stops, E))
 V(_interop_RoutingGetIntersection, (P routing, P start, P iu, E))
-V(_interop_RoutingGetIntersectionAppearance, (P routing, P appearance, P marshalledAppearance, E))
 V(_interop_RoutingGetIntersectionInfo, (P routing, LatLon loc, P gba, P gei, E))
 R(i32, _interop_RoutingGetNumVirtuals, (P routing, E), 0)
 R(P, _interop_RoutingGetNumberOfDiscardedAPEntries, (P routing, E), 0)
@@ -277,8 +267,6 @@ H(_interop_RoutingGetOrCreateIntersectionAtPoint, (P routing, LatLon loc, E))
 R(P, _interop_RoutingGetTotalMemoryUsage, (P routing, E), 0)
 V(_interop_RoutingGetVehicleSpec, (P routing, P vehicleSpec, E))
 V(_interop_RoutingGetVirtual, (P routing, i32 num, P inter, E))
-V(_interop_RoutingInitNetwork, (P routing, P stops, i32 numStops, P strat, i32 quick, i32 routeType,
-    P cancelHandle, E))
 R(i32, _interop_RoutingIntersectionIsDeadend, (P intersection, E), 0)
 R(P, _interop_RoutingNetworkIteratorNext, (P iIter, P routing, E), 0)
 V(_interop_RoutingProfileGetSpeedKmh, (P profile, u32 speedCat, u32 funcClass, P speedKmh, E))

@@ -317,6 +317,12 @@ namespace Zennetia.GeoBase.Routing
                 GeoBaseNativeMethods.SetIntersectionAppearance(routing.RoutingPtr, appearance, ref data);
                 if (points.Count == 0 || points[points.Count - 1] != data.location)
                     points.Add(data.location);
+                // The route runs through the stops between Start and End.
+                if (appearance == startAppearance)
+                {
+                    for (int i = 1; i < FullStops.Length - 1; i++)
+                        points.Add(FullStops[i].Stop.Location);
+                }
             }
             double meters = 0;
             for (int i = 1; i < points.Count; i++)

@@ -63,6 +63,15 @@ namespace Zennetia.GeoBase.Routing
             return route.Stops[index];
         }
 
+        /// <summary>
+        /// Adds a stop (a Waypoint for a WaypointRouteCalculator) after the others between Start and End.
+        /// </summary>
+        public void AddStop(RouteStop stop)
+        {
+            route.Stops.Add(stop);
+            route.ForceRecalculate();
+        }
+
         public void DeleteStop(RouteStop stop)
         {
             route.Stops.Remove(stop);
