@@ -5,7 +5,7 @@ set -e
 cd "$(dirname "$0")"
 
 missing=""
-for p in mono-complete libgdiplus gcc make libsqlite3-dev; do
+for p in mono-complete libgdiplus gcc make libsqlite3-dev python3; do
     dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
 done
 if [ -n "$missing" ]; then

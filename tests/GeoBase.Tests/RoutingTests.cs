@@ -1,7 +1,10 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Exceptions;
+using Zennetia.GeoBase.InternalAPI.Routing.Navigo;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Routing;
 
@@ -75,6 +78,34 @@ namespace GeoBase.Tests
             }
             using (var route = new Route { Start = new RouteStop(A) })
                 Assert.Throws<NotEnoughStopsException>(() => new WaypointRouteCalculator(route));
+        }
+
+        [Fact]
+        public void TruckDirectionsComeFromTheServiceStandIn()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs/navigo/navigo.py")))
+                dir = Path.GetDirectoryName(dir);
+            var start = new ProcessStartInfo("python3", "stubs/navigo/navigo.py 0") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process server = Process.Start(start))
+            {
+                try
+                {
+                    // The stand-in prints "Navigo stand-in on http://127.0.0.1:port/" once it listens.
+                    string line = server.StandardOutput.ReadLine();
+                    var uri = new Uri(line.Substring(line.IndexOf("http")));
+                    Directions directions = NavigoServiceBridge.GetDirections(uri, "config", "key", new RouteStop(A), new RouteStop(C), new RouteStop(B));
+                    // Origin, a leg A-C, a leg C-B and the destination, each leg joined to the point before it.
+                    Assert.Equal(new[] { A, A, C, C, B, B }, directions.Points);
+
+                    var e = Assert.Throws<NavigoServiceFailedException>(() => NavigoServiceBridge.GetDirections(uri, "config", "key", new RouteStop(A)));
+                    Assert.Contains("at least two addresses", e.Message);
+                }
+                finally
+                {
+                    server.Kill();
+                }
+            }
         }
 
         private class MetreComparer : System.Collections.Generic.IEqualityComparer<double>
