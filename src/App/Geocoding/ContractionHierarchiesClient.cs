@@ -62,7 +62,8 @@ namespace App.Geocoding
         }
 
         /// <summary>
-        /// This constructor and the next leave Timeout at its default of zero.
+        /// No timeout of its own (TimeSpan.MaxValue): each request waits its RequestWeight. The
+        /// next constructor leaves Timeout at its default of zero.
         /// </summary>
         public ContractionHierarchiesClient(Uri uri)
         {
@@ -70,8 +71,8 @@ namespace App.Geocoding
             {
                 throw new InternalRoutingException("Only http URIs are supported for contraction hierarchies clients");
             }
-            // Unlike the string constructor, Client is not set on the HTTP client here.
-            innerClient = new HttpHierarchyClient { Uri = uri };
+            Timeout = TimeSpan.MaxValue;
+            innerClient = new HttpHierarchyClient { Uri = uri, Client = this };
         }
 
         public ContractionHierarchiesClient(IGeoClient innerClient)
