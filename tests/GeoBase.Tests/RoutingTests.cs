@@ -26,7 +26,7 @@ namespace GeoBase.Tests
 {
     public class RoutingTests
     {
-        private static readonly LatLon A = new LatLon(51.5, -0.12), C = new LatLon(51.51, -0.11), B = new LatLon(51.52, -0.10);
+        private static readonly LatLon A = new LatLon(51.5, -0.12), C = new LatLon(51.51, -0.13), B = new LatLon(51.52, -0.10);
         private const double StandInMetersPerSecond = 50 / 3.6;
 
         [Fact]
@@ -76,7 +76,9 @@ namespace GeoBase.Tests
                 route.CreateFullStops(false, true);
                 CalculatedStop from = route.FullStops[0];
                 route.CalculateMatrixHelper(from, 0, 3, LinkCost.Infinite, true, null, null);
-                Assert.Equal(new[] { 0, A.DistanceTo(C, DistanceUnit.METERS), A.DistanceTo(B, DistanceUnit.METERS) }, from.FinalDistanceMatrix, new MetreComparer());
+                Assert.Equal(0, from.FinalDistanceMatrix[0]);
+                Assert.Equal(A.DistanceTo(C, DistanceUnit.METERS), from.FinalDistanceMatrix[1], 0);
+                Assert.Equal(A.DistanceTo(B, DistanceUnit.METERS), from.FinalDistanceMatrix[2], 0);
                 Assert.Equal(from.FinalDistanceMatrix[2] / StandInMetersPerSecond, from.FinalTimeMatrix[2], 1);
             }
         }
@@ -259,12 +261,6 @@ namespace GeoBase.Tests
             {
                 listener.Close();
             }
-        }
-
-        private class MetreComparer : System.Collections.Generic.IEqualityComparer<double>
-        {
-            public bool Equals(double x, double y) { return Math.Abs(x - y) < 1; }
-            public int GetHashCode(double x) { return 0; }
         }
     }
 }
