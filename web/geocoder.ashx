@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="Zennetia.GeoBase.GeoStream.Server.JSONGeocoder" %>
