@@ -82,7 +82,9 @@ namespace Zennetia.GeoBase
         {
             string file = IsWindows ? name + ".dll" : "lib" + name + ".so";
             var paths = new List<string>();
-            foreach (string dir in new[] { nativePath, NativeImportAttribute.GetAssemblyPath(), AppDomain.CurrentDomain.BaseDirectory })
+            // The assembly's original folder (CodeBase) too: ASP.NET loads it from a shadow copy.
+            string codeBase = Path.GetDirectoryName(new Uri(typeof(GbInit).Assembly.CodeBase).LocalPath);
+            foreach (string dir in new[] { nativePath, NativeImportAttribute.GetAssemblyPath(), codeBase, AppDomain.CurrentDomain.BaseDirectory })
             {
                 if (!string.IsNullOrEmpty(dir) && File.Exists(Path.Combine(dir, file)))
                 {

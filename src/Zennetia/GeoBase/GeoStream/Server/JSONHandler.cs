@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -39,34 +40,73 @@ namespace Zennetia.GeoBase.GeoStream.Server
         {
             HttpRequest request = context.Request;
             HttpResponse response = context.Response;
-            string token = request["a"] ?? request[GeoStreamSettings.AuthCookieName];
-            if (token != null)
+            try
             {
-                user = ServerAuthenticator.GetAuthenticatedUser(token, request.UserHostAddress);
-                if (user.AccountExpired())
+                string token = request["a"] ?? request[GeoStreamSettings.AuthCookieName];
+                if (token != null)
                 {
-                    response.StatusCode = (int)HttpStatusCode.Unauthorized;
-                    response.Write(new UserExpiredException().Message);
+                    user = ServerAuthenticator.GetAuthenticatedUser(token, request.UserHostAddress);
+                    if (user.AccountExpired())
+                    {
+                        response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                        response.Write(new UserExpiredException().Message);
+                        return;
+                    }
+                }
+
+                string body;
+                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                    body = reader.ReadToEnd();
+                EncodedStops calls;
+                try
+                {
+                    calls = JSONObject.Parse(body) as EncodedStops;
+                }
+                catch (JSONFormatException)
+                {
+                    calls = null;
+                }
+                if (calls == null)
+                {
+                    response.StatusCode = (int)HttpStatusCode.BadRequest;
+                    response.Write("The request body must be a JSON array of calls.");
                     return;
                 }
-            }
 
-            string body;
-            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
-                body = reader.ReadToEnd();
-            var calls = JSONObject.Parse(body) as EncodedStops;
-            if (calls == null)
+                SetupRepository(request["data"]);
+                var answers = new EncodedStops();
+                foreach (object call in calls.Values)
+                    answers.Add(Invoke(call as JSONObject));
+                response.ContentType = "application/json";
+                response.Write(JSONObject.Write(answers, 0));
+            }
+            catch (GeoStreamException ex)
             {
-                response.StatusCode = (int)HttpStatusCode.BadRequest;
-                response.Write("The request body must be a JSON array of calls.");
-                return;
+                response.StatusCode = (int)ex.StatusCode;
+                response.Write(ex.Message);
             }
+        }
 
-            var answers = new EncodedStops();
-            foreach (object call in calls.Values)
-                answers.Add(Invoke(call as JSONObject));
-            response.ContentType = "application/json";
-            response.Write(JSONObject.Write(answers, 0));
+        /// <summary>
+        /// Makes the request's data sets ("data", comma separated; else the default one) current on
+        /// this thread, as TileBase does.
+        /// </summary>
+        private void SetupRepository(string data)
+        {
+            string[] datasets;
+            try
+            {
+                datasets = data != null ? data.Split(',') : new[] { DataSetRegistry.DefaultDataSet.Name };
+                if (user == null)
+                    DataSetRegistry.SetCurrentRepository(datasets);
+                else
+                    user.SetCurrentRepository(datasets);
+            }
+            catch (RepositoryLoadException ex)
+            {
+                GeoStreamSettings.GeoStreamLog.LogException(ex);
+                throw new GeoStreamException("Repository could not be found", HttpStatusCode.InternalServerError);
+            }
         }
 
         /// <summary>
@@ -111,7 +151,8 @@ namespace Zennetia.GeoBase.GeoStream.Server
                     }
                     catch (TargetInvocationException ex)
                     {
-                        throw ex.InnerException;
+                        ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                        throw;
                     }
                 }
                 answer["result"] = JSONObject.Parse(InternalJSONFormatter.Serialize(result));

@@ -450,6 +450,9 @@ namespace Zennetia.GeoBase.GeoStream.Server
 
 		internal static IAsyncResult BeginPreRenderAsync(object sender, EventArgs e, AsyncCallback cb, object data)
 		{
+			// Under Mono the data comes wrapped in the PageAsyncTask that was registered.
+			if (data is System.Web.UI.PageAsyncTask)
+				data = ((System.Web.UI.PageAsyncTask) data).State;
 			var mainRequest = (TileRequest) data;
 			mainRequest.Response.AsyncResult = new ThreadResult(cb, data);
 			try{           
