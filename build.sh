@@ -14,4 +14,5 @@ if [ -n "$missing" ]; then
 fi
 
 dotnet build src/GeoBase.csproj
+python3 data/build-sample
 dotnet test tests/GeoBase.Tests

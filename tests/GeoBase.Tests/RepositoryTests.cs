@@ -13,6 +13,7 @@ using Zennetia.GeoBase.Repositories;
 
 namespace GeoBase.Tests
 {
+    [Collection("DataSetRegistry")]
     public class RepositoryTests : IDisposable
     {
         private const string Manifest = "<manifest><dataset>Test</dataset><copyright>(c) Test data</copyright><version>1</version>"

@@ -294,7 +294,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
 		{
 			string prefix = "param_";
 			Dictionary<string, float> parameters = new Dictionary<string, float>();
-			foreach( string key in RequestedTile.RequestParams.Keys ) {
+			foreach( string key in RequestedTile.RequestParams.AllKeys ) { // AllKeys: Mono fills Params while its Keys are enumerated
 				if( key != null && key.StartsWith( prefix ) ) {
 					// Keys are case-sensitive. A value that does not parse as a float throws a
 					// FormatException and fails the request.
