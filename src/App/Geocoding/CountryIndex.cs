@@ -69,12 +69,12 @@ namespace App.Geocoding
             get { return subregionLevelCount; }
         }
 
-        /// <summary>The query-array index of the i-th region level (0 is the lowest level).</summary>
+        /// <summary>The query-array index of the i-th region level counted from the top (i ancestors above it; 0 is the top level).</summary>
         protected int LevelAt(int i)
         {
             if (i < 0 || i >= levelCount)
                 throw new ArgumentOutOfRangeException("i");
-            return i;
+            return levelCount - 1 - i;
         }
 
         /// <summary>The query-array index of the i-th subregion level (0 is the deepest, level -subregionLevelCount).</summary>
