@@ -7,6 +7,7 @@ using App.Geocoding;
 using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Database;
+using Zennetia.GeoBase.Geocoding;
 using Zennetia.GeoBase.Repositories;
 
 namespace GeoBase.Tests
@@ -76,6 +77,61 @@ namespace GeoBase.Tests
                 Assert.Equal("West Yorkshire", cities[1].GetParentRegions()[0].Name);
                 Assert.Equal(53.8, cities[1].Location.Lat, 6);
             }
+        }
+
+        [Fact]
+        public void LocationSearchAnswersACoordinateFromTheBuiltInSources()
+        {
+            LocationSearchResult found = new LocationSearch(new LocationSearchArgs("53.8, -1.55", new LatLon(53.8, -1.55))).Search();
+            Assert.Empty(found.Errors);
+            LocationSearchSuggestion coordinate = Assert.Single(found.Suggestions);
+            Assert.Equal(LocationSearch.ResultType.ReverseGeocode, coordinate.ResultType);
+            Assert.Equal(-1.55, coordinate.Location.Lon, 6);
+        }
+
+        /// <summary>A plug-in source of cities, as GeoStreamSettings loads them.</summary>
+        private class CitySource : LocationSearchSource
+        {
+            internal static readonly List<string> Queries = new List<string>();
+
+            public override LocationSearchOperation CreateSearchOperation(LocationSearchArgs args)
+            {
+                lock (Queries)
+                    Queries.Add(args.Query);
+                return new CityOperation();
+            }
+
+            public override bool IsApplicableToSearch(LocationSearchArgs args) { return args.Query == "Leeds"; }
+            public override LocationSearch.ResultType HandledResultTypes { get { return LocationSearch.ResultType.City; } }
+            public override int PriorityForSearch(LocationSearchArgs args) { return DefaultGeocodingPriority; }
+            public override string Name { get { return "Cities"; } }
+
+            private class CityOperation : LocationSearchOperation
+            {
+                public override LocationSearchResult FindResults()
+                {
+                    var leeds = new LocationSearchSuggestion { Name = "Leeds", Location = new LatLon(53.8, -1.55), Confidence = 1, ResultType = LocationSearch.ResultType.City };
+                    return new LocationSearchResult { Suggestions = new[] { leeds }, Errors = new string[0], Status = SearchResult.SearchCompleted };
+                }
+
+                public override bool TryCancel() { return true; }
+            }
+        }
+
+        [Fact]
+        public void NearQueryRunsItsInnerSearchThroughTheRegisteredSources()
+        {
+            LocationSearch.AddSearchSource(new CitySource());
+            LocationSearchResult found = new LocationSearch(new LocationSearchArgs("cafes near Leeds", new LatLon(53.8, -1.55))).Search();
+            Assert.Empty(found.Errors);
+            Assert.Contains("Leeds", CitySource.Queries);
+            Assert.DoesNotContain("cafes near Leeds", CitySource.Queries);
+        }
+
+        [Fact]
+        public void ReverseGeocodeThroughTheEngineFindsNoAddress()
+        {
+            Assert.Null(GeoCoder.ReverseGeoCode(new LatLon(53.8, -1.55)));
         }
     }
 }

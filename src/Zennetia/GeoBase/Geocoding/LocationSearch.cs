@@ -24,7 +24,15 @@ namespace Zennetia.GeoBase.Geocoding
                   RelativePointOfInterest | RelativeLocalPointOfInterest | ReverseGeocode
         }
 
-        private static readonly List<LocationSearchSource> searchSources = new List<LocationSearchSource>();
+        /// <summary>
+        /// The built-in local sources; plug-ins add theirs at start-up.
+        /// </summary>
+        private static readonly List<LocationSearchSource> searchSources = new List<LocationSearchSource>
+        {
+            new App.Geocoding.ReverseGeocodeSource(),
+            new App.Geocoding.RelativePoiSearchSource(),
+            new App.Geocoding.PoiSearchSource()
+        };
 
         /// <summary>
         /// Registers a source for every later search; a source already registered is not added twice.
