@@ -8,6 +8,7 @@ using Xunit;
 using Zennetia.GeoBase;
 using Zennetia.GeoBase.Database;
 using Zennetia.GeoBase.Geocoding;
+using Zennetia.GeoBase.Normalization;
 using Zennetia.GeoBase.Repositories;
 
 namespace GeoBase.Tests
@@ -56,6 +57,99 @@ namespace GeoBase.Tests
             scope.Dispose();
             repository.Dispose();
             Directory.Delete(dir, true);
+        }
+
+        private static void Text(BinaryWriter writer, string text)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            writer.Write((byte)bytes.Length);
+            writer.Write(bytes);
+        }
+
+        /// <summary>A location trie (LocationTrieReader): root, one edge to a node for word, whose one leaf leads to region id.</summary>
+        private static byte[] Trie(string word, uint id)
+        {
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            writer.Write(0u); writer.Write(16u); writer.Write(0u); writer.Write(1u);
+            Text(writer, ""); writer.Write((ushort)1); writer.Write((ushort)0);
+            long edge = stream.Position;
+            writer.Write(0u); writer.Write((byte)LocationTrieReader.TokenKind.Word); writer.Write(uint.MaxValue); Text(writer, word);
+            writer.Write(new byte[17]);
+            uint node = (uint)stream.Position;
+            Text(writer, word); writer.Write((ushort)0); writer.Write((ushort)1); writer.Write(0u); writer.Write((byte)LocationTrieReader.TokenKind.Region); writer.Write((byte)0);
+            uint tree = (uint)stream.Position;
+            writer.Write((ushort)1); writer.Write(id); writer.Write((byte)1); writer.Write(0u);
+            uint leaves = (uint)stream.Position;
+            writer.Write(0u); writer.Write(tree);
+            stream.Position = edge; writer.Write(node);
+            stream.Position = 8; writer.Write(leaves);
+            return stream.ToArray();
+        }
+
+        /// <summary>A region code table (CodeTable): Leeds (id 0, level 0) in West Yorkshire (id 1, level 1).</summary>
+        private static byte[] RegionTable()
+        {
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            writer.Write(2); writer.Write(2);
+            string[] names = { "Leeds", "West Yorkshire" };
+            LatLon low = new LatLon(53.7, -1.7), high = new LatLon(53.9, -1.4);
+            for (int i = 0; i < 2; i++)
+            {
+                stream.Position = CodeTable.RecordSize * (i + 1);
+                writer.Write(i == 0 ? 1u : CodeTable.NoParent); writer.Write(i); writer.Write(0u); writer.Write(0); writer.Write(0);
+                writer.Write(low.x); writer.Write(low.y); writer.Write(high.x); writer.Write(high.y);
+                writer.Write(CodeTable.RecordSize * 3 + 5 * i); writer.Write(names[i].Length); writer.Write(0); writer.Write(0);
+            }
+            stream.Position = CodeTable.RecordSize * 3;
+            writer.Write(Encoding.UTF8.GetBytes("LeedsWest Yorkshire"));
+            return stream.ToArray();
+        }
+
+        private SimpleRepository AutocompleteRepository()
+        {
+            string db = Path.Combine(dir, "profile.gbd");
+            using (var connection = new DBConnection(db, DBOpenFlags.OPEN_READWRITE | DBOpenFlags.OPEN_CREATE))
+            {
+                foreach (string sql in NormalizationProfileSchema.Create)
+                    connection.Execute(sql);
+                connection.Execute("INSERT INTO settings VALUES (NULL, 'address_format', 'HouseNumberBeforeStreet, StreetNumFirstFlagged')");
+            }
+            string file = Path.Combine(dir, "autocomplete.gbfs");
+            File.WriteAllBytes(file, RepositoryTests.Container(
+                new KeyValuePair<string, byte[]>("manifest.xml", Encoding.UTF8.GetBytes(Manifest)),
+                new KeyValuePair<string, byte[]>(NormalizationProfile.FileName, File.ReadAllBytes(db)),
+                new KeyValuePair<string, byte[]>(AutocompleteIndex.TrieFileNameFor(Country.UK), new byte[] { 0, 0, 0, 0, 16, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 }),
+                new KeyValuePair<string, byte[]>(AutocompleteIndex.RegionTrieFileNameFor(Country.UK), Trie("leeds", 0)),
+                new KeyValuePair<string, byte[]>(AutocompleteIndex.RegionFileNameFor(Country.UK), RegionTable())));
+            return new SimpleRepository(file);
+        }
+
+        private static string[] Names(AutocompleteGeocoderResult found)
+        {
+            return found.Suggestions.Select(suggestion => suggestion.ResultType + " " + suggestion.Name).ToArray();
+        }
+
+        [Fact]
+        public void AutocompleteBehindItsLicenceCheckFindsTheIndexedRegion()
+        {
+            var leeds = new AutocompleteGeocoderArgs("Leeds", Country.UK, LatLon.Empty, TimeSpan.FromSeconds(10));
+            using (var index = AutocompleteRepository())
+            using (new WithRepository(index))
+            {
+                Assert.Throws<System.ComponentModel.LicenseException>(() => AutocompleteGeocoder.Geocode(leeds));
+                index.SetStringBTreeGeocoder(new AutocompleteIndex(index, Country.UK), Country.UK);
+                AutocompleteGeocoderResult found = AutocompleteGeocoder.Geocode(leeds);
+                Assert.Equal(new[] { "Region Leeds" }, Names(found));
+                Assert.Equal(53.8, found.Suggestions[0].Location.Lat, 6);
+                AutocompleteGeocoderResult[] bulk = AutocompleteGeocoder.BulkGeocode(new[] { leeds,
+                    new AutocompleteGeocoderArgs("Bradford", Country.UK, LatLon.Empty, TimeSpan.FromSeconds(10)) });
+                Assert.Equal(new[] { 1, 0 }, bulk.Select(result => result.Suggestions.Length));
+                // A cancel stops the searches running then, not later ones.
+                AutocompleteGeocoder.Cancel();
+                Assert.Equal(SearchResult.SearchCompleted, AutocompleteGeocoder.Geocode(leeds).Status);
+            }
         }
 
         private static string[] Names(RegionSearchResult found)

@@ -15,8 +15,9 @@ namespace App.Geocoding
     /// </summary>
     internal class DefaultProfiles : IDisposable
     {
-        /// <summary>Used for countries without a postcode pattern: any alphanumeric word with a digit.</summary>
-        internal static readonly Regex AnyRegex = new Regex(@"^(?=.*[0-9])(?<prefix>[0-9a-z]+)(?:[ -](?<suffix>[0-9a-z]+))?$",
+        /// <summary>Used for countries without a postcode pattern: an alphanumeric first word with a digit (the
+        /// lookahead sits inside the prefix group, so the prefix pattern alone takes no plain word).</summary>
+        internal static readonly Regex AnyRegex = new Regex(@"^(?<prefix>(?=[0-9a-z]*[0-9])[0-9a-z]+)(?:[ -](?<suffix>[0-9a-z]+))?$",
             RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
         private const int MaxFakeZips = 4096;
