@@ -66,25 +66,61 @@ namespace GeoBase.Tests
             writer.Write(bytes);
         }
 
-        /// <summary>A location trie (LocationTrieReader): root, one edge to a node for word, whose one leaf leads to region id.</summary>
-        private static byte[] Trie(string word, uint id)
+        /// <summary>A node of a location trie: its text, the ids its locations lead to, its children.</summary>
+        private class Node
+        {
+            public string Text;
+            public uint[] Ids = new uint[0];
+            public Node[] Children = new Node[0];
+        }
+
+        /// <summary>A location trie as LocationTrieReader reads it; each location's leaf leads to a location tree node with its id.</summary>
+        private static byte[] Trie(Node root)
         {
             var stream = new MemoryStream();
             var writer = new BinaryWriter(stream);
-            writer.Write(0u); writer.Write(16u); writer.Write(0u); writer.Write(1u);
-            Text(writer, ""); writer.Write((ushort)1); writer.Write((ushort)0);
-            long edge = stream.Position;
-            writer.Write(0u); writer.Write((byte)LocationTrieReader.TokenKind.Word); writer.Write(uint.MaxValue); Text(writer, word);
-            writer.Write(new byte[17]);
-            uint node = (uint)stream.Position;
-            Text(writer, word); writer.Write((ushort)0); writer.Write((ushort)1); writer.Write(0u); writer.Write((byte)LocationTrieReader.TokenKind.Region); writer.Write((byte)0);
-            uint tree = (uint)stream.Position;
-            writer.Write((ushort)1); writer.Write(id); writer.Write((byte)1); writer.Write(0u);
+            var ids = new List<uint>();
+            writer.Write(0u); writer.Write(16u); writer.Write(0u); writer.Write(0u);
+            Write(writer, root, ids);
+            var trees = new List<uint>();
+            foreach (uint id in ids)
+            {
+                trees.Add((uint)stream.Position);
+                writer.Write((ushort)1); writer.Write(id); writer.Write((byte)1); writer.Write(0u);
+            }
             uint leaves = (uint)stream.Position;
-            writer.Write(0u); writer.Write(tree);
-            stream.Position = edge; writer.Write(node);
-            stream.Position = 8; writer.Write(leaves);
+            foreach (uint tree in trees)
+            {
+                writer.Write(0u); writer.Write(tree);
+            }
+            stream.Position = 8; writer.Write(leaves); writer.Write((uint)ids.Count);
             return stream.ToArray();
+        }
+
+        private static void Write(BinaryWriter writer, Node node, List<uint> ids)
+        {
+            Text(writer, node.Text);
+            writer.Write((ushort)node.Children.Length); writer.Write((ushort)node.Ids.Length);
+            var edges = new List<long>();
+            foreach (Node child in node.Children)
+            {
+                edges.Add(writer.BaseStream.Position);
+                writer.Write(0u); writer.Write((byte)LocationTrieReader.TokenKind.Word); writer.Write(uint.MaxValue); Text(writer, child.Text);
+                writer.Write(new byte[17]);
+            }
+            foreach (uint id in node.Ids)
+            {
+                writer.Write((uint)ids.Count); writer.Write((byte)LocationTrieReader.TokenKind.Region); writer.Write((byte)0);
+                ids.Add(id);
+            }
+            for (int i = 0; i < node.Children.Length; i++)
+            {
+                long at = writer.BaseStream.Position;
+                writer.BaseStream.Position = edges[i];
+                writer.Write((uint)at);
+                writer.BaseStream.Position = at;
+                Write(writer, node.Children[i], ids);
+            }
         }
 
         /// <summary>A region code table (CodeTable): Leeds (id 0, level 0) in West Yorkshire (id 1, level 1).</summary>
@@ -120,8 +156,8 @@ namespace GeoBase.Tests
             File.WriteAllBytes(file, RepositoryTests.Container(
                 new KeyValuePair<string, byte[]>("manifest.xml", Encoding.UTF8.GetBytes(Manifest)),
                 new KeyValuePair<string, byte[]>(NormalizationProfile.FileName, File.ReadAllBytes(db)),
-                new KeyValuePair<string, byte[]>(AutocompleteIndex.TrieFileNameFor(Country.UK), new byte[] { 0, 0, 0, 0, 16, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 }),
-                new KeyValuePair<string, byte[]>(AutocompleteIndex.RegionTrieFileNameFor(Country.UK), Trie("leeds", 0)),
+                new KeyValuePair<string, byte[]>(AutocompleteIndex.TrieFileNameFor(Country.UK), Trie(new Node { Text = "", Children = new[] { new Node { Text = "high street", Ids = new uint[] { 7 } } } })),
+                new KeyValuePair<string, byte[]>(AutocompleteIndex.RegionTrieFileNameFor(Country.UK), Trie(new Node { Text = "", Children = new[] { new Node { Text = "lee", Ids = new uint[] { 0 } }, new Node { Text = "leeds", Ids = new uint[] { 0 } } } })),
                 new KeyValuePair<string, byte[]>(AutocompleteIndex.RegionFileNameFor(Country.UK), RegionTable())));
             return new SimpleRepository(file);
         }
@@ -131,24 +167,29 @@ namespace GeoBase.Tests
             return found.Suggestions.Select(suggestion => suggestion.ResultType + " " + suggestion.Name).ToArray();
         }
 
-        [Fact]
-        public void AutocompleteBehindItsLicenceCheckFindsTheIndexedRegion()
+        private static AutocompleteGeocoderArgs Query(string text)
         {
-            var leeds = new AutocompleteGeocoderArgs("Leeds", Country.UK, LatLon.Empty, TimeSpan.FromSeconds(10));
+            return new AutocompleteGeocoderArgs(text, Country.UK, LatLon.Empty, TimeSpan.FromSeconds(10));
+        }
+
+        [Fact]
+        public void AutocompleteBehindItsLicenceCheckFindsTheIndexedRegions()
+        {
             using (var index = AutocompleteRepository())
             using (new WithRepository(index))
             {
-                Assert.Throws<System.ComponentModel.LicenseException>(() => AutocompleteGeocoder.Geocode(leeds));
+                Assert.Throws<System.ComponentModel.LicenseException>(() => AutocompleteGeocoder.Geocode(Query("Lee")));
                 index.SetStringBTreeGeocoder(new AutocompleteIndex(index, Country.UK), Country.UK);
-                AutocompleteGeocoderResult found = AutocompleteGeocoder.Geocode(leeds);
+                AutocompleteGeocoderResult found = AutocompleteGeocoder.Geocode(Query("Lee"));
+                Assert.Equal(SearchResult.SearchCompleted, found.Status);
                 Assert.Equal(new[] { "Region Leeds" }, Names(found));
                 Assert.Equal(53.8, found.Suggestions[0].Location.Lat, 6);
-                AutocompleteGeocoderResult[] bulk = AutocompleteGeocoder.BulkGeocode(new[] { leeds,
-                    new AutocompleteGeocoderArgs("Bradford", Country.UK, LatLon.Empty, TimeSpan.FromSeconds(10)) });
-                Assert.Equal(new[] { 1, 0 }, bulk.Select(result => result.Suggestions.Length));
+                AutocompleteGeocoderResult[] bulk = AutocompleteGeocoder.BulkGeocode(new[] { Query("Leeds"), Query("Bradford") });
+                Assert.Equal(new[] { "Region Leeds" }, Names(bulk[0]));
+                Assert.Empty(bulk[1].Suggestions);
                 // A cancel stops the searches running then, not later ones.
                 AutocompleteGeocoder.Cancel();
-                Assert.Equal(SearchResult.SearchCompleted, AutocompleteGeocoder.Geocode(leeds).Status);
+                Assert.Equal(SearchResult.SearchCompleted, AutocompleteGeocoder.Geocode(Query("Lee")).Status);
             }
         }
 

@@ -13,7 +13,6 @@ namespace App.Geocoding
         /// </summary>
         private void ProcessNode(PriorityQueue<AddressCandidate> queue, AddressCandidate candidate, bool resumed)
         {
-            this.searchContext.CountExpansion();
             if (!resumed && candidate.Cursor.Position > 0)
             {
                 this.searchContext.VisitedNodes.Add(GetNodeKey(ref candidate.Cursor));
@@ -32,7 +31,6 @@ namespace App.Geocoding
         /// </summary>
         private void ProcessQueued(PriorityQueue<AddressCandidate> queue, AddressCandidate candidate, bool completed)
         {
-            this.searchContext.CountExpansion();
             string text = this.trieReader.ReadTrieNode(candidate.TrieNodeIndex, true, false, this.UseCache && this.EnableCaching).Text;
             if (text.Length == 0)
             {
@@ -70,7 +68,6 @@ namespace App.Geocoding
         /// <summary>Cancelled candidates stand on a location tree node: its rows are reported.</summary>
         private void ProcessCancelled(PriorityQueue<AddressCandidate> queue, AddressCandidate candidate)
         {
-            this.searchContext.CountExpansion();
             this.ExpandLocationTree(queue, candidate);
         }
 
@@ -80,7 +77,6 @@ namespace App.Geocoding
         /// </summary>
         private void HandleFailed(uint nodeOffset, PriorityQueue<AddressCandidate> queue, AddressCandidate candidate, bool allowPartial, out bool handled)
         {
-            this.searchContext.CountExpansion();
             handled = false;
             if (!allowPartial)
             {
@@ -110,7 +106,7 @@ namespace App.Geocoding
         private bool ExpandCandidate(uint candidateId, PriorityQueue<AddressCandidate> queue, AddressCandidate current, bool skipRequeue, out bool result)
         {
             result = true;
-            if (this.searchContext.ResultLimit > 0 && this.searchContext.MatchCount >= this.searchContext.ResultLimit && !this.searchContext.Unbounded)
+            if (this.searchContext.ResultLimit > 0 && this.searchContext.MatchesFound >= this.searchContext.ResultLimit && !this.searchContext.Unbounded)
             {
                 return false;
             }
@@ -163,7 +159,7 @@ namespace App.Geocoding
             result.Score = score;
             if (result.Found)
             {
-                this.searchContext.MatchCount++;
+                this.searchContext.MatchesFound++;
                 if (this.searchContext.Unbounded)
                 {
                     this.searchContext.ResultLimit = Math.Max(this.searchContext.ResultLimit, score);

@@ -7,8 +7,9 @@ namespace App.Geocoding
     {
         /// <summary>
         /// The search context shared by the matchers of one search: the candidate queue, visited
-        /// keys, the cost ceiling and the result counters. Length counts the candidates expanded;
-        /// Position is the expansion budget the driver allows.
+        /// keys, the cost ceiling and the result counters. Length (and MatchCount, the frontier cost
+        /// IStreetIndexSearch reports) is the cost of the cheapest queued candidate, which the
+        /// driver's cost limit is compared with; Position is the cost budget the driver allows.
         /// </summary>
         internal partial class RouteNodeComparers
         {
@@ -22,11 +23,10 @@ namespace App.Geocoding
             public int CostForLastCandidate;
             public int BaseMaxOperationCost;
             public int ResultLimit;
-            public int MatchCount;
+            public int MatchesFound;
             /// <summary>Built with no result limit: ResultLimit then tracks the worst accepted score.</summary>
             public bool Unbounded;
             private bool initialized;
-            private int length;
             private int position = int.MaxValue;
 
             public RouteNodeComparers(int resultLimit)
@@ -50,7 +50,7 @@ namespace App.Geocoding
             {
                 this.Unbounded = source.Unbounded;
                 this.CostHandicap = source.CostHandicap;
-                this.MatchCount = source.MatchCount;
+                this.MatchesFound = source.MatchesFound;
                 this.position = source.position;
                 this.Queue = new PriorityQueue<AddressCandidate>(new Transform<int, AddressCandidate, AddressCandidate>(CostComparer.Instance.Compare));
                 this.LookupNodes = Map(source.LookupNodes, nodeMap);
@@ -119,9 +119,15 @@ namespace App.Geocoding
                 get { return this.Queue != null && this.Queue.Count > 0; }
             }
 
+            /// <summary>The cost of the cheapest queued candidate; int.MaxValue when none is left.</summary>
             public int Length
             {
-                get { return this.length; }
+                get { return this.Queue != null && this.Queue.Count > 0 ? this.Queue.Peek().Priority : int.MaxValue; }
+            }
+
+            public int MatchCount
+            {
+                get { return this.Length; }
             }
 
             public int Position
@@ -130,15 +136,9 @@ namespace App.Geocoding
                 set { this.position = value; }
             }
 
-            /// <summary>Starts a new expansion count for the next round of the driver.</summary>
+            /// <summary>Nothing to reset: the frontier cost is read from the queue.</summary>
             public void Refresh()
             {
-                this.length = 0;
-            }
-
-            internal void CountExpansion()
-            {
-                this.length++;
             }
 
             internal sealed partial class CostComparer

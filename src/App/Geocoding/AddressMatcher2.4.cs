@@ -332,6 +332,11 @@ namespace App.Geocoding
         internal bool CheckNodeConstraint(AddressMatcher2.MatchState2 state)
         {
             bool invalid = false;
+            // The last node of the query has no group, so no constraint node.
+            if (Nodes[state.NodeIndex3].Group == null)
+            {
+                return false;
+            }
             // The predicate is cached in DelegateCache on first use, so later calls reuse the same
             // delegate.
             AddressMatcher2.QueryNode constraintNode = Nodes[state.NodeIndex3].Group.Nodes.
