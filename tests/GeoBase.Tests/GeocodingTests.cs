@@ -215,6 +215,27 @@ namespace GeoBase.Tests
         }
 
         [Fact]
+        public void RegionInfoDatabaseGivesTopLevelNamesAndParents()
+        {
+            string db = Path.Combine(dir, "ddgc2.gbd");
+            using (var connection = new DBConnection(db, DBOpenFlags.OPEN_READWRITE | DBOpenFlags.OPEN_CREATE))
+            {
+                // The region-info database is searched by the normalized (lower-case) name.
+                connection.Execute(Regions.Replace("'WEST YORKSHIRE'", "'west yorkshire'").Replace("'LEEDS'", "'leeds'")
+                    + "CREATE TABLE clusters (clusterid INTEGER, regionid INTEGER);");
+            }
+            string file = Path.Combine(dir, "uk.gbfs");
+            using (var index = new DrillDownGeocoder(new DBConnection(file + "!ddgc_UK.gbd", DBOpenFlags.OPEN_READONLY),
+                new DBConnection(db, DBOpenFlags.OPEN_READONLY), repository.Id, Country.UK))
+            {
+                Assert.Equal(new[] { "West Yorkshire", "Greater London" }, index.GetTopLevelRegionNames());
+                SearchResult status;
+                RegionData leeds = Assert.Single(index.FindRegions(0, null, "Lee", ElementKind.Compound, 10, false, null, out status, new CancelSource().GetFlag()));
+                Assert.Equal("West Yorkshire", leeds.GetParentRegions()[0].Name);
+            }
+        }
+
+        [Fact]
         public void LocationSearchAnswersACoordinateFromTheBuiltInSources()
         {
             LocationSearchResult found = new LocationSearch(new LocationSearchArgs("53.8, -1.55", new LatLon(53.8, -1.55))).Search();
