@@ -386,6 +386,14 @@ EXPORT P _interop_ReposFindRepository(i32 id, E)
     return r;
 }
 
+/* Whether the repository with the id holds the string B-tree: its outer tree (treeId 0) is the
+ * inner file of that name; the stand-in knows no trees inside it. */
+EXPORT i32 _interop_StringBTreeHasTree(i32 reposNo, P filename, i32 treeId, E)
+{
+    Entry *entry;
+    return treeId == 0 && find_entry(_interop_ReposFindRepository(reposNo, err, msg), filename, &entry) != NULL;
+}
+
 EXPORT i32 _interop_ReposHasFile(P repos_, P filename, E)
 {
     OK;

@@ -344,7 +344,6 @@ V(_interop_SetGetPostcodeSplitterFunction, (P func, E))
 V(_interop_SetLoggingFolder, (P folder, E))
 V(_interop_SixBitDecode, (u64 input, P output, E))
 V(_interop_SixBitEncode, (P input, P output, E))
-R(i32, _interop_StringBTreeHasTree, (i32 reposNo, P filename, i32 treeId, E), 0)
 R(i32, _interop_StringBTreeIsFileSupported, (i32 reposNo, P filename, E), 0)
 V(_interop_StringBTreePrefixSearch, (i32 reposNo, P filename, P prefixStart, P prefixEnd, i32 regionId,
     u32 innerTreeOffset, P meta, E))
