@@ -215,7 +215,7 @@ namespace GeoBase.Tests
         }
 
         [Fact]
-        public void RegionInfoDatabaseGivesTopLevelNamesAndParents()
+        public void RegionInfoDatabaseWithTheStringBTreeGivesTopLevelNamesAndParents()
         {
             string db = Path.Combine(dir, "ddgc2.gbd");
             using (var connection = new DBConnection(db, DBOpenFlags.OPEN_READWRITE | DBOpenFlags.OPEN_CREATE))
@@ -224,11 +224,18 @@ namespace GeoBase.Tests
                 connection.Execute(Regions.Replace("'WEST YORKSHIRE'", "'west yorkshire'").Replace("'LEEDS'", "'leeds'")
                     + "CREATE TABLE clusters (clusterid INTEGER, regionid INTEGER);");
             }
-            string file = Path.Combine(dir, "uk.gbfs");
-            using (var index = new DrillDownGeocoder(new DBConnection(file + "!ddgc_UK.gbd", DBOpenFlags.OPEN_READONLY),
-                new DBConnection(db, DBOpenFlags.OPEN_READONLY), repository.Id, Country.UK))
+            // The engine's string B-tree beside it turns the region-info database on (and autocomplete, behind its check).
+            string file = Path.Combine(dir, "uk2.gbfs");
+            File.WriteAllBytes(file, RepositoryTests.Container(
+                new KeyValuePair<string, byte[]>("manifest.xml", Encoding.UTF8.GetBytes(Manifest)),
+                new KeyValuePair<string, byte[]>("ddgc_UK.gbd", File.ReadAllBytes(Path.Combine(dir, "ddgc.gbd"))),
+                new KeyValuePair<string, byte[]>("ddgc2_UK.gbd", File.ReadAllBytes(db)),
+                new KeyValuePair<string, byte[]>("ddgc_stringbtree_UK", new byte[0])));
+            using (var withRegionInfo = new SimpleRepository(file))
             {
-                Assert.Equal(new[] { "West Yorkshire", "Greater London" }, index.GetTopLevelRegionNames());
+                Assert.Equal(new[] { "West Yorkshire", "Greater London" }, withRegionInfo.GetCountryRegions(Country.UK));
+                Assert.Throws<System.ComponentModel.LicenseException>(() => withRegionInfo.GetCountryRecords(Country.UK));
+                CountryIndex index = withRegionInfo.GetCountryIndexes(Country.UK)[0];
                 SearchResult status;
                 RegionData leeds = Assert.Single(index.FindRegions(0, null, "Lee", ElementKind.Compound, 10, false, null, out status, new CancelSource().GetFlag()));
                 Assert.Equal("West Yorkshire", leeds.GetParentRegions()[0].Name);

@@ -39,7 +39,8 @@ namespace GeoBase.Tests
             int status;
             string answer = HandlerRequest.Call(new JSONGeocoder(), "[{\"method\":\"GeoCode\",\"params\":[\"Leeds\",\"UK\"]}]", out status);
             Assert.Equal(200, status);
-            Assert.Contains("\"resultType\":\"Zennetia.GeoBase.GeocodeAddress[]", answer);
+            // The sample data set has the string B-tree, so autocomplete refuses by licence.
+            Assert.Contains("\"error\":{\"message\":\"No GeoBase licence is installed", answer);
             Assert.StartsWith("Sample data", Repository.CurrentThreadRepository.CopyrightString);
 
             answer = HandlerRequest.Call(new JSONGeocoder(), "[]", out status, "data=nope");
