@@ -5,7 +5,7 @@ set -e
 cd "$(dirname "$0")"
 
 missing=""
-for p in mono-complete libgdiplus gcc make libsqlite3-dev; do
+for p in mono-complete libgdiplus gcc make libsqlite3-dev xvfb xauth; do
     dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
 done
 if [ -n "$missing" ]; then
@@ -14,4 +14,9 @@ if [ -n "$missing" ]; then
 fi
 
 dotnet build src/GeoBase.csproj
-dotnet test tests/GeoBase.Tests
+# The map control (WinForms) needs an X display: without one the tests run under Xvfb.
+if [ -n "$DISPLAY" ]; then
+    dotnet test tests/GeoBase.Tests
+else
+    xvfb-run -a dotnet test tests/GeoBase.Tests
+fi

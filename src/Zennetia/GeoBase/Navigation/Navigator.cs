@@ -228,7 +228,9 @@ namespace Zennetia.GeoBase.Navigation
                 double speed = MathUtil.ConvertUnits(pos.speed, pos.units, SpeedUnit.MetersPerSecond);
                 speed = speed > 2 ? speed : DefaultSpeedMetersPerSecond;
                 int first = eventIndex;
-                while (eventIndex < events.Length - 1 && EventRadians(events[eventIndex]) <= progressRadians)
+                // An event is passed once the vehicle is beyond it, so the departure (at 0) is
+                // current on the first fix of a route.
+                while (eventIndex < events.Length - 1 && EventRadians(events[eventIndex]) < progressRadians)
                     eventIndex++;
                 if (eventIndex != first)
                     interDist = new DistanceMeter();
@@ -280,6 +282,8 @@ namespace Zennetia.GeoBase.Navigation
             }
             if (calc && RouteCalculating != null)
                 RouteCalculating(this, EventArgs.Empty);
+            if (changed)
+                FollowRoute();
             if (changed && RouteChanged != null)
                 RouteChanged(this, EventArgs.Empty);
             foreach (var item in raise)
@@ -328,6 +332,21 @@ namespace Zennetia.GeoBase.Navigation
             EventHandler handler = Update;
             if (handler != null)
                 handler(this, e);
+        }
+
+        /// <summary>
+        /// A simulated GPS in FollowNavigation mode drives the route while there is a destination.
+        /// </summary>
+        private void FollowRoute()
+        {
+            var simulated = gps as SimulatedGps;
+            if (simulated == null)
+                return;
+            Directions route = directions;
+            if (destination != null && route != null)
+                simulated.BeginNavigation(route.Points);
+            else
+                simulated.EndNavigation();
         }
 
         private static double EventRadians(NavigationEvent evt)
