@@ -26,6 +26,7 @@ namespace GeoBase.Tests
                 using (var manager = new NavigationManager(map, Lang, "en-GB", true))
                 using (var gps = new SimulatedGps(SimulationMode.FollowNavigation, start))
                 {
+                    Assert.NotEqual(IntPtr.Zero, map.Handle);
                     bool arrived = false;
                     manager.Navigator.Arrived += delegate { arrived = true; };
                     manager.SetGps(gps);
@@ -39,7 +40,7 @@ namespace GeoBase.Tests
                     Assert.True(gps.Position.location.DistanceTo(destination, DistanceUnit.METERS) < 1);
                 }
                 listener.Flush();
-                Assert.Contains("XmlWaveAnnouncer: Depart", announced.ToString());
+                Assert.Contains("m, Depart", announced.ToString());
                 Assert.Contains("XmlWaveAnnouncer: Arrive at your destination", announced.ToString());
             }
             finally
