@@ -1,5 +1,5 @@
 #!/bin/bash
-# Builds the native stand-in engine, the library and the tests, then runs the tests.
+# Builds the native stand-in engine, the library, the example and the tests, then runs the tests.
 # Installs the Debian packages it needs when they are absent.
 set -e
 cd "$(dirname "$0")"
@@ -14,6 +14,7 @@ if [ -n "$missing" ]; then
 fi
 
 dotnet build src/GeoBase.csproj
+dotnet build examples/GeoBase.Example
 # The map control (WinForms) needs an X display: without one the tests run under Xvfb.
 if [ -n "$DISPLAY" ]; then
     dotnet test tests/GeoBase.Tests

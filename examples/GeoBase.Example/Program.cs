@@ -1,0 +1,130 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Zennetia.GeoBase;
+using Zennetia.GeoBase.Navigation;
+using Zennetia.GeoBase.Repositories;
+using Zennetia.GeoBase.Routing;
+
+namespace GeoBase.Example
+{
+    /// <summary>
+    /// The library's example. Without arguments it opens the sample data set and calls each public
+    /// job once, printing what comes back; with --window it shows a map with pins and drives a
+    /// simulated GPS along a route to its destination.
+    /// Arguments: [--window] [--data file.gbfs] [--navigo url-of-the-truck-directions-service]
+    /// </summary>
+    internal static class Program
+    {
+        private static readonly LatLon Leeds = new LatLon(53.7997, -1.5492);
+        private static readonly LatLon Bradford = new LatLon(53.7960, -1.7594);
+
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            string data = Option(args, "--data") ?? SampleData();
+            using (var repository = new SimpleRepository(data))
+            {
+                Repository.CurrentThreadRepository = repository;
+                if (args.Contains("--window"))
+                    return Window();
+                Jobs(repository, Option(args, "--navigo"));
+            }
+            return 0;
+        }
+
+        private static string Option(string[] args, string name)
+        {
+            int i = Array.IndexOf(args, name);
+            return i >= 0 && i + 1 < args.Length ? args[i + 1] : null;
+        }
+
+        /// <summary>data/sample.gbfs of the checkout, built by data/build-sample when absent.</summary>
+        private static string SampleData()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "data/build-sample")))
+                dir = dir.Parent;
+            if (dir == null)
+                throw new FileNotFoundException("No data/build-sample above " + AppDomain.CurrentDomain.BaseDirectory);
+            string file = Path.Combine(dir.FullName, "data/sample.gbfs");
+            if (!File.Exists(file))
+                Process.Start(new ProcessStartInfo("python3", Path.Combine(dir.FullName, "data/build-sample")) { UseShellExecute = false }).WaitForExit();
+            return file;
+        }
+
+        private static void Print(string job, Func<object> call)
+        {
+            object result;
+            try
+            {
+                result = call();
+            }
+            catch (Exception ex)
+            {
+                result = ex.GetType().Name + ": " + ex.Message;
+            }
+            Console.WriteLine("{0}: {1}", job, result ?? "(none)");
+        }
+
+        private static void Jobs(SimpleRepository repository, string navigo)
+        {
+            Print("Countries", () => string.Join(", ", repository.Countries));
+            Print("Regions", () => string.Join(", ", repository.Regions));
+            Print("Copyright", () => repository.CopyrightString);
+            using (var route = new Route { Start = new RouteStop(Leeds), End = new RouteStop(Bradford) })
+            {
+                Directions directions = route.GetDirections();
+                Print("Route Leeds - Bradford", () => string.Format("{0:0.0} km, {1}", directions.FinalAppearance.Cost.Meters / 1000.0,
+                    TimeSpan.FromSeconds(directions.FinalAppearance.Cost.Time / 100.0)));
+                foreach (DirectionLink link in directions.GetDirectionLinks())
+                    Console.WriteLine("  {0} -> {1}", link.FirstPoint, link.LastPoint);
+            }
+        }
+
+        /// <summary>
+        /// A north-up map, 12 miles across, with a pin at the start and a balloon pin at the destination;
+        /// the navigation drives a simulated GPS (a minute of driving every 0.2 s) from Leeds to
+        /// Bradford, recentring the map on it, and the window closes on arrival. The announcements
+        /// are traced to the console.
+        /// </summary>
+        private static int Window()
+        {
+            Trace.Listeners.Add(new ConsoleTraceListener());
+            var form = new Form { Text = "GeoBase example: Leeds to Bradford", ClientSize = new Size(800, 600) };
+            var map = new MapCtrl { Dock = DockStyle.Fill, Center = Leeds };
+            form.Controls.Add(map);
+            var gps = new SimulatedGps(SimulationMode.Automatic, Leeds) { TickRate = 5, TimeMultiplier = 60 };
+            NavigationManager navigation = null;
+            bool arrived = false;
+            form.Load += delegate
+            {
+                navigation = new NavigationManager(map, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lang"), "en-GB", true)
+                {
+                    Orientation = MapOrientation.North, SlowZoom = 12, FastZoom = 12
+                };
+                map.Renderer = new RendererList(new PushPin(Leeds), new BalloonPushPin("Bradford", Bradford), navigation);
+                navigation.Navigator.RouteChanged += delegate
+                {
+                    if (navigation.Navigator.Destination != null && navigation.Navigator.Directions != null)
+                        Console.WriteLine("Route: " + string.Join(" -> ", navigation.Navigator.Directions.Points));
+                };
+                navigation.Arrive += delegate
+                {
+                    arrived = true;
+                    Console.WriteLine("Arrived at {0}", gps.Position.location);
+                    form.Close();
+                };
+                navigation.SetGps(gps);
+                navigation.SetDestination(Bradford);
+            };
+            Application.Run(form);
+            gps.Dispose();
+            navigation.Dispose();
+            return arrived ? 0 : 1;
+        }
+    }
+}
