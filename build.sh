@@ -5,7 +5,7 @@ set -e
 cd "$(dirname "$0")"
 
 missing=""
-for p in mono-complete libgdiplus gcc make libsqlite3-dev xvfb xauth; do
+for p in mono-complete libgdiplus gcc make libsqlite3-dev python3 xvfb xauth; do
     dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
 done
 if [ -n "$missing" ]; then
@@ -15,6 +15,7 @@ fi
 
 dotnet build src/GeoBase.csproj
 dotnet build examples/GeoBase.Example
+python3 data/build-sample
 # The map control (WinForms) needs an X display: without one the tests run under Xvfb.
 if [ -n "$DISPLAY" ]; then
     dotnet test tests/GeoBase.Tests
