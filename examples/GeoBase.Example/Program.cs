@@ -5,6 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Zennetia.GeoBase;
+using Zennetia.GeoBase.Addresses;
+using Zennetia.GeoBase.Geocoding;
+using Zennetia.GeoBase.InternalAPI.Routing.Navigo;
 using Zennetia.GeoBase.Navigation;
 using Zennetia.GeoBase.Repositories;
 using Zennetia.GeoBase.Routing;
@@ -72,17 +75,33 @@ namespace GeoBase.Example
 
         private static void Jobs(SimpleRepository repository, string navigo)
         {
+            Print("Data set", () => repository.ToString());
             Print("Countries", () => string.Join(", ", repository.Countries));
             Print("Regions", () => string.Join(", ", repository.Regions));
             Print("Copyright", () => repository.CopyrightString);
+            Print("Address", () => new StructuredAddressData("", new AddressUnit[0], "1", "", "", new[] { "Park Row" }, new string[0],
+                "Leeds", new[] { "West Yorkshire" }, "LS1 5HD", Country.UK, Leeds));
+            Print("Normalized", () => StringUtil.Normalize("Allée du Château"));
+            Print("Drill-down regions of the UK", () => string.Join(", ", repository.GetCountryRegions(Country.UK)));
+            Print("Autocomplete \"Lee\"", () => string.Join("; ", AutocompleteGeocoder.Geocode("Lee", Country.UK, Leeds, TimeSpan.FromSeconds(5))
+                .Suggestions.Select(suggestion => suggestion.ToString())));
+            Print("Reverse geocode of Leeds", () => GeoCoder.ReverseGeoCode(Leeds));
+            foreach (string query in new[] { "53.8, -1.55", "cafes near Leeds" })
+                Print("Location search \"" + query + "\"", () => string.Join("; ", new LocationSearch(new LocationSearchArgs(query, Leeds)).Search()
+                    .Suggestions.Select(suggestion => suggestion.ResultType + " " + suggestion.DisplayText + " " + suggestion.Location)));
+            Print("Data query: region polygons at Leeds", () => DataQuery.QueryPolygonsAtPoint(Leeds, "regions").Length + " polygons");
             using (var route = new Route { Start = new RouteStop(Leeds), End = new RouteStop(Bradford) })
-            {
-                Directions directions = route.GetDirections();
-                Print("Route Leeds - Bradford", () => string.Format("{0:0.0} km, {1}", directions.FinalAppearance.Cost.Meters / 1000.0,
-                    TimeSpan.FromSeconds(directions.FinalAppearance.Cost.Time / 100.0)));
-                foreach (DirectionLink link in directions.GetDirectionLinks())
-                    Console.WriteLine("  {0} -> {1}", link.FirstPoint, link.LastPoint);
-            }
+                PrintDirections("Route Leeds - Bradford", route.GetDirections());
+            if (navigo != null)
+                PrintDirections("Truck directions", NavigoServiceBridge.GetDirections(new Uri(navigo), "example", "key", new RouteStop(Leeds), new RouteStop(Bradford)));
+        }
+
+        private static void PrintDirections(string job, Directions directions)
+        {
+            LinkCost cost = directions.FinalAppearance != null ? directions.FinalAppearance.Cost : new LinkCost();
+            Print(job, () => string.Format("{0} points, {1:0.0} km, {2}", directions.Points.Length, cost.Meters / 1000.0, TimeSpan.FromSeconds(cost.Time / 100)));
+            foreach (DirectionLink link in directions.GetDirectionLinks())
+                Console.WriteLine("  {0} -> {1}: {2:0.0} km", link.FirstPoint, link.LastPoint, link.FirstPoint.DistanceTo(link.LastPoint, DistanceUnit.KILOMETERS));
         }
 
         /// <summary>

@@ -41,11 +41,12 @@ namespace GeoBase.Tests
                 Assert.Equal(meters / StandInMetersPerSecond, directions.FinalAppearance.Cost.Time / 100.0, 1);
             }
 
-            // Navigation takes the route: departed at A, the next movement is the arrival at B.
+            // Navigation takes the route: the departure at A is current, the next movement is the arrival at B.
             var navigator = new Navigator(new StaticGps(A.Lat, A.Lon), null) { Destination = new RouteStop(B) };
             navigator.AddPoint();
-            Assert.Equal(MovementType.Arrive, navigator.CurrentNavigationEvent.Dir.MovementType);
-            Assert.Equal(B, navigator.CurrentNavigationEvent.Dir.Location);
+            Assert.Equal(MovementType.Depart, navigator.CurrentNavigationEvent.Dir.MovementType);
+            Assert.Equal(MovementType.Arrive, navigator.NextNavigationEvent.Dir.MovementType);
+            Assert.Equal(B, navigator.NextNavigationEvent.Dir.Location);
             Assert.Equal(A.DistanceTo(B, DistanceUnit.METERS), navigator.GetTotalDistanceRemaining(DistanceUnit.METERS), 0);
         }
 
