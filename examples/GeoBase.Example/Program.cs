@@ -70,7 +70,7 @@ namespace GeoBase.Example
             {
                 result = ex.GetType().Name + ": " + ex.Message;
             }
-            Console.WriteLine("{0}: {1}", job, result ?? "(none)");
+            Console.WriteLine("{0}: {1}", job, result == null || result as string == "" ? "(none)" : result);
         }
 
         private static void Jobs(SimpleRepository repository, string navigo)
@@ -98,10 +98,12 @@ namespace GeoBase.Example
 
         private static void PrintDirections(string job, Directions directions)
         {
-            LinkCost cost = directions.FinalAppearance != null ? directions.FinalAppearance.Cost : new LinkCost();
-            Print(job, () => string.Format("{0} points, {1:0.0} km, {2}", directions.Points.Length, cost.Meters / 1000.0, TimeSpan.FromSeconds(cost.Time / 100)));
-            foreach (DirectionLink link in directions.GetDirectionLinks())
-                Console.WriteLine("  {0} -> {1}: {2:0.0} km", link.FirstPoint, link.LastPoint, link.FirstPoint.DistanceTo(link.LastPoint, DistanceUnit.KILOMETERS));
+            DirectionLink[] links = directions.GetDirectionLinks();
+            double km = links.Sum(link => link.FirstPoint.DistanceTo(link.LastPoint, DistanceUnit.KILOMETERS));
+            Print(job, () => string.Format("{0} points, {1:0.0} km", directions.Points.Length, km)
+                + (directions.FinalAppearance != null ? ", " + TimeSpan.FromSeconds(directions.FinalAppearance.Cost.Time / 100) : ""));
+            foreach (DirectionLink link in links)
+                Console.WriteLine("  {0} -> {1}", link.FirstPoint, link.LastPoint);
         }
 
         /// <summary>
