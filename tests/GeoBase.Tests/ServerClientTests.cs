@@ -69,25 +69,22 @@ namespace GeoBase.Tests
         /// <summary>Answers each request with the handler its page names, as web/ registers them.</summary>
         private void Serve()
         {
-            using (new WithRepository(DataSetRegistry.DefaultDataSet.Repository))
+            while (listener.IsListening)
             {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch (HttpListenerException) { return; }
-                    string page = context.Request.Url.AbsolutePath.TrimStart('/').ToLowerInvariant();
-                    IHttpHandler handler = page == "settings.ashx" ? new JSONSettings()
-                        : page == "geocoder.ashx" ? new JSONGeocoder()
-                        : page == "dataquery.ashx" ? new JSONDataQuery()
-                        : (IHttpHandler)new JSONAutocompleteGeocoder();
-                    string body = context.Request.HttpMethod == "GET" ? null : new StreamReader(context.Request.InputStream).ReadToEnd();
-                    int status;
-                    byte[] answer = Encoding.UTF8.GetBytes(HandlerRequest.Call(handler, body, out status, context.Request.Url.Query.TrimStart('?'), page));
-                    context.Response.StatusCode = status;
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
-                }
+                HttpListenerContext context;
+                try { context = listener.GetContext(); }
+                catch (HttpListenerException) { return; }
+                string page = context.Request.Url.AbsolutePath.TrimStart('/').ToLowerInvariant();
+                IHttpHandler handler = page == "settings.ashx" ? new JSONSettings()
+                    : page == "geocoder.ashx" ? new JSONGeocoder()
+                    : page == "dataquery.ashx" ? new JSONDataQuery()
+                    : (IHttpHandler)new JSONAutocompleteGeocoder();
+                string body = context.Request.HttpMethod == "GET" ? null : new StreamReader(context.Request.InputStream).ReadToEnd();
+                int status;
+                byte[] answer = Encoding.UTF8.GetBytes(HandlerRequest.Call(handler, body, out status, context.Request.Url.Query.TrimStart('?'), page));
+                context.Response.StatusCode = status;
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.Close();
             }
         }
 
