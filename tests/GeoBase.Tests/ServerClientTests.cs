@@ -11,7 +11,6 @@ using System.Web;
 using App.Geocoding;
 using Xunit;
 using Zennetia.GeoBase;
-using Zennetia.GeoBase.Exceptions;
 using Zennetia.GeoBase.GeoStream;
 using Zennetia.GeoBase.GeoStream.Server;
 using Zennetia.GeoBase.Geocoding;
