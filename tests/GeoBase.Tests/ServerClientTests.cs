@@ -103,6 +103,8 @@ namespace GeoBase.Tests
             Assert.Equal("main", client.DefaultDataSet.Name);
             Assert.Equal(40, client.BoundingBoxData[0].BoundingBoxes[0].P1.Lat, 6);
             Assert.Equal(DataSetRegistry.DefaultDataSet.Repository.DatasetHashCodeString, client.Invoke("geocoder.ashx", "getDatasetHashCode"));
+            client.UseDataSets("nope");
+            Assert.Contains("Repository could not be found", Assert.Throws<Zennetia.GeoBase.Exceptions.GeoStreamException>(() => client.Countries).Message);
         }
 
         [Fact]

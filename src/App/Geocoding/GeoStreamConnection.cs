@@ -126,7 +126,11 @@ namespace App.Geocoding
             for (int attempt = 0; attempt < servers.Length; attempt++)
             {
                 int server = (current + attempt) % servers.Length;
-                HttpWebRequest request = Create(servers[server] + "/" + call.Target, RequestTimeout, true);
+                // The data sets chosen with UseDataSets go with every call, as the server reads them ("data").
+                string url = servers[server] + "/" + call.Target;
+                if (repository.CurrentDataSetNames != null && repository.CurrentDataSetNames.Length > 0)
+                    url += "?data=" + Uri.EscapeDataString(string.Join(",", repository.CurrentDataSetNames));
+                HttpWebRequest request = Create(url, RequestTimeout, true);
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=utf-8";
                 if (repository.CompressJsonResponses)
