@@ -6,7 +6,7 @@ using System.Web.Hosting;
 namespace GeoBase.Tests
 {
     /// <summary>
-    /// Runs an IHttpHandler or page on an HttpContext over a StringWriter, as the site would for one request.
+    /// Runs an IHttpHandler or page on an HttpContext and keeps the bytes of its answer, as the site would for one request.
     /// </summary>
     internal static class HandlerRequest
     {
@@ -15,6 +15,7 @@ namespace GeoBase.Tests
             private readonly byte[] body;
             private readonly string verb;
             public int Status = 200;
+            public readonly MemoryStream Bytes = new MemoryStream();
 
             public WorkerRequest(string page, string query, string body, TextWriter output)
                 : base("/", Path.GetTempPath(), page, query, output)
@@ -32,6 +33,7 @@ namespace GeoBase.Tests
                 return index == HeaderContentLength ? body.Length.ToString() : base.GetKnownRequestHeader(index);
             }
             public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; }
+            public override void SendResponseFromMemory(byte[] data, int length) { Bytes.Write(data, 0, length); }
         }
 
         /// <summary>
@@ -39,13 +41,22 @@ namespace GeoBase.Tests
         /// </summary>
         public static string Call(IHttpHandler handler, string body, out int status, string query = "", string page = "handler.ashx")
         {
-            var output = new StringWriter();
-            var worker = new WorkerRequest(page, query, body, output);
-            var context = new HttpContext(worker);
+            MemoryStream answer;
+            var context = Context(page, query, body, out answer);
             handler.ProcessRequest(context);
             context.Response.Flush();
             status = context.Response.StatusCode;
-            return output.ToString();
+            return Encoding.UTF8.GetString(answer.ToArray());
+        }
+
+        /// <summary>
+        /// The context of one request; answer receives the bytes written to it once flushed.
+        /// </summary>
+        public static HttpContext Context(string page, string query, string body, out MemoryStream answer)
+        {
+            var worker = new WorkerRequest(page, query, body, TextWriter.Null);
+            answer = worker.Bytes;
+            return new HttpContext(worker);
         }
     }
 }

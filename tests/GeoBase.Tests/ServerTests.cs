@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Web;
 using System.Web.Hosting;
@@ -12,6 +15,7 @@ using Zennetia.GeoBase;
 using Zennetia.GeoBase.GeoStream;
 using Zennetia.GeoBase.GeoStream.Server;
 using Zennetia.GeoBase.Repositories;
+using Zennetia.GeoBase.Routing;
 
 namespace GeoBase.Tests
 {
@@ -89,25 +93,84 @@ namespace GeoBase.Tests
             Assert.Throws<LicenseException>(() => HandlerRequest.Call(new VectorStylePage(), null, out status, "style=basic"));
         }
         [Fact]
-        public void TileWorkBehindTheLicenceCheckTakesMonosPageAsyncTask()
+        public void RasterTileBehindTheLicenceCheckIsAPngOfTheRequestedSize()
         {
-            var output = new StringWriter();
-            var context = new HttpContext(new SimpleWorkerRequest("/", Path.GetTempPath(), "tile.aspx", "t=1,1,2,300", output));
+            MemoryStream answer;
+            HttpContext context = HandlerRequest.Context("tile.aspx", "t=1,1,2,300&data=sample&ignorecache=1", null, out answer);
             var page = new Tile();
-            page.InitializeRequest(context.Request, context.Response, () => "http://localhost/tile.aspx?t=1,1,2,300");
-            DataSetRegistry.SetCurrentRepository(new[] { "sample" });
-            var request = new BaseMapRequest(page, new TileParams("1,1,2,300", null, null), GeoStreamSettings.GeoStreamLog, new MapStyle("tileserve", "tileserve", new Dictionary<string, object>()))
+            Serve(MainRequest(page, PastTheLicenceCheck(page, context)));
+            Assert.Equal(200, context.Response.StatusCode);
+            Assert.Equal("image/png", context.Response.ContentType);
+            using (var png = new Bitmap(new MemoryStream(answer.ToArray())))
+                Assert.Equal(new Size(300, 300), png.Size);
+        }
+
+        [Fact]
+        public void TrafficOverlayBehindItsSecondCheckIsTransparent()
+        {
+            MemoryStream answer;
+            HttpContext context = HandlerRequest.Context("trafficoverlay.aspx", "t=1,1,2,300&data=sample", null, out answer);
+            var page = new Tile();
+            TileParams tileParams = PastTheLicenceCheck(page, context);
+            Assert.IsType<LicenseException>(Assert.Throws<TargetInvocationException>(() => MainRequest(page, tileParams)).InnerException);
+            // The request GetMainRequest makes past AssertTrafficLicense.
+            Serve(new TrafficTileRequest(page, tileParams, GeoStreamSettings.GeoStreamLog) { StatsRecorder = page.StatsRecorder });
+            Assert.Equal("image/png", context.Response.ContentType);
+            using (var png = new Bitmap(new MemoryStream(answer.ToArray())))
+                Assert.Equal(0, png.GetPixel(150, 150).A);
+        }
+
+        [Fact]
+        public void DirectionOverlayDrawsTheCachedRoutesLine()
+        {
+            using (var route = new Route { Start = new RouteStop(new LatLon(53.7997, -1.5492)), End = new RouteStop(new LatLon(53.7960, -1.7594)) })
             {
-                StatsRecorder = StatsRecorderFactory.CreateRequestInstance(TileType.Raster)
-            };
+                string key = Guid.NewGuid().ToString();
+                HttpRuntime.Cache.Insert(key, route);
+                MemoryStream answer;
+                HttpContext context = HandlerRequest.Context("directionoverlay.aspx", "t=396,257,200&data=sample&stop=0&route=" + key, null, out answer);
+                var page = new DirectionOverlay();
+                TileParams tileParams = PastTheLicenceCheck(page, context);
+                typeof(TileBase).GetMethod("DoRequest", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, tileParams, false });
+                context.Response.Flush();
+                Assert.Equal("image/gif", context.Response.ContentType);
+                // In this tile Leeds is near (167, 186) and Bradford near (27, 190): the line crosses x = 97 near y = 188.
+                using (var gif = new Bitmap(new MemoryStream(answer.ToArray())))
+                    Assert.Contains(Enumerable.Range(170, 36), y => { Color c = gif.GetPixel(97, y); return c.B > 150 && c.R < 100; });
+            }
+        }
+
+        /// <summary>
+        /// What TileBase.Page_Load does after its licence check, for a request that names its data set.
+        /// </summary>
+        private static TileParams PastTheLicenceCheck(TileBase page, HttpContext context)
+        {
+            page.InitializeRequest(context.Request, context.Response, () => context.Request.Url.ToString());
+            TileParams tileParams;
+            Assert.True(page.TryGetTileParams(out tileParams));
+            page.StatsRecorder = StatsRecorderFactory.CreateRequestInstance(tileParams.TileType);
+            page.ValidateRequest(null, tileParams);
+            return tileParams;
+        }
+
+        private static TileRequest MainRequest(Tile page, TileParams tileParams)
+        {
+            return (TileRequest)typeof(Tile).GetMethod("GetMainRequest", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { tileParams });
+        }
+
+        /// <summary>
+        /// Runs the request as Tile.HandleAsyncRequest and Mono's page do (the begin handler gets the PageAsyncTask) and writes the answer.
+        /// </summary>
+        private static void Serve(TileRequest request)
+        {
+            request.ThreadRepository = Repository.CurrentThreadRepository as LocalRepository;
             var done = new ManualResetEvent(false);
             var task = new PageAsyncTask(Tile.BeginPreRenderAsync, Tile.EndPreRenderAsync, null, request);
-            IAsyncResult result = Tile.BeginPreRenderAsync(page, EventArgs.Empty, r => done.Set(), task);
+            IAsyncResult result = Tile.BeginPreRenderAsync(request.RequestedTile, EventArgs.Empty, r => done.Set(), task);
             Assert.Same(request, result.AsyncState);
             Assert.True(done.WaitOne(30000));
-            // The end handler writes whatever outcome the request recorded.
             Tile.EndPreRenderAsync(result);
-            Assert.Equal(request.Response.ErrorMessage == null ? 200 : (int)request.Response.HttpStatusCode, context.Response.StatusCode);
+            request.RequestedTile.Response.Flush();
         }
     }
 }

@@ -14,7 +14,7 @@ namespace App.Geocoding
     /// <summary>
     /// Mapping based mapper.
     /// </summary>
-    internal class MapRenderer : MapRendererBase
+    internal class MapRenderer : MapRendererBase, ImageProvider
     {
         /// <summary>
         /// Replaced on every RenderTile call, so it always refers to the context of the most recent
@@ -84,6 +84,20 @@ namespace App.Geocoding
                 // handed back from the style.
                 mapperHandle = renderStyle.ReleaseMapper();
             }
+        }
+
+        /// <summary>
+        /// The map this renderer is the engine of.
+        /// </summary>
+        internal Map Map { get; set; }
+
+        /// <summary>
+        /// The map's image: the engine's base map (drawn by the engine, blank under its stand-in)
+        /// with what the map's renderers draw on it.
+        /// </summary>
+        public ImageTile[] GetTiles()
+        {
+            return new[] { new ImageTile(Map.GetMap()) };
         }
 
         protected override void InitializeCanvas(MapOptions options)

@@ -33,7 +33,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         private Route GetSavedRoute( Guid routeGuid )
         {
             // Retrieve the stored route object
-            Route route = Context.Cache[routeGuid.ToString()] as Route;
+            Route route = HttpRuntime.Cache[routeGuid.ToString()] as Route;
             // Routes are kept in the ASP.NET cache and can expire, so a missing entry is expected.
             if( route == null )
             {
@@ -49,7 +49,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
             try
             {
                 // Without a route parameter nothing is written, so the response is empty.
-                if( Request["route"] == null )
+                if( InternalRequest["route"] == null )
                     return;
 
                 Route route = null;
@@ -57,11 +57,11 @@ namespace Zennetia.GeoBase.GeoStream.Server
                 try
                 {
                     // A malformed GUID and a missing route both end in the redirect.
-                    route = GetSavedRoute( new Guid( Request["route"] ) );
+                    route = GetSavedRoute( new Guid( InternalRequest["route"] ) );
                 }
                 catch( Exception )
                 {
-                    Response.Redirect( "routenotfound.aspx", true );
+                    InternalResponse.Redirect( "routenotfound.aspx", true );
                     return;
                 }
 
@@ -74,7 +74,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
 
                 // stop must be present and in range for the route's directions, otherwise Parse or
                 // the indexer throws.
-                int stop = int.Parse( Request["stop"] );
+                int stop = int.Parse( InternalRequest["stop"] );
 
                 IMapRenderer stopRenderer = new DirectionsStopRenderer(route.GetDirections(), stop);
 
@@ -92,7 +92,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
                 {
                     // Black is passed as the colour for the transparent background; non-raster
                     // tiles are not written.
-                    bit.WriteToResponseAsGif( Response, Color.Black );
+                    bit.WriteToResponseAsGif( InternalResponse, Color.Black );
                 }
             }
             finally

@@ -169,7 +169,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
                 var image = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height));
                 using (Graphics graphics = Graphics.FromImage(image))
                 {
-                    graphics.Clear(Style == MapStyle.TransparentStyle ? Color.Transparent : Color.White);
+                    graphics.Clear(Style == null || Style.Name == MapStyle.TransparentStyle.Name ? Color.Transparent : Color.White);
                     IMapRenderer renderer = Renderer;
                     if (renderer != null)
                     {

@@ -5,6 +5,15 @@ namespace Zennetia.GeoBase.GeoStream.Server
     /// </summary>
     internal static class MapStyleResolver
     {
+        /// <summary>
+        /// The server's styles: the default style and the style vector tiles ask for.
+        /// </summary>
+        static MapStyleResolver()
+        {
+            foreach (string styleId in new[] { TileBase.DEFAULT_STYLE_FILENAME, "vector" })
+                TileBase.StyleCache[styleId] = new MapStyle(styleId, styleId, null);
+        }
+
         public static MapStyle GetDefaultStyle()
         {
             return GetStyle(TileBase.DEFAULT_STYLE_FILENAME);

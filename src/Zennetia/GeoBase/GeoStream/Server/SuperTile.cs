@@ -187,8 +187,19 @@ namespace Zennetia.GeoBase.GeoStream.Server
 
         private static Map CreateMap(SuperTileParams superParams, MapType mapType)
         {
-            var map = new Map(new Size(superParams.SuperTileSize, superParams.SuperTileSize), null, superParams.DisplayScale);
+            var size = new Size(superParams.SuperTileSize, superParams.SuperTileSize);
+            var renderer = new MapRenderer(new MapOptions
+            {
+                Center = superParams.BoundingBox.Center,
+                Size = size,
+                TileSize = superParams.TileSize,
+                TilesPerSuperTile = superParams.TilesPerSuperTile,
+                Zooms = new[] { superParams.Zoom },
+                DisplayScale = superParams.DisplayScale
+            });
+            var map = new Map(size, renderer, superParams.DisplayScale);
             map.ZoomToBoundingBox(superParams.BoundingBox, 0);
+            renderer.Map = map;
             return map;
         }
 

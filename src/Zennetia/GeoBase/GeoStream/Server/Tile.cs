@@ -30,8 +30,8 @@ namespace Zennetia.GeoBase.GeoStream.Server
 		private const string tileRequestProviderPluginEnv = "TileRequestProviderPlugin";
 		private const string tileRequestProviderPluginRequestGeneratorEnv = "RequestGeneratorEndpoint";
 		internal const string GenerationSourceKey = "GenerationSource";
-		private static Dictionary<string, ExternalLayer> externalLayers;
-		private static Dictionary<string, GeoStreamRenderer> renderers;
+		private static Dictionary<string, ExternalLayer> externalLayers = new Dictionary<string, ExternalLayer>();
+		private static Dictionary<string, GeoStreamRenderer> renderers = new Dictionary<string, GeoStreamRenderer>();
 		private static IList<RendererLayer> geoStreamRendererLayers = new List<RendererLayer>();
 		private static readonly List<TileRequest> queuedRequests = new List<TileRequest>();
 		internal static string cachedSatelliteLayerName; // should use accessor SatelliteLayerName

@@ -459,11 +459,11 @@ namespace Zennetia.GeoBase.GeoStream.Server {
 
 
 		HttpRequest ITile.Request {
-			get { return Request; }
+			get { return InternalRequest; }
 		}
 
 		HttpResponse ITile.Response {
-			get { return Response; }
+			get { return InternalResponse; }
 		}
 
 		#endregion
