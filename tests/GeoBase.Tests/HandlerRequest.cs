@@ -17,8 +17,8 @@ namespace GeoBase.Tests
             public int Status = 200;
             public readonly MemoryStream Bytes = new MemoryStream();
 
-            public WorkerRequest(string page, string query, string body, TextWriter output)
-                : base("/", Path.GetTempPath(), page, query, output)
+            public WorkerRequest(string page, string query, string body)
+                : base("/", Path.GetTempPath(), page, query, TextWriter.Null)
             {
                 this.body = body == null ? new byte[0] : Encoding.UTF8.GetBytes(body);
                 verb = body == null ? "GET" : "POST";
@@ -54,7 +54,7 @@ namespace GeoBase.Tests
         /// </summary>
         public static HttpContext Context(string page, string query, string body, out MemoryStream answer)
         {
-            var worker = new WorkerRequest(page, query, body, TextWriter.Null);
+            var worker = new WorkerRequest(page, query, body);
             answer = worker.Bytes;
             return new HttpContext(worker);
         }
