@@ -44,7 +44,7 @@ namespace App.Geocoding
                     // least 6.
                     if (length <= MaxDepth)
                     {
-                        var hn = remainder.Substring(index);
+                        var hn = remainder.Substring(0, index);
                         score = baseScore + ScoreHouseNumber(hn, flags,
                             candidate.Context, 0,
                             candidate.ErrorCount + extraErrors,
