@@ -382,7 +382,7 @@ namespace App.Geocoding
             }
             // A node without a group makes this fail even after a passing check; nodes without a
             // LazyNodeState return true earlier and never reach this line.
-            return node.Group != null;
+            return !invalid && node.Group != null;
         }
     }
 }
