@@ -259,6 +259,7 @@ namespace App.Geocoding
 			if (group != null)
 			{
 				List<AddressMatcher2.QueryNode> children = selector(group);
+				AddressMatcher2.MatchState2 parentState = state;
 				foreach (AddressMatcher2.QueryNode child in children)
 				{
 					// Only children with a blank query are followed, so the cursor skips through
@@ -267,9 +268,10 @@ namespace App.Geocoding
 					bool flag = child.IsBlankQuery;
 					if (flag)
 					{
+						state = parentState;
 						state.NodeIndex3 = child.NodeIndex;
-						// state is reused across loop iterations, so Position keeps accumulating
-						// separator lengths from earlier blank siblings.
+						// state is reset to the parent state for each sibling, so Position grows
+						// by one separator length only.
 						state.Position += node.Group.SeparatorLength;
 						state.Offset = 0;
 						UpdateFlags(ref state);
