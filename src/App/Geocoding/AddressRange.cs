@@ -82,6 +82,7 @@ namespace App.Geocoding
 				// A new street number can change which unit is primary, so the cached choice is
 				// cleared.
 				primaryUnitIndex = int.MinValue;
+				primaryUnitNumber = int.MinValue;
 				streetNumber = value;
 				UpdateStreetNumberAsInt();
 			}
@@ -120,6 +121,7 @@ namespace App.Geocoding
 
 				// Adding a unit can change the primary unit, so the cached index is reset.
 				this.primaryUnitIndex = int.MinValue;
+				this.primaryUnitNumber = int.MinValue;
 
 				Units.Add(candidate);
 				return true;
