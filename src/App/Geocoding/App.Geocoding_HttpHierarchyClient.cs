@@ -159,7 +159,14 @@ namespace App.Geocoding
                         {
                             // Set in finally so the wait loop always ends, whatever the callback
                             // hit.
-                            requestComplete.Set();
+                            try
+                            {
+                                requestComplete.Set();
+                            }
+                            catch (ObjectDisposedException)
+                            {
+                                // The waiting thread has already left after an abort.
+                            }
                         }
                     }, requestState);
 
@@ -211,7 +218,14 @@ namespace App.Geocoding
                     }
                     finally
                     {
-                        responseComplete.Set();
+                        try
+                        {
+                            responseComplete.Set();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                            // The waiting thread has already left after an abort.
+                        }
                     }
                 }, responseState);
 
@@ -321,7 +335,9 @@ namespace App.Geocoding
             }
             else
             {
-                throw new InternalRoutingException(string.Format("Received {0} {1} from {2}", response.StatusCode, response.StatusDescription, requestUri));
+                var error = string.Format("Received {0} {1} from {2}", response.StatusCode, response.StatusDescription, requestUri);
+                response.Close();
+                throw new InternalRoutingException(error);
             }
         }
 
