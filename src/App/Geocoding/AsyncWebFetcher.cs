@@ -20,8 +20,8 @@ namespace App.Geocoding
         private int _maxConcurrency;
         private int _outstandingRequests;
         /// <summary>
-        /// Keyed by URI and holds every request from enqueue until completion; a request that fails
-        /// without a retry stays here, so later enqueues of that URI are ignored.
+        /// Keyed by URI and holds every request from enqueue until completion or final failure;
+        /// while a request is here, later enqueues of that URI are ignored.
         /// </summary>
         private Dictionary<string, FetchRequest> _items = new Dictionary<string, FetchRequest>();
         /// <summary>
@@ -206,12 +206,21 @@ namespace App.Geocoding
                         }
                         else if (response.StatusCode == HttpStatusCode.BadRequest)
                         {
+                            _items.Remove(request.TargetUrl);
                             request.badRequest(this, request);
                         }
-                        // Skips completion, so a failed request stays in the dictionary and its
+                        else
+                        {
+                            _items.Remove(request.TargetUrl);
+                        }
+                        // Skips completion; a retried request stays in the dictionary and its
                         // URI is still treated as in flight.
                         continue;
                     }
+                }
+                catch (Exception ex)
+                {
+                    Log("{0}", ex.ToString());
                 }
 
                 try
@@ -256,6 +265,7 @@ namespace App.Geocoding
             else
             {
                 Log("Giving up on request {0}", request.TargetUrl);
+                _items.Remove(request.TargetUrl);
             }
             
         }
