@@ -154,21 +154,20 @@ namespace App.Geocoding
                 && row.Address.StreetNumber != null
                 && (excluded & AutocompleteGeocoder.ExcludedResults.StreetNumber) > 0;
             var match = cachedData.FindMatch(row, ret, validator, callback);
-            SearchResult result;
+            SearchResult result = SearchResult.Searching;
             if (match != null)
             {
                 matches.Add(match);
                 if (matches.Count >= MaxMatchesBeforeCheck && !continueSearch(matches))
                     result = SearchResult.TooManyResults;
             }
-            // Cancellation and limit checks run after the match is stored, and this chain always
-            // assigns result. A TooManyResults set just above is therefore overwritten here, and
-            // the match still counts.
+            // Cancellation and limit checks run after the match is stored. A TooManyResults set
+            // just above is kept unless the search was cancelled, and the match still counts.
             if (cancelFlag.IsCancelled)
                 result = SearchResult.SearchCancelled;
             else if (limit != null && limit.Cancelled)
                 result = SearchResult.TooManyResults;
-            else
+            else if (result != SearchResult.TooManyResults)
                 result = SearchResult.Searching;
             return new SearchOutcome()
             {
