@@ -278,10 +278,9 @@ namespace App.Geocoding
             {
                 int num = region.Tokens.Length;
                 int num2 = 0;
-                // The loop reads region.Tokens and the combined arrays without a length check
-                // beyond num, so first and second together must hold at least as many entries as
-                // the steps reached before a mismatch.
-                while (num2 < (num + 1))
+                // The loop stops after num + 1 steps, or earlier once first and second together
+                // run out of entries.
+                while ((num2 < (num + 1)) && (num2 < (first.Length + second.Length)))
                 {
                     // Compares the region's tokens from last to first, then the region's own Text
                     // as the final step, so a full match has length Tokens.Length + 1.
