@@ -125,6 +125,7 @@ namespace App.Geocoding
                 Tags = Tags,
                 allowedMatches = allowedMatches,
                 crossStreet = crossStreet,
+                crossStreetId = crossStreetId,
                 HasChanged = HasChanged
             };
         }
@@ -1207,16 +1208,16 @@ namespace App.Geocoding
         /// </summary>
         internal LatLon GetLocation(int number, out LatLon secondLocation)
         {
-            if (number == cachedNumber 
-                && cb9c10bd17205bcaa1df56f6a9c4d74de.Count == cachedSegmentCount)
-            {
-                secondLocation = cachedSecondLocation;
-                return cachedLocation;
-            }
             LatLon result = LatLon.Empty;
             secondLocation = LatLon.Empty;
             lock (this)
             {
+                if (number == cachedNumber 
+                    && cb9c10bd17205bcaa1df56f6a9c4d74de.Count == cachedSegmentCount)
+                {
+                    secondLocation = cachedSecondLocation;
+                    return cachedLocation;
+                }
                 cachedNumber = number;
                 FeatureInfo featureInfo = new FeatureInfo
                 {
@@ -1253,14 +1254,17 @@ namespace App.Geocoding
         {
             if (number > 0)
             {
-                if (number != cachedNumber 
-                    || cb9c10bd17205bcaa1df56f6a9c4d74de.Count != cachedSegmentCount)
+                lock (this)
                 {
-                    GetLocation(number);
-                }
-                if (cachedLinkIndex >= 0)
-                {
-                    return LocalStreetLink.GetStreetLink(cachedFeature, (uint)cachedLinkIndex);
+                    if (number != cachedNumber 
+                        || cb9c10bd17205bcaa1df56f6a9c4d74de.Count != cachedSegmentCount)
+                    {
+                        GetLocation(number);
+                    }
+                    if (cachedLinkIndex >= 0)
+                    {
+                        return LocalStreetLink.GetStreetLink(cachedFeature, (uint)cachedLinkIndex);
+                    }
                 }
             }
             return c4edf0ada53794e752e9d34e30e0b0623();
