@@ -201,10 +201,9 @@ namespace App.Geocoding
 
         private int getWordCount(List<int> idxTypeLocationsAndEnd)
         {
-            // The list holds the word start indexes plus the appended query length, and derived
-            // classes may index one past a word, so the word count here is Count minus 2, not
-            // minus 1; with 3 starts plus the end (Count 4) this gives 2.
-            return idxTypeLocationsAndEnd.Count - 2;
+            // The list holds the word start indexes plus the appended query length, so the word
+            // count here is Count minus 1; with 3 starts plus the end (Count 4) this gives 3.
+            return idxTypeLocationsAndEnd.Count - 1;
         }
 
         private List<AddressCandidate> getWholeWordSubstitutions(NormalizationProfile.SubstituteType type, string queryString, List<int> idxTypeLocationsAndEnd, int wordIndex, string word, bool preProcessing, bool coalesce)
