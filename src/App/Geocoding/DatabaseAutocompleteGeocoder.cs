@@ -469,8 +469,8 @@ namespace App.Geocoding
             var tokenList = new List<string>(queryTokens);
             tokenList.RemoveAll(v => string.IsNullOrEmpty(v));
 
-            // Throws when QueryStart holds no non-empty token, because the list is then empty.
-            bool last_token_IsType = TypeAfterDetector.IsAfter(tokenList[tokenList.Count - 1]);
+            // When QueryStart holds no non-empty token the list is empty, and no split is offered.
+            bool last_token_IsType = tokenList.Count > 0 && TypeAfterDetector.IsAfter(tokenList[tokenList.Count - 1]);
             bool number_with_type_after = query.StreetNumber != null && (query.FormatFlags & InputFlags.TypeAfter) != InputFlags.None;
 
             if (number_with_type_after || (last_token_IsType && (query.FirstVariant.Parts.Count > 0 || tokenList.Count < 3)) || tokenList.Count < 2)
@@ -625,7 +625,7 @@ namespace App.Geocoding
             }
             lock (this) {
                 try {
-                    if (!boundingBoxLookups.ContainsKey(regionId)) {
+                    if (!boundingBoxLookups.TryGetValue(regionId, out ret)) {
                         selectRegionLocationStatement_.Bind("rid", regionId);
                         if (selectRegionLocationStatement_.Read()) {
                             // Corners are stored as packed 64-bit coordinates and read back
