@@ -664,19 +664,19 @@ namespace App.Geocoding {
             if ((parent != null)) {
                 parentLevel = parent.Level;
             }
-            int subregionLevel = parentLevel;
+            int subregionLevel = level;
             uint regionMask = ((1u << this.levelCount) - 1u);
             uint subregionMask = ((1u << this.subregionLevelCount) - 1u);
             if ((parent == null)) {
                 regionMask = 0;
             }
             // A parent at a region level (0 or above) means no subregion ancestors can be bound.
-            // Only the region bits from the parent's level upward stay set, and subregionLevel is
-            // set to -1.
+            // Only the region bits from the parent's level upward stay set, and subregionLevel
+            // stays the searched level.
             if ((parentLevel > -1)) {
                 subregionMask = 0;
                 regionMask = ((regionMask >> parentLevel) << parentLevel);
-                subregionLevel = -1;
+                subregionLevel = level;
             }
             else {
                 // For a parent that is itself a subregion, this keeps the subregion bits from the
