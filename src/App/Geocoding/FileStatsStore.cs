@@ -25,6 +25,7 @@ namespace App.Geocoding
         private readonly ILogger mLogger;
 
         private StatsPageKey mCurrentBlock;
+        private DateTime mCurrentBlockStart;
         internal StatsStorage Storage;
         private readonly object mCurrentBlockLock = new object();
         private readonly object mCollationLock = new object();
@@ -119,14 +120,16 @@ namespace App.Geocoding
             lock (mCurrentBlockLock)
             {
                 //handles multiple statistics files per day
+                var thisBlockStart = receivedTime.Date.AddMinutes(thisIndex * 5);
                 if (mCurrentBlock != null &&
-                    !ReferenceEquals(mCurrentBlock, thisBlock))
+                    mCurrentBlockStart != thisBlockStart)
                 {
                     _SwitchedStatBlocks(receivedTime, stats);
                 }
 
                 _AddStatistics(thisBlock, stats, thisIndex, arrayLength);
                 _UpdateCurrentDayInformation(thisBlock, receivedTime.Date, arrayLength);
+                mCurrentBlockStart = thisBlockStart;
             }
         }
 
