@@ -170,6 +170,7 @@ namespace App.Geocoding
 			// the caller's repository in place even when routing throws.
 			Repository oldRepository = Repository.CurrentThreadRepository;
             Repository.CurrentThreadRepository = repository;
+			cancellationToken = new CancellationToken();
 
 			try
 			{
@@ -277,7 +278,7 @@ namespace App.Geocoding
 
 		internal void CancelPendingCalculation()
 		{
-			// This cancels the one token passed to every calculation of this instance, including
+			// This cancels the token passed to the current calculation of this instance, including
 			// one running on another thread.
 			cancellationToken.Cancel();
 		}
