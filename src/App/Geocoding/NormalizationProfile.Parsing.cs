@@ -149,7 +149,7 @@ namespace App.Geocoding
                         Remainder =
                             string.IsNullOrEmpty(cleanedUpMatch)
                                 ? string.Empty
-                                : remaining.Replace(cleanedUpMatch, string.Empty).Trim(DrillDownGeoCoder.SplitChars),
+                                : remaining.Remove(remaining.LastIndexOf(cleanedUpMatch, StringComparison.Ordinal), cleanedUpMatch.Length).Trim(DrillDownGeoCoder.SplitChars),
                         Word = cleanedUpMatch.Trim(DrillDownGeoCoder.SplitChars)
                     };
                 potentials.Add(potentialStreet);
@@ -189,7 +189,7 @@ namespace App.Geocoding
                     {
                         potentials.Add(new AddressVariant
                         {
-                            SubstitutedRemainder = string.IsNullOrEmpty(nextMatch) ? string.Empty : remaining.Replace(nextMatch, string.Empty).Trim(DrillDownGeoCoder.SplitChars),
+                            SubstitutedRemainder = string.IsNullOrEmpty(nextMatch) ? string.Empty : remaining.Remove(remaining.LastIndexOf(nextMatch.Trim(), StringComparison.Ordinal), nextMatch.Trim().Length).Trim(DrillDownGeoCoder.SplitChars),
                             Word = nextMatch.Trim(DrillDownGeoCoder.SplitChars)
                         });
                     }
