@@ -78,6 +78,11 @@ namespace App.Geocoding
             foreach (XmlElement element in nodes)
             {
                 DataSet set = element.LocalName == "DataSet" ? ReadFileDataSet(element) : ReadPluginDataSet(element);
+                if (set == null)
+                {
+                    throw new RepositoryLoadException("A " + element.LocalName + " node could not be loaded.");
+                }
+
                 string key = CombineName(prefix, set.Name);
                 // Keys are prefixed with the folder name, so the same data set name may appear
                 // once at the top level and once inside each folder without clashing.
@@ -151,8 +156,8 @@ namespace App.Geocoding
 
         /// <summary>
         /// Depth-first expansion. The visited set is shared along one recursion path, so a folder
-        /// seen twice on that path is a cycle. Two sibling references to the same folder also reuse
-        /// it and are rejected.
+        /// seen twice on that path is a cycle. A folder leaves the set when its expansion ends, so
+        /// separate paths to the same folder are accepted.
         /// </summary>
         void ExpandFolder(string folderName, Dictionary<string, Set<DataSetEntry>> folderMapping, Set<string> visited)
         {
@@ -178,6 +183,8 @@ namespace App.Geocoding
                     folderMapping[folderName].AddRange(folderMapping[entry.Name]);
                 }
             }
+
+            visited.Remove(folderName);
         }
 
         /// <summary>
