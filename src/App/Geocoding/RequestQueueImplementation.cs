@@ -90,6 +90,10 @@ namespace App.Geocoding
             for (int i = 0; i < requestQueueTasks.Length; i++) 
             {
                 var item = requestQueueTasks[i];
+                if (item == null)
+                {
+                    continue;
+                }
                 // Each task is locked on its own, so its start time, key and status are read
                 // together; the snapshot as a whole is not atomic across tasks.
                 lock (item)
