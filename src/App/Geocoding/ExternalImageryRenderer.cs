@@ -88,7 +88,7 @@ namespace App.Geocoding
             graphics.FillRectangle(Brushes.White, 0, 0, rc.Map.Size.Width, rc.Map.Size.Height);
 
             if (_output != null)
-                graphics.DrawImage(_output, new Point(0, 0));
+                graphics.DrawImage(_output, 0, 0, _output.Width, _output.Height);
         }
     }
 }

@@ -78,7 +78,7 @@ namespace App.Geocoding
                     {
                         using (var bitmapToPaint = new Bitmap(resourcePaths[i] + ".png"))
                         {
-                            graphics.DrawImage(bitmapToPaint, Offsets[i].X, Offsets[i].Y);
+                            graphics.DrawImage(bitmapToPaint, Offsets[i].X, Offsets[i].Y, bitmapToPaint.Width, bitmapToPaint.Height);
                         }
                     }
                 }
