@@ -103,6 +103,13 @@ namespace App.Geocoding
             var resourceName = match.Groups["resourceName"].ToString();
             var relativeResourcePath = Path.Combine(resourceName.Replace('_', '\\'), colour);
             var fullResourcePathBase = Path.Combine(VectorStyleRegistry.SpriteDirectory, relativeResourcePath);
+            var spriteRoot = Path.GetFullPath(VectorStyleRegistry.SpriteDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+
+            if (!Path.GetFullPath(fullResourcePathBase).StartsWith(spriteRoot, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new SpriteException(string.Format("Invalid sprite resource {0}", resource),
+                                          System.Net.HttpStatusCode.BadRequest);
+            }
 
             foreach (var postfix in RequiredExtensions)
             {
