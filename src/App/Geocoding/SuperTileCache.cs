@@ -187,6 +187,11 @@ namespace App.Geocoding
                 {
                     candidate = _expiringTiles.GetLeastRelevant();
                 }
+
+                if (candidate != null)
+                {
+                    RemoveTile(candidate);
+                }
             }
 
             return candidate != null;
