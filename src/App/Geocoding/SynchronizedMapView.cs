@@ -209,7 +209,7 @@ namespace App.Geocoding
             }
             set
             {
-                lock (this)
+                lock (syncRoot)
                 {
                     if (value != pixelMargin)
                     {
