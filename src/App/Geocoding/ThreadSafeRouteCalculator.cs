@@ -212,6 +212,7 @@ namespace App.Geocoding
                     {
                         calculateThread = GBThread.CreateThread(CalculateThreadMethod, repository,
                             "Route Calculation Thread", ThreadPriority.Normal);
+                        threadFinishedEvent.Reset();
                         calculateThread.Start();
                     }
 
@@ -364,6 +365,7 @@ namespace App.Geocoding
                     {
                         calculateThread = GBThread.CreateThread(CalculateThreadMethod, repository,
                             "Route Calculation Thread", ThreadPriority.Normal);
+                        threadFinishedEvent.Reset();
                         calculateThread.Start();
                     }
                     return false;
