@@ -54,7 +54,7 @@ namespace App.Geocoding
                                     if (countryCode == "C" || countryCode == "F")
                                         speedValue = MathUtil.ConvertUnits(speedValue, SpeedUnit.MilesPerHour, SpeedUnit.KilometersPerHour);
                                     else if (countryCode == "E1")
-                                        speedValue = MathUtil.ConvertUnits(speedValue, SpeedUnit.KilometersPerHour, SpeedUnit.MilesPerHour);
+                                        speedValue = MathUtil.ConvertUnits(speedValue, SpeedUnit.MilesPerHour, SpeedUnit.KilometersPerHour);
                                 }
 
                                 foreach (TmcLocation tmcLocation in locations)
