@@ -96,8 +96,8 @@ namespace App.Geocoding
 				{
 					group = target.ParentNodeInfo;
 				}
-				hasSpace = hasSpace || group.HasSpace;
-				hasComma = hasComma || group.HasComma;
+				hasSpace = hasSpace || (group != null && group.HasSpace);
+				hasComma = hasComma || (group != null && group.HasComma);
 			}
 			if (atStart)
 			{
