@@ -40,8 +40,8 @@ namespace Zennetia.GeoBase.Addresses
 
 		public override int GetHashCode()
 		{
-			// Throws NullReferenceException when Unit is null, which the constructor allows.
-			return UnitType.GetHashCode() ^ Unit.GetHashCode();
+			// Unit may be null, which the constructor allows.
+			return UnitType.GetHashCode() ^ (Unit?.GetHashCode() ?? 0);
 		}
 
 		public override string ToString()
