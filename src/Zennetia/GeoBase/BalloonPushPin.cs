@@ -45,6 +45,7 @@ namespace Zennetia.GeoBase
 			: base(suggestion.Location)
 		{
 			Location = new LatLon(suggestion.Location);
+			_addressLocation = Location;
 			_loadAddress = true;
 			_addr = new Address();
 
@@ -75,6 +76,7 @@ namespace Zennetia.GeoBase
 			: base(address.Location)
 		{
 			Location = new LatLon(address.Location);
+			_addressLocation = Location;
 			_loadAddress = true;
 			_addr = new Address();
 
@@ -579,9 +581,10 @@ namespace Zennetia.GeoBase
 							graphics.FillRectangle(titleBrush, BalloonBox);
 						}
 
-				// Each point type byte is 1, which marks a line segment, so the path is the
-				// pointer triangle filled with the information colour.
-				using(GraphicsPath gp = new GraphicsPath(_pts, new byte[] {1, 1, 1}))
+				// The first point type byte is 0, which starts the figure, and the others are 1,
+				// which mark line segments, so the path is the pointer triangle filled with the
+				// information colour.
+				using(GraphicsPath gp = new GraphicsPath(_pts, new byte[] {0, 1, 1}))
 				{
 					graphics.FillPath(new SolidBrush(_informationBlockColor), gp);
 				}
