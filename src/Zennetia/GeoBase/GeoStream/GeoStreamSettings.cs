@@ -144,7 +144,7 @@ namespace Zennetia.GeoBase.GeoStream
             // The config value is in seconds and is converted to milliseconds. For example, a
             // value of 30 becomes 30000. The current timeout is passed as the default, so it is
             // used unparsed and without conversion when the key is absent.
-            Zennetia.GeoBase.GeoStream.Server.JSONRoute.RouteHighlightTimeout = MillisecondsToSecondsRatio * GetIntFromConfig(RouteHighlightTimeLimitKey, Zennetia.GeoBase.GeoStream.Server.JSONRoute.RouteHighlightTimeout);
+            Zennetia.GeoBase.GeoStream.Server.JSONRoute.RouteHighlightTimeout = GetValueFromConfig(RouteHighlightTimeLimitKey, s => MillisecondsToSecondsRatio * int.Parse(s), Zennetia.GeoBase.GeoStream.Server.JSONRoute.RouteHighlightTimeout);
             // Whole seconds only, because int.Parse is used. For example, "90" gives 1 minute 30
             // seconds. TimeSpan.Zero is used when the key is missing or not an integer.
             MultiCallTimeLimit = GetTimeSpanFromConfig(MultiCallTimeLimitKey, TimeSpan.Zero);
