@@ -23,6 +23,7 @@ namespace Zennetia.GeoBase.GeoStream.Server.Config {
         /// SupplementVersions read rebuilds it from the new supplements.
         /// </summary>
         private static volatile Dictionary<string, Dictionary<string, VectorStyleVersion[]>> _versionCache;
+        private static readonly object _cacheLock = new object();
         /// <summary>
         /// Stays unset until the static constructor's first load attempt finishes; once set it is
         /// never reset, so later reloads do not block readers.
@@ -92,16 +93,24 @@ namespace Zennetia.GeoBase.GeoStream.Server.Config {
             get {
                 _supplementsLoaded.WaitOne();
 
-                // The check and the build are not atomic, so two threads may both build the cache;
-                // each builds it from the same _supplements reference read at that moment.
-                if (_versionCache == null) {
-                    _versionCache = new Dictionary<string, Dictionary<string, VectorStyleVersion[]>>();
-                    foreach (var type in _supplements.Keys) {
-                        _versionCache.Add(type, _supplements[type].CachedVersions);
+                // The cache is built into a local from one _supplements reference under the lock and
+                // published only when complete.
+                var cache = _versionCache;
+                if (cache == null) {
+                    lock (_cacheLock) {
+                        cache = _versionCache;
+                        if (cache == null) {
+                            var supplements = _supplements;
+                            cache = new Dictionary<string, Dictionary<string, VectorStyleVersion[]>>();
+                            foreach (var pair in supplements) {
+                                cache.Add(pair.Key, pair.Value.CachedVersions);
+                            }
+                            _versionCache = cache;
+                        }
                     }
                 }
 
-                return _versionCache;
+                return cache;
             }
         }
 
@@ -111,11 +120,13 @@ namespace Zennetia.GeoBase.GeoStream.Server.Config {
             var document = new XmlDocument();
             document.Load(configFilePath);
 
-            // Cleared before the new supplements are assigned so a later read cannot keep versions
-            // from the previous file. If parsing throws, the cache is already cleared but
-            // _supplements keeps the old value, and the cache is simply rebuilt from it.
-            _versionCache = null;
-            _supplements = ParseDocument(document);
+            // Cleared together with assigning the new supplements so a later read cannot keep versions
+            // from the previous file. If parsing throws, the cache and _supplements keep their old values.
+            var parsed = ParseDocument(document);
+            lock (_cacheLock) {
+                _supplements = parsed;
+                _versionCache = null;
+            }
         }
 
         internal static Dictionary<string, SupplementCollection> ParseDocument(XmlDocument document) {
