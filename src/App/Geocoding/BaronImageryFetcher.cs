@@ -281,7 +281,9 @@ namespace App.Geocoding
                 if (response.StatusCode == HttpStatusCode.Unauthorized ||
                     response.StatusCode == HttpStatusCode.Forbidden)
                 {
-                    throw new BaronException("Update request failed to authorize: " + response.StatusDescription);
+                    var message = "Update request failed to authorize: " + response.StatusDescription;
+                    response.Close();
+                    throw new BaronException(message);
                 }
                 using (var reader = new StreamReader(response.GetResponseStream()))
                 {
@@ -308,6 +310,7 @@ namespace App.Geocoding
             }
             catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Close();
                 // Every failure, including the authorization failure above, is cached and then
                 // rethrown. Each later GetTimeStep call rethrows the cached error until an update
                 // succeeds.

@@ -188,6 +188,8 @@ namespace Zennetia.GeoBase.GeoStream.Server.ExternalMapFetchers
                             webEx.Status == WebExceptionStatus.ProtocolError)
                         {
                             logger.LogException(ex, message);
+                            if (webEx != null && webEx.Response != null)
+                                webEx.Response.Close();
                             throw;
                         }
 
@@ -209,7 +211,14 @@ namespace Zennetia.GeoBase.GeoStream.Server.ExternalMapFetchers
 					if (response.Headers["X-ImageryCacheError"] != null)
 					{
 						logger.Error("ImageryCache Error {0}", response.Headers["X-ImageryCacheError"]);
-						HandleImageryCacheError(response);
+						try
+						{
+							HandleImageryCacheError(response);
+						}
+						finally
+						{
+							response.Close();
+						}
 					}
 					else if (response.ContentType.ToLower().Contains("image"))
 						break;
