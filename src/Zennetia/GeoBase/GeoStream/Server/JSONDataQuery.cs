@@ -204,6 +204,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryIndex", false)]
         public GISObject[] QueryIndex(string index, object query)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryIndex(index, query));
         }
         
@@ -212,6 +213,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryIndex", false)]
         public GISObject[] QueryIndex(string index, string table, object query)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryIndex(index, table, query));
         }
 
@@ -220,6 +222,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryIndex", false)]
         public GISObject[] QueryIndex(string index, QueryType condition, object query)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryIndex(index, condition, query, 0d));
         }
 
@@ -228,6 +231,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryIndex", false)]
         public GISObject[] QueryIndex(string index, string table, QueryType condition, object query)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryIndex(index, table, condition, query, 0d));
         }
 
@@ -236,6 +240,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryIndex", false)]
         public GISObject[] QueryIndex(string index, QueryType condition, object query, double simplificationLevel)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryIndex(index, condition, query, simplificationLevel));
         }
 
@@ -244,6 +249,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryIndex", false)]
         public GISObject[] QueryIndex(string index, string table, QueryType condition, object query, double simplificationLevel)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryIndex(index, table, condition, query, simplificationLevel));
         }
 
@@ -252,6 +258,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryPolygons", false)]
         public Polygon[] QueryPolygons(BoundingBox bbox, string tableName)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryPolygons(bbox, tableName));
         }
 
@@ -260,6 +267,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryPolygons", false)]
         public Polygon[] QueryPolygons(BoundingBox bbox, string tableName, double simplificationLevel)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryPolygons(bbox, tableName, simplificationLevel));
         }
 
@@ -268,6 +276,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryPolygonsAtPoint", false)]
         public Polygon[] QueryPolygonsAtPoint(LatLon loc, string tableName)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryPolygonsAtPoint(loc, tableName));
         }
 
@@ -276,6 +285,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryPolygonsAtPoint", false)]
         public Polygon[] QueryPolygonsAtPoint(LatLon loc, string tableName, double simplificationLevel)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryPolygonsAtPoint(loc, tableName, simplificationLevel));
         }
 
@@ -284,6 +294,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryPoints", false)]
         public PointFeature[] QueryPoints(BoundingBox bbox, string tableName)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryPoints(bbox, tableName));
         }
 
@@ -292,6 +303,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryLines", false)]
         public Line[] QueryLines(BoundingBox bbox, string tableName, double simplificationLevel)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryLines(bbox, tableName, simplificationLevel));
         }
 
@@ -300,6 +312,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryLines", false)]
         public Line[] QueryLines(BoundingBox bbox, string tableName)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryLines(bbox, tableName));
         }
 
@@ -308,6 +321,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryPoi", false)]
         public Poi[] QueryPoi(BoundingBox bbox, object[] type, string name)
         {
+            CheckAuthorization();
             PoiType[] poiTypes = null;
 
             if (type != null)
@@ -326,6 +340,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryLinks", false)]
         public StreetLink[] QueryLinks(BoundingBox bbox)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryLinks(bbox));
         }
 
@@ -334,6 +349,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryLinksOnPath", false)]
         internal StreetLink[] QueryLinksOnPath(QueryLinksOnPathArgs args)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(()=>DataQuery.QueryLinksOnPath(args));
         }
 
@@ -342,6 +358,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryConstraintsAtPoint", false)]
         public ConstraintLinks[] QueryConstraintsAtPoint(LatLon point)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(() => DataQuery.QueryConstraintsAtPoint(point));
         }
 
@@ -350,6 +367,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         [JsonRpcMethod("QueryConstraintsAtLink", false)]
         public ConstraintLinks[] QueryConstraintsAtLink(LatLon[] points, long linkId)
         {
+            CheckAuthorization();
             return PerformDataQueryOperation(()=> DataQuery.QueryConstraintsAtLink(points, (ulong)linkId));
         }
 
