@@ -219,6 +219,11 @@ namespace Zennetia.GeoBase.GeoStream.Server
             var u = (DistanceUnit)Enum.Parse(typeof(DistanceUnit), units, true);
             double dist;
             var res = GeoCoder.ReverseGeoCodeFull(location);
+            if (res == null)
+            {
+                GeoStreamStatistics.AddRGCJSONRuntime();
+                return null;
+            }
             dist = res.Intersection.DistanceTo(location, u);
 
             if (user != null && res != null)
@@ -244,7 +249,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
             if (user != null && res != null)
                 user.ReverseGeoCodeDone(res.Address.Country);
             GeoStreamStatistics.AddRGCJSONRuntime();
-            return res.Address;
+            return res != null ? res.Address : null;
         }
         #endregion
         #region Full RGC
@@ -382,6 +387,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
                 MaxDistance = maxDist,
                 Global = globalFallback,
                 Mode = mode,
+                Heading = heading,
                 CrossStreetDist = crossStreetDist
             });
             if (user != null && res != null)
