@@ -155,8 +155,8 @@ namespace Zennetia.GeoBase.GeoStream.Server
 				MaybeLoadCachePlugin();
 
 			// This runs after the plugin attempt, so a plugin loaded on the first try wins.
-			// Streaming parameters are set only on the cache present now, so a cache assigned
-			// later by a background retry does not get them here.
+			// Streaming parameters are set here on the cache present now; a plugin cache assigned
+			// later by a background retry gets them when it is loaded.
 			if (TileCache == null){
 				TileCache = new DiskTileCache();
 				GeoStreamSettings.GeoStreamLog.Info("Local tile cache initialized.");
@@ -243,7 +243,12 @@ namespace Zennetia.GeoBase.GeoStream.Server
 		{
 			string storageKey = ConfigurationManager.AppSettings[tileCachePluginStorageKeyEnv];
 			var pluginArgs = new object[]{GeoStreamSettings.GeoStreamLog, storageKey};
-			GeoStreamSettings.LoadPlugin<ITileCache<ITileImage>>(pluginPath, cache => TileCache = cache, pluginArgs);
+			GeoStreamSettings.LoadPlugin<ITileCache<ITileImage>>(pluginPath, cache => {
+				var streamingParams = new Dictionary<string, object>();
+				streamingParams["ImageFormatter"] = new PngImageFormatter();
+				cache.StreamingParameters = streamingParams;
+				TileCache = cache;
+			}, pluginArgs);
 		}
 
 		private static void InitExternalTileRequestProvider()
@@ -307,6 +312,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
 		{
 			externalLayers = new Dictionary<string, ExternalLayer>();
 			renderers = new Dictionary<string, GeoStreamRenderer>();
+			geoStreamRendererLayers = new List<RendererLayer>();
 			// The out dictionaries are always replaced, even for a null config, so a failed load
 			// leaves empty layer tables rather than the previous ones.
 			if (layersConfig == null)
@@ -348,10 +354,12 @@ namespace Zennetia.GeoBase.GeoStream.Server
 					renderers[rendererLayer.Name] = renderer;
 
 					// Set expiry to the lowest of renderer and config file.
-					rendererLayer.ExpiryMinutes = (int) Math.Min(Int32.MaxValue, renderer.ExpiresAfter.TotalMinutes);
+					// A config expiry of zero sets no limit, so the renderer's own expiry applies.
+					int rendererExpiryMinutes = (int) Math.Min(Int32.MaxValue, renderer.ExpiresAfter.TotalMinutes);
+					rendererLayer.ExpiryMinutes = rendererLayer.ExpiryMinutes > 0 ? Math.Min(rendererLayer.ExpiryMinutes, rendererExpiryMinutes) : rendererExpiryMinutes;
 
-					// This static list is only appended to, so each successful reload adds the
-					// renderer layers again.
+					// This static list is replaced at the start of each load, so a reload holds
+					// only the renderer layers of the current config.
 					geoStreamRendererLayers.Add(rendererLayer);
 				}catch (Exception e){
 					GeoStreamSettings.GeoStreamLog.LogException(e, "layers.config");
