@@ -84,9 +84,9 @@ namespace Zennetia.GeoBase.GeoStream.Server {
 		/// Transmit the given file to the response
 		/// </summary>
 		public void ResponseTransmitFile(string filename) {
-			// Relative paths resolve against the process working directory, which may differ from
-			// the application root.
-			InternalResponse.TransmitFile(Path.IsPathRooted(filename) ? filename : Path.Combine(Directory.GetCurrentDirectory(), filename));
+			// Relative paths resolve against the application root when hosted, and against the
+			// process working directory otherwise.
+			InternalResponse.TransmitFile(Path.IsPathRooted(filename) ? filename : Path.Combine(HttpRuntime.AppDomainAppPath ?? Directory.GetCurrentDirectory(), filename));
 		}
 
 		protected Guid RequestId {
