@@ -67,7 +67,8 @@ namespace Zennetia.GeoBase.GeoStream.Server
             }
             catch (Exception e)
             {
-                SendError(context.Response, HttpStatusCode.InternalServerError, e.ToString());
+                GeoStreamSettings.GeoStreamLog.LogException(e);
+                SendError(context.Response, HttpStatusCode.InternalServerError, "An internal error occurred while processing the request");
             }
         }
 
