@@ -404,7 +404,7 @@ namespace Zennetia.GeoBase.Geocoding
                 existingSuggestion.StreetData.HouseNumberAndExtensionVariations.Length != 0)
             {
                 string prefix = queryParts[0];
-                string lastSubregion = existingSuggestion.Subregions.Length != 0
+                string lastSubregion = existingSuggestion.Subregions != null && existingSuggestion.Subregions.Length != 0
                     ? existingSuggestion.Subregions[0]
                     : null;
 
@@ -1207,6 +1207,7 @@ namespace Zennetia.GeoBase.Geocoding
 
             // Steps still queued when the budget or cancel stops the loop still report whatever
             // they have found.
+            bool cutShort = threadResults.Count > 0;
             while (threadResults.Count > 0)
             {
                 var remainingStep = threadResults.Dequeue();
@@ -1226,7 +1227,7 @@ namespace Zennetia.GeoBase.Geocoding
 
             // Leftover queued steps mean the search was cut short, so TooManyResults is merged in
             // even when the list was not over the limit.
-            if (threadResults.Count > 0 || toReturn.Count > args.ResultsLimit)
+            if (cutShort || toReturn.Count > args.ResultsLimit)
             {
                 // trim off excess suggestions
                 if (toReturn.Count > args.ResultsLimit)
@@ -1717,7 +1718,9 @@ namespace Zennetia.GeoBase.Geocoding
             {
                 // A localized postcode is used first; matching the typed region is done only when
                 // there is none.
-                matchType = ClassifyMatch(() => result, localizedPostcode, streetData.Region, MatchFlags.Fuzzy | MatchFlags.StrictLength, null);
+                matchType = streetData.Region == null
+                                ? PostCodeMatchKind.NotSpecified
+                                : ClassifyMatch(() => result, localizedPostcode, streetData.Region, MatchFlags.Fuzzy | MatchFlags.StrictLength, null);
                 return result;
             }
 
@@ -1930,7 +1933,7 @@ namespace Zennetia.GeoBase.Geocoding
             {
                 // A prefix-only misspelling is refused when the matched prefix covers at most half
                 // the candidate.
-                if (candidate.Length - distance.PrefixLength <= candidate.Length / 2)
+                if (distance.PrefixLength <= candidate.Length / 2)
                 {
                     return false;
                 }
