@@ -293,9 +293,9 @@ namespace Zennetia.GeoBase.Geocoding
 
         public override int GetHashCode()
         {
-            // Combines the formatted text, location and box, so changing any of them after
+            // Combines the formatted text and box, so changing either of them after
             // insertion moves the item in hash-based collections.
-            return ToString().GetHashCode() + Location.GetHashCode() + (BoundingBox == null ? 0 : BoundingBox.GetHashCode());
+            return ToString().GetHashCode() + (BoundingBox == null ? 0 : BoundingBox.GetHashCode());
         }
 
         public IAddressData Address
@@ -333,7 +333,7 @@ namespace Zennetia.GeoBase.Geocoding
                     StreetNames = streets,
                     Subregions = subregions,
                     Regions = regions,
-                    City = (RegionLevel <= 0 && regions.Length != 0 && ResultType != AutocompleteGeocoder.ResultType.MileMarker) 
+                    City = (RegionLevel <= 0 && regions != null && regions.Length != 0 && ResultType != AutocompleteGeocoder.ResultType.MileMarker) 
                                 ? regions[0] 
                                 : string.Empty,
                     PostCode = PostCode,
