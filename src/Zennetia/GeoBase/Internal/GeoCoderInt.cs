@@ -255,7 +255,7 @@ namespace Zennetia.GeoBase.Internal {
 					var tempLongState = statemap.GetLongState(state);
 					// If the provider hands the input back unchanged, it is treated as unknown, so
 					// the built-in list below still gets a chance.
-					if (tempLongState.ToLower() != state)
+					if (!string.Equals(tempLongState, state, StringComparison.OrdinalIgnoreCase))
 					{
 						longState = Dress(tempLongState);
 					}
@@ -273,9 +273,8 @@ namespace Zennetia.GeoBase.Internal {
 			{
 				for (int i = 0; i < __shortStates.Length; i++)
 				{
-					// This is an exact, case-sensitive match against the lowercase abbreviations,
-					// so callers must pass lowercase input.
-					if (__shortStates[i] == state)
+					// This is an exact match against the lowercase abbreviations, ignoring case.
+					if (string.Equals(__shortStates[i], state, StringComparison.OrdinalIgnoreCase))
 					{
 						longState = Dress(__longStates[i]);
 						break;
