@@ -184,7 +184,7 @@ namespace Zennetia.GeoBase.Internal
             _typeAfMatch = new Regex(
                 " (?<typeafter>(?<longForm>" + LongForms + @")|(?<shortForm>" + ShortForms + @"))" +
                 @"\.?(( \d+)?(?<dirsuff> \d+| north( east| west)?| south( east| west)?| west" +
-                @"| east| ne| nw| se| sw| n( w| e)?| s( w| e)?| e| w))?(?<roadid>-?[a-z]{0,3}+(?:\d{1,3}+[a-z]{0,3}))?(?<tailsuff>$| |,)", options | RegexOptions.RightToLeft);
+                @"| east| ne| nw| se| sw| n( w| e)?| s( w| e)?| e| w))?(?<roadid>-?(?>[a-z]{0,3})(?:(?>\d{1,3})[a-z]{0,3}))?(?<tailsuff>$| |,)", options | RegexOptions.RightToLeft);
 
             _trueSuffixMatch = new Regex(
                 @"( |(?<=[0-9]))(?<compassdir>north|south|west|east|ouest|ne|nw|se|sw|n|s|e|w|o)(?<terminator>[ ,]|$)",
@@ -2490,7 +2490,7 @@ namespace Zennetia.GeoBase.Internal
             }
             catch (Exception)
             {
-
+                throw;
             }
             finally
             {
@@ -3739,7 +3739,7 @@ namespace Zennetia.GeoBase.Internal
                 }
 
                 if (search.postcode.Length >= 5 && found.postcode.Length >= 5 &&
-                    search.postcode.Substring(5) == found.postcode.Substring(5))
+                    search.postcode.Substring(0, 5) == found.postcode.Substring(0, 5))
                 {
                     return PostcodeResult.PrefixExact;
                 }
