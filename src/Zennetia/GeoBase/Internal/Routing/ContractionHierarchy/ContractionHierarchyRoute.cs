@@ -93,6 +93,7 @@ namespace Zennetia.GeoBase.Internal.Routing.ContractionHierarchy
                     // The callback behavior routes the engine's path requests into GetPath through
                     // chDelegate.
                     behavior = new RouteHandle(chDelegate);
+                    GeoBaseNativeMethods.SetRoutingOptions(behavior.Handle, _allowsFallback, _allowsDetour);
                 }
                 else
                 {
@@ -253,7 +254,7 @@ namespace Zennetia.GeoBase.Internal.Routing.ContractionHierarchy
 
                 foreach (var constraint in directions.Violations)
                 {
-                    if (constraint.milesPerHour != 0 && constraint.TimePenalty.TotalMilliseconds <= maxPenalty)
+                    if (constraint.milesPerHour != 0 && constraint.TimePenalty.TotalMilliseconds <= maxPenalty * 10.0)
                     {
                         continue;
                     }
@@ -529,7 +530,7 @@ namespace Zennetia.GeoBase.Internal.Routing.ContractionHierarchy
                             // The factor is floored at 1.0, so penalties can only lengthen a leg.
                             // A 600 s leg with factor 1.5 counts as 900 s, and with factor 0.8 it
                             // stays 600 s.
-                            double penaltyFactor = Math.Max(1.0, penaltyTranscoder.GetPenaltyFactor(CurrentTime, costs[i].Penalty));
+                            double penaltyFactor = Math.Max(1.0, penaltyTranscoder.GetPenaltyFactor(departureTime, costs[i].Penalty));
                             totalTime = totalTime + TimeSpan.FromMilliseconds(costs[i].Time.TotalMilliseconds * penaltyFactor);
                         }
                     },
