@@ -782,7 +782,9 @@ namespace Zennetia.GeoBase.Navigation {
 
 		private string getGpsInfo()
 		{
-			var pos = navigator.Gps.Position;
+			var gps = navigator.Gps;
+			if (gps == null) return string.Empty;
+			var pos = gps.Position;
 
 			if (pos.quality.Mode == GpsFixType.FixNone) {
 				// The dash count cycles 1..3 with PositionNumber, so the searching text appears to
@@ -810,7 +812,7 @@ namespace Zennetia.GeoBase.Navigation {
 				zoomLevels.Add(zoom.Zoom, zoom);
 				// The first level added makes Zoom valid, because -1 means "no level" and
 				// UpdateDisplay indexes zoomLevels with Zoom.
-				if (Zoom < 0) Zoom = 0;
+				if (zoomLevel < 0) zoomLevel = 0;
 			}
 			Invalidate();
 		}
@@ -824,8 +826,8 @@ namespace Zennetia.GeoBase.Navigation {
 				// Levels are keyed by their Zoom value, so this removes whatever level has an
 				// equal zoom value, not only this object.
 				zoomLevels.Remove(zoom.Zoom);
-				if (Zoom >= zoomLevels.Count)
-					Zoom = zoomLevels.Count - 1;
+				if (zoomLevel >= zoomLevels.Count)
+					zoomLevel = zoomLevels.Count - 1;
 			}
 			Invalidate();
 		}
@@ -833,16 +835,16 @@ namespace Zennetia.GeoBase.Navigation {
 		public void ReplaceZoomLevels(ZoomLevel[] zooms, int initialZoom)
 		{
 			lock(zoomLevels) {
-				// The list is cleared before the sort check, so an unsorted array leaves
-				// zoomLevels empty while Zoom keeps its old index.
-				zoomLevels.Clear();
 				// The order is checked so that array positions match SortedList positions;
 				// initialZoom then refers to the same level the caller meant.
 				if (!sortedAscending(zooms)) throw new UnexpectedArgumentException("zooms must be sorted in ascending order");
+				// The list is cleared only after the sort check, so an unsorted array leaves
+				// the existing levels in place.
+				zoomLevels.Clear();
 				for (int i = 0; i < zooms.Length; i++) {
 					zoomLevels.Add(zooms[i].Zoom, zooms[i]);
 				}
-				Zoom = initialZoom;
+				zoomLevel = initialZoom >= zoomLevels.Count ? zoomLevels.Count - 1 : (initialZoom >= 0 ? initialZoom : Math.Min(0, zoomLevels.Count - 1));
 			}
 			Invalidate();
 		}
@@ -877,11 +879,11 @@ namespace Zennetia.GeoBase.Navigation {
 		public void ClearZoomLevels()
 		{
 			lock(zoomLevels) {
-				// Zoom is set to -1 first; with the list still full, the setter's negative branch
-				// gives Math.Min(0, Count-1), which is 0. It stays 0 after the clear, so
+				// zoomLevel takes what the Zoom setter gives for -1 first; with the list still full,
+				// its negative branch gives Math.Min(0, Count-1), which is 0. It stays 0 after the clear, so
 				// CurrentZoom returns null but UpdateDisplay still indexes the empty list unless
 				// crossover mode is used.
-				Zoom = -1;
+				zoomLevel = Math.Min(0, zoomLevels.Count - 1);
 				zoomLevels.Clear();
 			}
 			Invalidate();
@@ -1122,7 +1124,7 @@ namespace Zennetia.GeoBase.Navigation {
 							// For 15 seconds after arrival (gpsResetTime is set in
 							// RaiseArriveEvent) the arrival text stays on screen before navigation
 							// is switched off.
-							if (navigator.Gps.Position.time - gpsResetTime < TimeSpan.FromSeconds(15)) {
+							if (navigator.Gps != null && navigator.Gps.Position.time - gpsResetTime < TimeSpan.FromSeconds(15)) {
 								if (!statusIsPhrase)
 									statusProvider.SetStatusMessage("", lastStatus);
 							} else {
