@@ -276,6 +276,7 @@ namespace Zennetia.GeoBase.Navigation
 			lock(this)
 			{
 				this.path = new List<LatLon>(path);
+				this.progress_current_segment = 0;
 				if(this.path.Count > 0)
 				{
 					// The location snaps to the first point and the speed is looked up there.
