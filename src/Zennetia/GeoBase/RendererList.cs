@@ -53,13 +53,16 @@ namespace Zennetia.GeoBase
             if(!_visible)
                 return;
 
-            foreach(IMapRenderer renderer in this)
+            lock (this)
             {
-                // Skips a child whose required modes share no flag with the current pass, so each
-                // child only draws in the passes it asked for.
-                if((renderer.RequiredRendermodes & rc.Mode) != RenderMode.None)
+                foreach(IMapRenderer renderer in this)
                 {
-                    renderer.Render(graphics, rc);
+                    // Skips a child whose required modes share no flag with the current pass, so each
+                    // child only draws in the passes it asked for.
+                    if((renderer.RequiredRendermodes & rc.Mode) != RenderMode.None)
+                    {
+                        renderer.Render(graphics, rc);
+                    }
                 }
             }
         }
