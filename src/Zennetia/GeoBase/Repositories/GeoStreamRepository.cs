@@ -898,6 +898,12 @@ namespace Zennetia.GeoBase.Repositories
                 // default tile cache size of 50MB
                 newTileStore.DiskTileStore = new DiskCache(DiskTileCacheSize, diskCacheLocation);
 
+            if (tileManager != null)
+            {
+                tileManager.Dispose();
+                tileManager = null;
+            }
+
             if (geoStreamTileStore != null)
             {
                 geoStreamTileStore.Dispose();
