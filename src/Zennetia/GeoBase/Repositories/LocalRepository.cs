@@ -259,7 +259,8 @@ namespace Zennetia.GeoBase.Repositories
 			}
 			StreetLink[] links = DataQuery.QueryLinks(new BoundingBox(new LatLon[] { location }));
 			lock (_streetLinksCacheSyncLock)
-				_latLonToStreetLinksCache[location] = links;
+				if (_latLonToStreetLinksCache != null)
+					_latLonToStreetLinksCache[location] = links;
 			return links;
 		}
 		BoundedCache<LatLon, StreetLink[]> _latLonToStreetLinksCache = null;
@@ -276,7 +277,8 @@ namespace Zennetia.GeoBase.Repositories
 			}
 			Street[] streets = DataQuery.QueryStreets(new LatLon[] { location}, StreetType.ALL);
 			lock (_streetsCacheSyncLock)
-				_latLonToStreetsCache[location] = streets;
+				if (_latLonToStreetsCache != null)
+					_latLonToStreetsCache[location] = streets;
 			return streets;
 		}
 		#endregion
