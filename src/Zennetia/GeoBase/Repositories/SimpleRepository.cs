@@ -32,6 +32,7 @@ namespace Zennetia.GeoBase.Repositories
 
 		private Dictionary<Country, List<string>> countryRegionNames;
 		private NormalizationProfile normalizationProfile;
+		private Dictionary<Country, NormalizationProfile> normalizationProfiles = new Dictionary<Country, NormalizationProfile>();
 		private string fileName;
 		private uint id;
 		private RouteFlag[] routingFlags;
@@ -648,6 +649,8 @@ namespace Zennetia.GeoBase.Repositories
 		private static void ValidateManifest(XmlDocument mXmlDoc)
 		{
 			string signatureText = mXmlDoc.DocumentElement.GetAttribute("signature");
+			if (string.IsNullOrEmpty(signatureText) && mXmlDoc.SelectSingleNode("/manifest/extension/file|/manifest/extensionVersions/file") != null)
+				throw new InvalidGBFSException("The GBFS Manifest is invalid.", "manifest.xml");
 			if (!string.IsNullOrEmpty(signatureText))
 			{
 				RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
@@ -1583,10 +1586,15 @@ namespace Zennetia.GeoBase.Repositories
 		{
 			if (!countriesAndDataLists.ContainsKey(country))
 				throw new DataProblemException("The repository does not have data for " + country);
-			if (normalizationProfile != null)
+			lock (normalizationProfiles)
+			{
+				NormalizationProfile cachedProfile;
+				if (normalizationProfiles.TryGetValue(country, out cachedProfile))
+					return cachedProfile;
+				normalizationProfile = new NormalizationProfile(country, this);
+				normalizationProfiles[country] = normalizationProfile;
 				return normalizationProfile;
-			normalizationProfile = new NormalizationProfile(country, this);
-			return normalizationProfile;
+			}
 		}
 
 		#endregion
