@@ -159,19 +159,22 @@ namespace Zennetia.GeoBase.Serialization
             {
                 return result; 
             }
-            // Re-registration happens only once per process, so unknown names fail fast
-            // afterwards.
-            if ( !typesReRegistered )
+            // Re-registration happens only once per process, so unknown names fail after one
+            // more lookup afterwards.
+            lock ( mutex )
             {
-                // This flag and the re-registration are not taken under the mutex.
-                typesReRegistered = true;
-                Log.Debug( "Re-Registering IJSONSerializableTypes" );
-                RegisterIJSONSerializables();
-
-                if ( TryGetIJSONSerializableByTypeTag( jsonObj, out result ) )
+                if ( !typesReRegistered )
                 {
-                    return result;
+                    // This flag and the re-registration are taken under the mutex.
+                    typesReRegistered = true;
+                    Log.Debug( "Re-Registering IJSONSerializableTypes" );
+                    RegisterIJSONSerializables();
                 }
+            }
+            // Looked up again even when another thread re-registered, as the type may be there now.
+            if ( TryGetIJSONSerializableByTypeTag( jsonObj, out result ) )
+            {
+                return result;
             }
             
             // This default only appears in the error message when "__n" is missing.
@@ -186,8 +189,13 @@ namespace Zennetia.GeoBase.Serialization
         private static bool TryGetIJSONSerializableByTypeTag< T >( JSONObject jsonObj, out T result ) where T : IJSONSerializable
         {
             var typeName = jsonObj.Get( jsonNameTag, string.Empty );
-            Type type;
-            if ( !String.IsNullOrEmpty( typeName ) && serializableTypes.TryGetValue( typeName, out type ) )
+            Type type = null;
+            bool found;
+            lock ( mutex )
+            {
+                found = !String.IsNullOrEmpty( typeName ) && serializableTypes.TryGetValue( typeName, out type );
+            }
+            if ( found )
             {
                 // The found type must be assignable to T, or this cast throws
                 // InvalidCastException.
