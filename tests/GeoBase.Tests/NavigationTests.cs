@@ -50,6 +50,19 @@ namespace GeoBase.Tests
         }
 
         [Fact]
+        public void SimulatedGpsStartsANewPathAtItsFirstPoint()
+        {
+            var leeds = new LatLon(53.7997, -1.5492);
+            var bradford = new LatLon(53.796, -1.7594);
+            using (var gps = new SimulatedGps(SimulationMode.Manual, leeds, MathUtil.MoveAhead(leeds, 90, 2, DistanceUnit.KILOMETERS)))
+            {
+                gps.Step(TimeSpan.FromSeconds(30));
+                gps.SetPath(new[] { bradford, MathUtil.MoveAhead(bradford, 90, 2, DistanceUnit.KILOMETERS) });
+                Assert.True(gps.Position.location.DistanceTo(bradford, DistanceUnit.METERS) < 1);
+            }
+        }
+
+        [Fact]
         public void LanguageFileOfTheLanguageServesItsCultures()
         {
             var bundle = new DirectoryMessagesBundle(Lang, "lang.xml", "en-US", false);

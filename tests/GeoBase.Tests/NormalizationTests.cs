@@ -54,6 +54,7 @@ namespace GeoBase.Tests
             Assert.False(profile.TryNormalize("Main", out intersections, out substitutes));
 
             Assert.Contains("saint street", profile.Split("st st main", false, true).Select(c => c.Text));
+            Assert.Contains("saint", profile.Split("st", false, false).Select(c => c.Text));
         }
 
         [Fact]
@@ -63,6 +64,7 @@ namespace GeoBase.Tests
             {
                 Assert.Equal("CA", GeoCoderInt.ShortenState("California", Country.USA));
                 Assert.Equal("Atlantis", GeoCoderInt.ShortenState("Atlantis", Country.USA));
+                Assert.Equal("California", GeoCoderInt.LengthenState("CA", Country.USA));
             }
         }
     }

@@ -134,10 +134,15 @@ namespace GeoBase.Tests
         public void RegistryLoadsDataSetsFromRepositoryConfig()
         {
             string config = Path.Combine(dir, "repository.config");
-            File.WriteAllText(config, "<DataSets Default=\"Main\"><DataSet Name=\"Main\" FileName=\"test.gbfs\"/></DataSets>");
+            // Two folders may name the same third one; only a folder met again along one path is a cycle.
+            File.WriteAllText(config, "<DataSets Default=\"Main\"><DataSet Name=\"Main\" FileName=\"test.gbfs\"/>"
+                + "<DataFolder Name=\"All\"><DataSetReference Name=\"Roads\"/><DataSetReference Name=\"Base\"/></DataFolder>"
+                + "<DataFolder Name=\"Roads\"><DataSetReference Name=\"Base\"/></DataFolder>"
+                + "<DataFolder Name=\"Base\"><DataSetReference Name=\"Main\"/></DataFolder></DataSets>");
             DataSetRegistry.LoadConfig(config);
             var repository = (SimpleRepository)DataSetRegistry.DefaultDataSet.Repository;
             Assert.Equal("(c) Test data", repository.CopyrightString);
+            Assert.IsType<DataFolder>(DataSetRegistry.GetDataSet("All"));
         }
 
         [Fact]

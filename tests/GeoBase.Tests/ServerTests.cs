@@ -45,6 +45,10 @@ namespace GeoBase.Tests
             Assert.Contains("\"error\":{\"message\":\"No GeoBase licence is installed", answer);
             Assert.StartsWith("Sample data", Repository.CurrentThreadRepository.CopyrightString);
 
+            // A point with no address answers null with its distance form too.
+            answer = HandlerRequest.Call(new JSONGeocoder(), "[{\"method\":\"ReverseGeoCodeWithDistance\",\"params\":[{\"x\":-1548567,\"y\":53800755},\"KILOMETERS\"]}]", out status, "data=sample");
+            Assert.Equal("[{\"result\":null}]", answer);
+
             answer = HandlerRequest.Call(new JSONGeocoder(), "[]", out status, "data=nope");
             Assert.Equal(500, status);
             Assert.Equal("Repository could not be found", answer);
