@@ -15,13 +15,13 @@ namespace App.Geocoding
             /// </summary>
             internal bool Accepts(StreetData streetData)
             {
-                streetData.cdbcdfb79254dc321d8c005b9b8106445();
+                streetData.AddStreetZips();
                 if (!SkipValidation)
                 {
                     CachedStreetData candidate = (CachedStreetData)streetData;
                     if (!candidate.GetLocation(Owner.StreetNumber).IsValid)
                     {
-                        return streetData.c735aeac5869e9989d784ae41eee4bcff.Intersects(AllowedZips);
+                        return streetData.Zips.Intersects(AllowedZips);
                     }
                 }
                 return true;

@@ -203,7 +203,7 @@ namespace App.Geocoding
                     Set<uint> resolvedZips = GetResolvedZips();
                     // Uses the match's zips only when they form a strict, non-empty subset of all
                     // zips. Otherwise every postcode is kept.
-                    if (resolvedZips.Count > 0 && resolvedZips.Count != c735aeac5869e9989d784ae41eee4bcff.Count)
+                    if (resolvedZips.Count > 0 && resolvedZips.Count != Zips.Count)
                     {
                         uint[] zips = Match.c39250ca7e8423fac0b53e7da345cf5f6.ToArray();
                         // The set removes duplicates, because several zips can map to the same
@@ -242,7 +242,7 @@ namespace App.Geocoding
                     this
                 };
             }
-            IEnumerable<List<uint>> segmentGroups = cdfa972bc57c31161edc210ac09966ebf();
+            IEnumerable<List<uint>> segmentGroups = GetSegmentGroups();
             if (segmentGroups == null)
             {
                 return new CachedStreetData[]
@@ -262,7 +262,7 @@ namespace App.Geocoding
             subsetFilter.SkipValidation = (StreetNumber < 0 || !GetLocation(StreetNumber).IsValid);
             subsetFilter.AllowedZips = GetAllowedZips();
             Func<StreetData, bool> validStreetFilter = new Func<StreetData, bool>(subsetFilter.Accepts);
-            return cfffdd894a6906e19a2ed03915d8f363d(segmentGroups, validStreetFilter);
+            return SplitIntoSegments(segmentGroups, validStreetFilter);
         }
         private Set<uint> GetAllowedZips()
         {
@@ -290,7 +290,7 @@ namespace App.Geocoding
                 matchCache = new Dictionary<ulong, CachedMatch>();
                 lazySkippedKeys = new Set<ulong>();
             }
-            return (CachedStreetData)cba3075c26e0ac03bb2358b13a0a8f7f5(matchContext.Query.Offset, new StreetData.c1b15c1424411a0c14c50d26a0cf85499(matchContext.TryMatch));
+            return (CachedStreetData)AddCandidate(matchContext.Query.Offset, new StreetData.CandidateValidator(matchContext.TryMatch));
         }
         /// <summary>
         /// Reuses the previous result when the cross street and locality are unchanged, and only
@@ -301,12 +301,12 @@ namespace App.Geocoding
         {
             CrossStreetFilter crossStreetFilter = new CrossStreetFilter();
             crossStreetFilter.Query = query;
-            if (streetData.c5531248f37b3b103216f4a99b7967539 == null)
+            if (streetData.PreviousCandidate == null)
             {
                 return false;
             }
             CachedStreetData previous
-                = streetData.c5531248f37b3b103216f4a99b7967539 as CachedStreetData;
+                = streetData.PreviousCandidate as CachedStreetData;
             bool crossStreetDiffers = false;
             if (crossStreetFilter.Query.cb4b723e7e5897fbb1bdc63d2a82a617d != null)
             {
@@ -326,7 +326,7 @@ namespace App.Geocoding
                 }, false);
                 return true;
             }
-            streetData.c5531248f37b3b103216f4a99b7967539 = null;
+            streetData.PreviousCandidate = null;
             return false;
         }
         /// <summary>
@@ -344,7 +344,7 @@ namespace App.Geocoding
                     ce6d233bff2bcf92ad99cb2c5e1504b70 = true
                 };
             }
-            CachedStreetData crossStreetData = (CachedStreetData)cae854b07a9ab4853077473a65cc3e1bf(new uint[]
+            CachedStreetData crossStreetData = (CachedStreetData)CreateSubset(new uint[]
             {
                 query.cb4b723e7e5897fbb1bdc63d2a82a617d.c464417ab0a3df3e5807da5a58d777ba7
             }, (StreetData candidate) => true);
@@ -357,7 +357,7 @@ namespace App.Geocoding
             {
                 return null;
             }
-            crossStreetData.cd8cf8fd0eaa7841dc7bd9d689f0d1ecb();
+            crossStreetData.ChooseCollatedName();
             query.cb4b723e7e5897fbb1bdc63d2a82a617d.c81454436705a7c1067a7413fe0d4f6ea = crossStreetData.CollatedName;
             query.cb4b723e7e5897fbb1bdc63d2a82a617d.c272259af7b7239f0120586c965dc8b4b = crossStreetData.Tags;
             query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName = crossStreetData;
@@ -438,7 +438,7 @@ namespace App.Geocoding
             KeyConverter keyConverter = new KeyConverter();
             keyConverter.Query = query;
             bool wasRegionValidationError = false;
-            Set<ulong> keys = new Set<ulong>((IEnumerable<ulong>)ArrayUtils.ConvertAll<uint, ulong>(streetData.c735aeac5869e9989d784ae41eee4bcff, new Function<ulong, uint>(keyConverter.ToKey)));
+            Set<ulong> keys = new Set<ulong>((IEnumerable<ulong>)ArrayUtils.ConvertAll<uint, ulong>(streetData.Zips, new Function<ulong, uint>(keyConverter.ToKey)));
             if (rejectedKeys.HasSubset(keys))
             {
                 bool skippedLazyLoading = lazySkippedKeys.Contains(keys.Any());
@@ -473,7 +473,7 @@ namespace App.Geocoding
                     rejectedKeys.AddRange(keys);
                     if (rememberForced)
                     {
-                        rejectedKeys.AddRange(ArrayUtils.ConvertAll<uint, ulong>(streetData.c735aeac5869e9989d784ae41eee4bcff, new Function<ulong, uint>(keyConverter.ToKeyForced)));
+                        rejectedKeys.AddRange(ArrayUtils.ConvertAll<uint, ulong>(streetData.Zips, new Function<ulong, uint>(keyConverter.ToKeyForced)));
                     }
                     else if (skippedLazyLoadingNodes)
                     {
@@ -497,7 +497,7 @@ namespace App.Geocoding
                 matchCache[key] = matchInformation;
                 if (rememberForced)
                 {
-                    key = MakeKey(keyConverter.Query.c40003db3be7aae7fd75838c3e65b66e3, streetData.c735aeac5869e9989d784ae41eee4bcff.Any(), true);
+                    key = MakeKey(keyConverter.Query.c40003db3be7aae7fd75838c3e65b66e3, streetData.Zips.Any(), true);
                     matchCache[key] = matchInformation;
                 }
             }
@@ -545,9 +545,9 @@ namespace App.Geocoding
         /// </summary>
         private bool IsWorseDuplicate(string name, uint offset, double distance)
         {
-            if (ca61c1d0937d1352645fa3c517bdd8b32.ContainsKey(name))
+            if (ResultsByName.ContainsKey(name))
             {
-                CachedStreetData existing = (CachedStreetData)ca61c1d0937d1352645fa3c517bdd8b32[name];
+                CachedStreetData existing = (CachedStreetData)ResultsByName[name];
                 if (existing.StreetNumber >= 0)
                 {
                     bool existingIsValid = existing.GetLocation(existing.StreetNumber).IsValid;
@@ -577,7 +577,7 @@ namespace App.Geocoding
         internal override StreetData CreateSegment(StreetData streetData, string name)
         {
             CachedStreetData segment = base.CreateSegment(streetData, name) as CachedStreetData;
-            segment.RecordMatch(streetData.cb9c10bd17205bcaa1df56f6a9c4d74de.Any(), 
+            segment.RecordMatch(streetData.StreetOffsets.Any(), 
                 segment.Match, true);
             if (segment.CrossStreet != null)
             {
@@ -592,7 +592,7 @@ namespace App.Geocoding
         internal override void MergeFrom(StreetData streetData, uint offset, string name)
         {
             CachedStreetData other = streetData as CachedStreetData;
-            CachedStreetData existing = (CachedStreetData)ca61c1d0937d1352645fa3c517bdd8b32[name];
+            CachedStreetData existing = (CachedStreetData)ResultsByName[name];
             foreach (Street current in other.Streets)
             {
                 existing.AddStreetCore(current);
@@ -674,10 +674,10 @@ namespace App.Geocoding
         internal void CopyFrom(CachedStreetData source)
         {
             Match = source.Match;
-            c735aeac5869e9989d784ae41eee4bcff = new Set<uint>(source.c735aeac5869e9989d784ae41eee4bcff);
+            Zips = new Set<uint>(source.Zips);
             zipCounts = new Dictionary<uint, int>(source.zipCounts);
             RegionNames = null;
-            cb7b4709058609caaf9a11c0af22cae80();
+            ReloadZipData();
             RegionNames = source.RegionNames;
             RegionTokens = source.RegionTokens;
             sortedPostcodes = null;
@@ -750,13 +750,13 @@ namespace App.Geocoding
         internal void AddStreet(Street street)
         {
             AddStreetCore(street);
-            ce5610695c280511cb1c9b31206fd3a71();
+            InvalidateNames();
         }
 
         private void AddStreetCore(Street street)
         {
             uint offset = street.FeatureInfo.offset;
-            cb9c10bd17205bcaa1df56f6a9c4d74de.Add(offset);
+            StreetOffsets.Add(offset);
             HasNewStreets = true;
             uint numberZip = 0u;
             if (StreetNumber >= 0)
@@ -767,7 +767,7 @@ namespace App.Geocoding
             // postcode. Later segments cannot replace it.
             if (numberZips.Count == 0)
             {
-                c277d46760868830387316d6eb6a76a87 = LatLon.Empty;
+                PostcodeLocation = LatLon.Empty;
                 if (numberZip > 0u && (numberZip == street.LeftZip || numberZip == street.RightZip))
                 {
                     GBMarshalHelper.FakeZip zipData = GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)numberZip);
@@ -780,9 +780,9 @@ namespace App.Geocoding
             {
                 numberZips.Add(numberZip);
             }
-            bool addLeft = !c735aeac5869e9989d784ae41eee4bcff.Contains(street.LeftZip);
+            bool addLeft = !Zips.Contains(street.LeftZip);
             // A street with the same zip on both sides adds that zip only once.
-            bool addRight = street.RightZip != street.LeftZip && !c735aeac5869e9989d784ae41eee4bcff.Contains(street.RightZip);
+            bool addRight = street.RightZip != street.LeftZip && !Zips.Contains(street.RightZip);
             if (!addLeft && !addRight)
             {
                 return;
@@ -840,7 +840,7 @@ namespace App.Geocoding
         {
             if (HasNoMatchZips())
             {
-                return c735aeac5869e9989d784ae41eee4bcff;
+                return Zips;
             }
             if (matches.Count == 1)
             {
@@ -1006,7 +1006,7 @@ namespace App.Geocoding
             uint result = 0u;
             if (StreetNumber > 0)
             {
-                foreach (uint current in cb9c10bd17205bcaa1df56f6a9c4d74de)
+                foreach (uint current in StreetOffsets)
                 {
                     uint zip = GetZipForNumber(current);
                     if (zip != 0u)
@@ -1020,8 +1020,8 @@ namespace App.Geocoding
         }
         private void AddZip(uint zip)
         {
-            c9bff8611c32286c1cd0be64e4148bb58();
-            c735aeac5869e9989d784ae41eee4bcff.Add(zip);
+            ResetDerivedData();
+            Zips.Add(zip);
             sortedPostcodes = null;
             GBMarshalHelper.FakeZip zipData = GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)zip);
             AddZipNames(zipData);
@@ -1034,11 +1034,11 @@ namespace App.Geocoding
             }
             for (int j = 0; j < zipData.Regions.Length; j++)
             {
-                cf00c1c476247bf9289c7c7ea90a69e89[j].Add(zipData.Regions[j]);
+                RegionTokenVariations[j].Add(zipData.Regions[j]);
             }
             if (!string.IsNullOrEmpty(zipData.c348c0f757712f2f362940ef1139f7159))
             {
-                cff80ac1c9f31f410d9e72735308eab51.Add(zipData.c348c0f757712f2f362940ef1139f7159);
+                ZipPostcodes.Add(zipData.c348c0f757712f2f362940ef1139f7159);
             }
         }
 
@@ -1060,7 +1060,7 @@ namespace App.Geocoding
         }
         internal override void MarkPrimaryMatch(string name, bool isPrimary)
         {
-            if (name == cd6dad7c34a54cf99519b24bde5457d98)
+            if (name == PrimaryName)
             {
                 HasPrimaryMatch = true;
             }
@@ -1078,7 +1078,7 @@ namespace App.Geocoding
                 && ((uint)allowedMatches & 1024u) > 0u 
                 && IsAutocomplete)
             {
-                Set<string> keys = new Set<string>(c5c4df07a9391823a0305f98757c089e9.Keys);
+                Set<string> keys = new Set<string>(NameCounts.Keys);
                 int bestDistance = -1;
                 string bestSearchName = null;
                 string[] normalizedSearchNames = NormalizedSearchNames;
@@ -1087,7 +1087,7 @@ namespace App.Geocoding
                     string searchName = normalizedSearchNames[i];
                     foreach (string current in keys)
                     {
-                        string candidate = caaca2f4aa499efa431163ca1ccb2f5ab[current];
+                        string candidate = NormalizedNames[current];
                         int distance = EditDistance2.cf9d2bcd986e64b1d85bac5ba82d8a897(searchName, candidate, 1, IgnoreCase);
                         if (distance >= 0 && (distance < bestDistance || bestDistance < 0))
                         {
@@ -1130,12 +1130,12 @@ namespace App.Geocoding
         /// </summary>
         internal bool TryLoadZips(Func<MatchCandidate, AutocompleteIndex.MatchResult> indexLoader)
         {
-            cff80ac1c9f31f410d9e72735308eab51 = new Set<string>();
+            ZipPostcodes = new Set<string>();
             MatchCandidate candidate = null;
             bool isFirst = true;
             RefreshNumberZips();
             bool buildIndex = indexLoader != null;
-            foreach (uint current in c735aeac5869e9989d784ae41eee4bcff)
+            foreach (uint current in Zips)
             {
                 LoadZip(current, isFirst, ref candidate, buildIndex);
                 isFirst = false;
@@ -1160,14 +1160,14 @@ namespace App.Geocoding
             if (isFirst)
             {
                 HouseNumberAndExtensionVariations = new Set<string>[zipData.Names.Length];
-                cf00c1c476247bf9289c7c7ea90a69e89 = new Set<string>[zipData.Regions.Length];
+                RegionTokenVariations = new Set<string>[zipData.Regions.Length];
                 for (int i = 0; i < zipData.Names.Length; i++)
                 {
                     HouseNumberAndExtensionVariations[i] = new Set<string>();
                 }
                 for (int j = 0; j < zipData.Regions.Length; j++)
                 {
-                    cf00c1c476247bf9289c7c7ea90a69e89[j] = new Set<string>();
+                    RegionTokenVariations[j] = new Set<string>();
                 }
             }
             if (buildIndex)
@@ -1213,7 +1213,7 @@ namespace App.Geocoding
             lock (this)
             {
                 if (number == cachedNumber 
-                    && cb9c10bd17205bcaa1df56f6a9c4d74de.Count == cachedSegmentCount)
+                    && StreetOffsets.Count == cachedSegmentCount)
                 {
                     secondLocation = cachedSecondLocation;
                     return cachedLocation;
@@ -1223,7 +1223,7 @@ namespace App.Geocoding
                 {
                     file = RepositoryId
                 };
-                foreach (uint current in cb9c10bd17205bcaa1df56f6a9c4d74de)
+                foreach (uint current in StreetOffsets)
                 {
                     featureInfo.offset = current;
                     LatLonPair point = GetPointAlongLink(featureInfo, number);
@@ -1236,7 +1236,7 @@ namespace App.Geocoding
                 }
                 cachedLocation = result;
                 cachedSecondLocation = secondLocation;
-                cachedSegmentCount = cb9c10bd17205bcaa1df56f6a9c4d74de.Count;
+                cachedSegmentCount = StreetOffsets.Count;
                 cachedFeature = featureInfo;
             }
             return result;
@@ -1257,7 +1257,7 @@ namespace App.Geocoding
                 lock (this)
                 {
                     if (number != cachedNumber 
-                        || cb9c10bd17205bcaa1df56f6a9c4d74de.Count != cachedSegmentCount)
+                        || StreetOffsets.Count != cachedSegmentCount)
                     {
                         GetLocation(number);
                     }
@@ -1267,7 +1267,7 @@ namespace App.Geocoding
                     }
                 }
             }
-            return c4edf0ada53794e752e9d34e30e0b0623();
+            return GetFirstStreetLink();
         }
         internal override LatLonPair GetPointAlongLink(FeatureInfo featureInfo, int number)
         {
@@ -1283,8 +1283,8 @@ namespace App.Geocoding
         }
         internal void SetPostcodes(string[] postcodes, bool replace)
         {
-            c28baa9b0ec59c3d15a76ae4cc242b9cd(postcodes, replace);
-            c1e379b4f12f5ea10e1ebf1130867e724();
+            SetQueryPostcodes(postcodes, replace);
+            UpdatePostcodeMatch();
         }
         /// <summary>
         /// Returns an empty string until name data has been loaded.
@@ -1318,7 +1318,7 @@ namespace App.Geocoding
             {
                 RTreeEntry nearbyEntry = item as RTreeEntry;
                 string key = FormatCrossStreetKey(nearbyEntry.Id);
-                CachedStreetData nearbyStreet = ca61c1d0937d1352645fa3c517bdd8b32.ContainsKey(key) ? ca61c1d0937d1352645fa3c517bdd8b32[key] as CachedStreetData : null;
+                CachedStreetData nearbyStreet = ResultsByName.ContainsKey(key) ? ResultsByName[key] as CachedStreetData : null;
                 RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce reverseLink = null;
                 if (nearbyStreet != null)
                 {

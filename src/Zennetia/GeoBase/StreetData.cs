@@ -12,7 +12,7 @@ namespace Zennetia.GeoBase
     internal abstract class StreetData
     {
         /// <summary>Decides whether a candidate street is a match.</summary>
-        internal delegate bool c1b15c1424411a0c14c50d26a0cf85499(StreetData candidate);
+        internal delegate bool CandidateValidator(StreetData candidate);
 
         private readonly Country country;
         private readonly string[] names;
@@ -32,10 +32,10 @@ namespace Zennetia.GeoBase
         public uint RepositoryId { get; set; }
 
         /// <summary>Offsets of the street records.</summary>
-        internal Set<uint> cb9c10bd17205bcaa1df56f6a9c4d74de = new Set<uint>();
+        internal Set<uint> StreetOffsets = new Set<uint>();
 
         /// <summary>Fake zips on either side of the street records.</summary>
-        internal Set<uint> c735aeac5869e9989d784ae41eee4bcff = new Set<uint>();
+        internal Set<uint> Zips = new Set<uint>();
 
         /// <summary>City and subregion names of the street's main zip, nearest first.</summary>
         internal string[] RegionNames;
@@ -47,19 +47,19 @@ namespace Zennetia.GeoBase
         internal Set<string>[] HouseNumberAndExtensionVariations;
 
         /// <summary>Every region name seen per level over all zips.</summary>
-        internal Set<string>[] cf00c1c476247bf9289c7c7ea90a69e89;
+        internal Set<string>[] RegionTokenVariations;
 
         /// <summary>Postcodes of all zips.</summary>
-        internal Set<string> cff80ac1c9f31f410d9e72735308eab51 = new Set<string>();
+        internal Set<string> ZipPostcodes = new Set<string>();
 
         /// <summary>Location of the house number's postcode; Empty when not known.</summary>
-        internal LatLon c277d46760868830387316d6eb6a76a87 = LatLon.Empty;
+        internal LatLon PostcodeLocation = LatLon.Empty;
 
         /// <summary>On the search object: the results, by name.</summary>
-        internal Dictionary<string, StreetData> ca61c1d0937d1352645fa3c517bdd8b32;
+        internal Dictionary<string, StreetData> ResultsByName;
 
         /// <summary>The candidate matched earlier for the same street record, or null.</summary>
-        internal StreetData c5531248f37b3b103216f4a99b7967539;
+        internal StreetData PreviousCandidate;
 
         protected StreetData(Country country, string[] names)
         {
@@ -75,14 +75,14 @@ namespace Zennetia.GeoBase
             searchText = source.searchText;
             streets = new List<Street>(source.streets);
             loadedOffsets = new Set<uint>(source.loadedOffsets);
-            cb9c10bd17205bcaa1df56f6a9c4d74de = new Set<uint>(source.cb9c10bd17205bcaa1df56f6a9c4d74de);
-            c735aeac5869e9989d784ae41eee4bcff = new Set<uint>(source.c735aeac5869e9989d784ae41eee4bcff);
+            StreetOffsets = new Set<uint>(source.StreetOffsets);
+            Zips = new Set<uint>(source.Zips);
             RegionNames = source.RegionNames;
             RegionTokens = source.RegionTokens;
             HouseNumberAndExtensionVariations = CopySets(source.HouseNumberAndExtensionVariations);
-            cf00c1c476247bf9289c7c7ea90a69e89 = CopySets(source.cf00c1c476247bf9289c7c7ea90a69e89);
-            cff80ac1c9f31f410d9e72735308eab51 = new Set<string>(source.cff80ac1c9f31f410d9e72735308eab51);
-            c277d46760868830387316d6eb6a76a87 = source.c277d46760868830387316d6eb6a76a87;
+            RegionTokenVariations = CopySets(source.RegionTokenVariations);
+            ZipPostcodes = new Set<string>(source.ZipPostcodes);
+            PostcodeLocation = source.PostcodeLocation;
         }
 
         public Country Country
@@ -139,7 +139,7 @@ namespace Zennetia.GeoBase
         {
             get
             {
-                foreach (uint offset in cb9c10bd17205bcaa1df56f6a9c4d74de)
+                foreach (uint offset in StreetOffsets)
                 {
                     if (loadedOffsets.Add(offset))
                     {
@@ -155,7 +155,7 @@ namespace Zennetia.GeoBase
         }
 
         /// <summary>How many streets of each name the records carry.</summary>
-        internal Dictionary<string, int> c5c4df07a9391823a0305f98757c089e9
+        internal Dictionary<string, int> NameCounts
         {
             get
             {
@@ -165,7 +165,7 @@ namespace Zennetia.GeoBase
         }
 
         /// <summary>The normalized form of each street name.</summary>
-        internal Dictionary<string, string> caaca2f4aa499efa431163ca1ccb2f5ab
+        internal Dictionary<string, string> NormalizedNames
         {
             get
             {
@@ -179,19 +179,19 @@ namespace Zennetia.GeoBase
         {
             get
             {
-                return new List<string>(c5c4df07a9391823a0305f98757c089e9.Keys).ToArray();
+                return new List<string>(NameCounts.Keys).ToArray();
             }
         }
 
         /// <summary>The name most of the street records carry (the first on a tie), or null.</summary>
-        internal string cd6dad7c34a54cf99519b24bde5457d98
+        internal string PrimaryName
         {
             get
             {
                 if (primaryName == null)
                 {
                     int best = 0;
-                    foreach (KeyValuePair<string, int> entry in c5c4df07a9391823a0305f98757c089e9)
+                    foreach (KeyValuePair<string, int> entry in NameCounts)
                     {
                         if (entry.Value > best)
                         {
@@ -211,7 +211,7 @@ namespace Zennetia.GeoBase
             {
                 if (collatedName == null)
                 {
-                    cd8cf8fd0eaa7841dc7bd9d689f0d1ecb();
+                    ChooseCollatedName();
                 }
                 return collatedName;
             }
@@ -246,11 +246,11 @@ namespace Zennetia.GeoBase
         {
             get
             {
-                return ca61c1d0937d1352645fa3c517bdd8b32 == null ? 0 : ca61c1d0937d1352645fa3c517bdd8b32.Count;
+                return ResultsByName == null ? 0 : ResultsByName.Count;
             }
         }
 
-        /// <summary>Whether one of the words given to c28baa9b… starts one of the street's postcodes.</summary>
+        /// <summary>Whether one of the words given to SetQueryPostcodes starts one of the street's postcodes.</summary>
         internal bool HasPostcodeMatch { get; private set; }
 
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -260,7 +260,7 @@ namespace Zennetia.GeoBase
             {
                 if (postcodes == null)
                 {
-                    postcodes = cff80ac1c9f31f410d9e72735308eab51.ToArray();
+                    postcodes = ZipPostcodes.ToArray();
                     Array.Sort(postcodes, StringComparer.Ordinal);
                 }
                 return postcodes;
@@ -303,26 +303,26 @@ namespace Zennetia.GeoBase
 
         internal virtual Set<uint> GetResolvedZips()
         {
-            return c735aeac5869e9989d784ae41eee4bcff;
+            return Zips;
         }
 
         internal virtual Set<uint> GetAllZips()
         {
-            return c735aeac5869e9989d784ae41eee4bcff;
+            return Zips;
         }
 
         /// <summary>Makes sure the place names of a zip are known.</summary>
         internal virtual void EnsureZip()
         {
-            if (RegionNames == null && c735aeac5869e9989d784ae41eee4bcff.Count > 0)
+            if (RegionNames == null && Zips.Count > 0)
             {
-                LoadZipData(c735aeac5869e9989d784ae41eee4bcff.Any());
+                LoadZipData(Zips.Any());
             }
         }
 
         internal virtual void SetPostcode(uint zip, string postcode)
         {
-            if (!string.IsNullOrEmpty(postcode) && cff80ac1c9f31f410d9e72735308eab51.Add(postcode))
+            if (!string.IsNullOrEmpty(postcode) && ZipPostcodes.Add(postcode))
             {
                 postcodes = null;
             }
@@ -352,7 +352,7 @@ namespace Zennetia.GeoBase
             string result = null;
             foreach (string searchName in NormalizedSearchNames)
             {
-                foreach (KeyValuePair<string, string> entry in caaca2f4aa499efa431163ca1ccb2f5ab)
+                foreach (KeyValuePair<string, string> entry in NormalizedNames)
                 {
                     if (entry.Value == searchName)
                     {
@@ -384,12 +384,12 @@ namespace Zennetia.GeoBase
         /// <summary>Adds the street records of a candidate to the result of the same name.</summary>
         internal virtual void MergeFrom(StreetData streetData, uint offset, string name)
         {
-            StreetData existing = ca61c1d0937d1352645fa3c517bdd8b32[name];
+            StreetData existing = ResultsByName[name];
             foreach (Street street in streetData.Streets)
             {
                 existing.AddStreetRecord(street);
             }
-            existing.cdbcdfb79254dc321d8c005b9b8106445();
+            existing.AddStreetZips();
         }
 
         /// <summary>
@@ -397,30 +397,30 @@ namespace Zennetia.GeoBase
         /// accept takes it, files it under its name. Returns the new result, or null when the
         /// candidate was rejected or merged into an earlier result of the same name.
         /// </summary>
-        internal StreetData cba3075c26e0ac03bb2358b13a0a8f7f5(uint offset, c1b15c1424411a0c14c50d26a0cf85499 accept)
+        internal StreetData AddCandidate(uint offset, CandidateValidator accept)
         {
             if (previousByOffset == null)
             {
                 previousByOffset = new Dictionary<uint, StreetData>();
-                ca61c1d0937d1352645fa3c517bdd8b32 = new Dictionary<string, StreetData>();
+                ResultsByName = new Dictionary<string, StreetData>();
             }
-            StreetData candidate = cae854b07a9ab4853077473a65cc3e1bf(new uint[] { offset }, null);
+            StreetData candidate = CreateSubset(new uint[] { offset }, null);
             StreetData previous;
             previousByOffset.TryGetValue(offset, out previous);
-            candidate.c5531248f37b3b103216f4a99b7967539 = previous;
+            candidate.PreviousCandidate = previous;
             if (!accept(candidate))
             {
                 return null;
             }
             previousByOffset[offset] = candidate;
             string name = candidate.Name;
-            if (ca61c1d0937d1352645fa3c517bdd8b32.ContainsKey(name))
+            if (ResultsByName.ContainsKey(name))
             {
                 MergeFrom(candidate, offset, name);
                 return null;
             }
             StreetData segment = CreateSegment(candidate, name);
-            ca61c1d0937d1352645fa3c517bdd8b32[name] = segment;
+            ResultsByName[name] = segment;
             return segment;
         }
 
@@ -428,15 +428,15 @@ namespace Zennetia.GeoBase
         /// A copy of this object that holds the street records at offsets and their zips; null
         /// when filter rejects it.
         /// </summary>
-        internal StreetData cae854b07a9ab4853077473a65cc3e1bf(uint[] offsets, Func<StreetData, bool> filter)
+        internal StreetData CreateSubset(uint[] offsets, Func<StreetData, bool> filter)
         {
             StreetData result = Clone();
             result.ClearStreets();
             foreach (uint offset in offsets)
             {
-                result.cb9c10bd17205bcaa1df56f6a9c4d74de.Add(offset);
+                result.StreetOffsets.Add(offset);
             }
-            result.cdbcdfb79254dc321d8c005b9b8106445();
+            result.AddStreetZips();
             return filter == null || filter(result) ? result : null;
         }
 
@@ -444,7 +444,7 @@ namespace Zennetia.GeoBase
         /// Groups the street records into runs that touch end to end; null when they form a
         /// single run.
         /// </summary>
-        internal IEnumerable<List<uint>> cdfa972bc57c31161edc210ac09966ebf()
+        internal IEnumerable<List<uint>> GetSegmentGroups()
         {
             List<Street> all = Streets;
             if (all.Count < 2)
@@ -486,14 +486,14 @@ namespace Zennetia.GeoBase
         }
 
         /// <summary>One copy of this street per group of street records, those filter accepts.</summary>
-        internal StreetData[] cfffdd894a6906e19a2ed03915d8f363d(IEnumerable<List<uint>> segmentGroups, Func<StreetData, bool> filter)
+        internal StreetData[] SplitIntoSegments(IEnumerable<List<uint>> segmentGroups, Func<StreetData, bool> filter)
         {
             List<StreetData> result = new List<StreetData>();
             foreach (List<uint> offsets in segmentGroups)
             {
                 StreetData segment = Clone();
                 segment.ClearStreets();
-                segment.ca61c1d0937d1352645fa3c517bdd8b32 = null;
+                segment.ResultsByName = null;
                 foreach (Street street in Streets)
                 {
                     if (offsets.Contains(street.FeatureInfo.offset))
@@ -510,7 +510,7 @@ namespace Zennetia.GeoBase
         }
 
         /// <summary>Adds the zips of street records not counted yet and loads their place names.</summary>
-        internal void cdbcdfb79254dc321d8c005b9b8106445()
+        internal void AddStreetZips()
         {
             foreach (Street street in Streets)
             {
@@ -521,27 +521,27 @@ namespace Zennetia.GeoBase
         }
 
         /// <summary>Reloads the place names and postcodes of all zips.</summary>
-        internal void cb7b4709058609caaf9a11c0af22cae80()
+        internal void ReloadZipData()
         {
             HouseNumberAndExtensionVariations = null;
-            cf00c1c476247bf9289c7c7ea90a69e89 = null;
-            cff80ac1c9f31f410d9e72735308eab51 = new Set<string>();
-            foreach (uint zip in c735aeac5869e9989d784ae41eee4bcff)
+            RegionTokenVariations = null;
+            ZipPostcodes = new Set<string>();
+            foreach (uint zip in Zips)
             {
                 LoadZipData(zip);
             }
-            c9bff8611c32286c1cd0be64e4148bb58();
+            ResetDerivedData();
         }
 
         /// <summary>Rebuilds the name data after street records were added.</summary>
-        internal void ce5610695c280511cb1c9b31206fd3a71()
+        internal void InvalidateNames()
         {
             namesBuiltFor = -1;
-            c9bff8611c32286c1cd0be64e4148bb58();
+            ResetDerivedData();
         }
 
         /// <summary>Forgets the derived names and postcode list so they are rebuilt on next use.</summary>
-        internal void c9bff8611c32286c1cd0be64e4148bb58()
+        internal void ResetDerivedData()
         {
             collatedName = null;
             primaryName = null;
@@ -549,20 +549,20 @@ namespace Zennetia.GeoBase
         }
 
         /// <summary>Chooses the collated name now.</summary>
-        internal void cd8cf8fd0eaa7841dc7bd9d689f0d1ecb()
+        internal void ChooseCollatedName()
         {
-            collatedName = FindBestName() ?? cd6dad7c34a54cf99519b24bde5457d98 ?? (names.Length > 0 ? names[0] : string.Empty);
+            collatedName = FindBestName() ?? PrimaryName ?? (names.Length > 0 ? names[0] : string.Empty);
         }
 
         /// <summary>The first link of the first street record, or null.</summary>
-        internal StreetLink c4edf0ada53794e752e9d34e30e0b0623()
+        internal StreetLink GetFirstStreetLink()
         {
             List<Street> all = Streets;
             return all.Count > 0 ? LocalStreetLink.GetStreetLink(all[0].FeatureInfo, 0u) : null;
         }
 
         /// <summary>Sets (replace) or adds the query words that may be postcodes of the street.</summary>
-        internal void c28baa9b0ec59c3d15a76ae4cc242b9cd(string[] words, bool replace)
+        internal void SetQueryPostcodes(string[] words, bool replace)
         {
             if (replace || queryPostcodes == null)
             {
@@ -578,14 +578,14 @@ namespace Zennetia.GeoBase
         }
 
         /// <summary>Recomputes HasPostcodeMatch from the query words.</summary>
-        internal void c1e379b4f12f5ea10e1ebf1130867e724()
+        internal void UpdatePostcodeMatch()
         {
             HasPostcodeMatch = false;
             if (queryPostcodes == null)
             {
                 return;
             }
-            foreach (string postcode in cff80ac1c9f31f410d9e72735308eab51)
+            foreach (string postcode in ZipPostcodes)
             {
                 string compact = CompactPostcode(postcode);
                 if (queryPostcodes.Exists(word => compact.StartsWith(word, StringComparison.Ordinal)))
@@ -613,31 +613,31 @@ namespace Zennetia.GeoBase
         {
             streets = new List<Street>();
             loadedOffsets = new Set<uint>();
-            cb9c10bd17205bcaa1df56f6a9c4d74de = new Set<uint>();
-            c735aeac5869e9989d784ae41eee4bcff = new Set<uint>();
+            StreetOffsets = new Set<uint>();
+            Zips = new Set<uint>();
             RegionNames = null;
             RegionTokens = null;
             HouseNumberAndExtensionVariations = null;
-            cf00c1c476247bf9289c7c7ea90a69e89 = null;
-            cff80ac1c9f31f410d9e72735308eab51 = new Set<string>();
+            RegionTokenVariations = null;
+            ZipPostcodes = new Set<string>();
             namesBuiltFor = -1;
-            c9bff8611c32286c1cd0be64e4148bb58();
+            ResetDerivedData();
         }
 
         private void AddStreetRecord(Street street)
         {
             uint offset = street.FeatureInfo.offset;
-            if (cb9c10bd17205bcaa1df56f6a9c4d74de.Add(offset))
+            if (StreetOffsets.Add(offset))
             {
                 loadedOffsets.Add(offset);
                 streets.Add(street);
-                ce5610695c280511cb1c9b31206fd3a71();
+                InvalidateNames();
             }
         }
 
         private void AddZipOf(uint zip)
         {
-            if (zip != 0u && c735aeac5869e9989d784ae41eee4bcff.Add(zip))
+            if (zip != 0u && Zips.Add(zip))
             {
                 LoadZipData(zip);
             }
@@ -646,10 +646,10 @@ namespace Zennetia.GeoBase
         private void LoadZipData(uint zip)
         {
             GBMarshalHelper.FakeZip data = GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)zip);
-            if (HouseNumberAndExtensionVariations == null || cf00c1c476247bf9289c7c7ea90a69e89 == null)
+            if (HouseNumberAndExtensionVariations == null || RegionTokenVariations == null)
             {
                 HouseNumberAndExtensionVariations = NewSets(data.Names.Length);
-                cf00c1c476247bf9289c7c7ea90a69e89 = NewSets(data.Regions.Length);
+                RegionTokenVariations = NewSets(data.Regions.Length);
             }
             string[] current = RegionNames ?? (string[])data.Names.Clone();
             if (current.Length == data.Names.Length && HouseNumberAndExtensionVariations.Length == data.Names.Length)
@@ -658,9 +658,9 @@ namespace Zennetia.GeoBase
             }
             RegionNames = current;
             current = RegionTokens ?? (string[])data.Regions.Clone();
-            if (current.Length == data.Regions.Length && cf00c1c476247bf9289c7c7ea90a69e89.Length == data.Regions.Length)
+            if (current.Length == data.Regions.Length && RegionTokenVariations.Length == data.Regions.Length)
             {
-                FillZipData(zip, data.Regions, ref current, ref cf00c1c476247bf9289c7c7ea90a69e89);
+                FillZipData(zip, data.Regions, ref current, ref RegionTokenVariations);
             }
             RegionTokens = current;
             SetPostcode(zip, data.c348c0f757712f2f362940ef1139f7159);
