@@ -28,7 +28,7 @@ namespace App.Geocoding
                 candidate.Tags = Query.Tariffs;
                 candidate.IgnoreCase = Query.c271146a043c7c1c1d7b1a3245b5c46c4;
                 string[] names = new string[0];
-                RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce link = null;
+                RouteOptions.Intersection link = null;
                 if (Query.cb4b723e7e5897fbb1bdc63d2a82a617d != null)
                 {
                     names = candidate.Names;
@@ -38,9 +38,9 @@ namespace App.Geocoding
                     {
                         return false;
                     }
-                    if (link.ce6d233bff2bcf92ad99cb2c5e1504b70)
+                    if (link.IsSelfReference)
                     {
-                        Query.c19742f87b5664dc4846d2fb084ffcbf0 = Query.cb4b723e7e5897fbb1bdc63d2a82a617d.c81454436705a7c1067a7413fe0d4f6ea;
+                        Query.c19742f87b5664dc4846d2fb084ffcbf0 = Query.cb4b723e7e5897fbb1bdc63d2a82a617d.Name;
                         Query.cb4b723e7e5897fbb1bdc63d2a82a617d = null;
                         link = null;
                         candidate.HasChanged = true;

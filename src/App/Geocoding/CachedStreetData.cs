@@ -106,7 +106,7 @@ namespace App.Geocoding
                 {
                     return null;
                 }
-                return crossStreet.c81454436705a7c1067a7413fe0d4f6ea;
+                return crossStreet.Name;
             }
         }
         /// <summary>
@@ -310,7 +310,7 @@ namespace App.Geocoding
             bool crossStreetDiffers = false;
             if (crossStreetFilter.Query.cb4b723e7e5897fbb1bdc63d2a82a617d != null)
             {
-                crossStreetDiffers = (previous.CrossStreet == null || !previous.CrossStreet.Intersections.Exists(new Predicate<RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce>(crossStreetFilter.MatchesCrossStreet)));
+                crossStreetDiffers = (previous.CrossStreet == null || !previous.CrossStreet.Intersections.Exists(new Predicate<RouteOptions.Intersection>(crossStreetFilter.MatchesCrossStreet)));
             }
             else if (previous.CrossStreet != null)
             {
@@ -334,42 +334,42 @@ namespace App.Geocoding
         /// street as its own cross street gets a link flagged as a self-reference, which TryMatch
         /// turns into a plain street match.
         /// </summary>
-        private RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce ResolveCrossStreet(CachedStreetData streetData, BTreeRowContext query, bool skipRegion, CachedStreetData.RegionValidator validator, CachedStreetData.ValidationCallback callback)
+        private RouteOptions.Intersection ResolveCrossStreet(CachedStreetData streetData, BTreeRowContext query, bool skipRegion, CachedStreetData.RegionValidator validator, CachedStreetData.ValidationCallback callback)
         {
-            if (query.Offset == query.cb4b723e7e5897fbb1bdc63d2a82a617d.c464417ab0a3df3e5807da5a58d777ba7)
+            if (query.Offset == query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetOffset)
             {
-                return new RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce
+                return new RouteOptions.Intersection
                 {
-                    c9faa2b3a9557980ab531bc80594fe2e1 = query.Offset,
-                    ce6d233bff2bcf92ad99cb2c5e1504b70 = true
+                    StreetOffset = query.Offset,
+                    IsSelfReference = true
                 };
             }
             CachedStreetData crossStreetData = (CachedStreetData)CreateSubset(new uint[]
             {
-                query.cb4b723e7e5897fbb1bdc63d2a82a617d.c464417ab0a3df3e5807da5a58d777ba7
+                query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetOffset
             }, (StreetData candidate) => true);
             crossStreetData.IsCrossStreetMatch = true;
-            crossStreetData.Tags = query.cb4b723e7e5897fbb1bdc63d2a82a617d.c272259af7b7239f0120586c965dc8b4b;
+            crossStreetData.Tags = query.cb4b723e7e5897fbb1bdc63d2a82a617d.Tariffs;
             crossStreetData.Locality = new AddressRange();
             // The cross street is validated before the query is rewritten. On failure the query
             // keeps its original name and tags.
-            if (!ValidateRegion(crossStreetData, query, query.cb4b723e7e5897fbb1bdc63d2a82a617d.c81454436705a7c1067a7413fe0d4f6ea, skipRegion, validator, callback))
+            if (!ValidateRegion(crossStreetData, query, query.cb4b723e7e5897fbb1bdc63d2a82a617d.Name, skipRegion, validator, callback))
             {
                 return null;
             }
             crossStreetData.ChooseCollatedName();
-            query.cb4b723e7e5897fbb1bdc63d2a82a617d.c81454436705a7c1067a7413fe0d4f6ea = crossStreetData.CollatedName;
-            query.cb4b723e7e5897fbb1bdc63d2a82a617d.c272259af7b7239f0120586c965dc8b4b = crossStreetData.Tags;
+            query.cb4b723e7e5897fbb1bdc63d2a82a617d.Name = crossStreetData.CollatedName;
+            query.cb4b723e7e5897fbb1bdc63d2a82a617d.Tariffs = crossStreetData.Tags;
             query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName = crossStreetData;
-            RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce link = new RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce
+            RouteOptions.Intersection link = new RouteOptions.Intersection
             {
-                ce4b1578c0c32ba498e4edc1f7db7417d = query.cb4b723e7e5897fbb1bdc63d2a82a617d.ce4b1578c0c32ba498e4edc1f7db7417d,
-                c9faa2b3a9557980ab531bc80594fe2e1 = query.Offset,
-                c405025dcb4b21f73804347c1645884a3 = query.cb4b723e7e5897fbb1bdc63d2a82a617d.c464417ab0a3df3e5807da5a58d777ba7,
-                c5d542fc4a081f9cd7153df8119d08525 = query.cb4b723e7e5897fbb1bdc63d2a82a617d.c3c9a835a98d3d8e24e1ad169393d0249,
-                c02447c46496bdf8d3f93a09b8929693d = query.cb4b723e7e5897fbb1bdc63d2a82a617d.c1194ad077df34ac8a4bee49d8418dc1a
+                CrossStreetPoints = query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetPoints,
+                StreetOffset = query.Offset,
+                CrossStreetOffset = query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetOffset,
+                IntersectionPoint = query.cb4b723e7e5897fbb1bdc63d2a82a617d.IntersectionPoint,
+                DisplayPoint = query.cb4b723e7e5897fbb1bdc63d2a82a617d.DisplayPoint
             };
-            query.cb4b723e7e5897fbb1bdc63d2a82a617d.ccc1ba8273ca2993e0309921002f3952d(link);
+            query.cb4b723e7e5897fbb1bdc63d2a82a617d.AddIntersection(link);
             streetData.crossStreet = query.cb4b723e7e5897fbb1bdc63d2a82a617d;
             // The tags are copied into a new list so that appending the cross-street tags does not
             // change the query's own list.
@@ -381,7 +381,7 @@ namespace App.Geocoding
         /// Returns false when both streets share a primary name, when the names match in both
         /// directions, or when the pair duplicates a reverse link already registered nearby.
         /// </summary>
-        private bool ValidateCrossStreet(CachedStreetData streetData, BTreeRowContext query, RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce link, string[] streetNames)
+        private bool ValidateCrossStreet(CachedStreetData streetData, BTreeRowContext query, RouteOptions.Intersection link, string[] streetNames)
         {
             Set<string> crossPrimaryNames = new Set<string>(query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName.PrimaryNames);
             Set<string> primaryNames = new Set<string>(streetData.PrimaryNames);
@@ -400,10 +400,10 @@ namespace App.Geocoding
             }
             if (namesMatchCross || crossMatchesPrimary)
             {
-                link.cc1e5883d48e5f117316b74a9e2df36f5 = true;
+                link.NamesOverlap = true;
             }
-            link.cfffbfebdcf42c56df407b33170a2bf85 = streetData.HasPrimaryMatch;
-            link.c62671b17720fcde660e273f0d6f88e1f = query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName.HasPrimaryMatch;
+            link.StreetHasPrimaryMatch = streetData.HasPrimaryMatch;
+            link.CrossStreetHasPrimaryMatch = query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName.HasPrimaryMatch;
             bool isDuplicate;
             streetData.crossStreetId = RegisterCrossStreet(link, crossPrimaryNames, primaryNames, out isDuplicate);
             return !isDuplicate;
@@ -663,7 +663,7 @@ namespace App.Geocoding
             existing.RecordMatch(offset, mergedMatch, isNewMatch);
             if (existing.CrossStreet != null)
             {
-                existing.CrossStreet.ce91f33661d14cf8c35ad5efa73547bd0(other.CrossStreet);
+                existing.CrossStreet.MergeIntersections(other.CrossStreet);
             }
             existing.HasChanged |= other.HasChanged;
         }
@@ -1302,7 +1302,7 @@ namespace App.Geocoding
         /// registered link marks a duplicate and returns 0. An entry that overlaps in names and
         /// postcodes shares that entry's id; otherwise a new id is allocated.
         /// </summary>
-        private int RegisterCrossStreet(RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce link, Set<string> primaryNames, Set<string> otherNames, out bool isDuplicate)
+        private int RegisterCrossStreet(RouteOptions.Intersection link, Set<string> primaryNames, Set<string> otherNames, out bool isDuplicate)
         {
             LinkFilter linkFilter = new LinkFilter();
             linkFilter.Link = link;
@@ -1310,7 +1310,7 @@ namespace App.Geocoding
             {
                 crossStreetTree = new RTree();
             }
-            RTreeEntry entry = new RTreeEntry(linkFilter.Link.ce4b1578c0c32ba498e4edc1f7db7417d, primaryNames, otherNames);
+            RTreeEntry entry = new RTreeEntry(linkFilter.Link.CrossStreetPoints, primaryNames, otherNames);
             IEnumerable<IRTreeItem> nearbyItems = crossStreetTree.Query(entry.SearchRect);
             bool merged = false;
             isDuplicate = false;
@@ -1319,18 +1319,18 @@ namespace App.Geocoding
                 RTreeEntry nearbyEntry = item as RTreeEntry;
                 string key = FormatCrossStreetKey(nearbyEntry.Id);
                 CachedStreetData nearbyStreet = ResultsByName.ContainsKey(key) ? ResultsByName[key] as CachedStreetData : null;
-                RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce reverseLink = null;
+                RouteOptions.Intersection reverseLink = null;
                 if (nearbyStreet != null)
                 {
                     if (linkFilter.LinkPredicate == null)
                     {
-                        linkFilter.LinkPredicate = new Predicate<RouteOptions.c1311a4c70b1cd408c32e7984cbf345ce>(linkFilter.MatchesLink);
+                        linkFilter.LinkPredicate = new Predicate<RouteOptions.Intersection>(linkFilter.MatchesLink);
                     }
-                    reverseLink = nearbyStreet.CrossStreet.c1fb2e41a992aa579f0cb45d431e47a55(linkFilter.LinkPredicate);
+                    reverseLink = nearbyStreet.CrossStreet.FindIntersection(linkFilter.LinkPredicate);
                 }
                 if (reverseLink != null)
                 {
-                    nearbyStreet.CrossStreet.c965f688c9dbb66c6958ddbc79367092d(reverseLink);
+                    nearbyStreet.CrossStreet.MoveIntersectionToFront(reverseLink);
                     isDuplicate = true;
                     return 0;
                 }

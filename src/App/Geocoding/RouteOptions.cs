@@ -11,89 +11,89 @@ namespace App.Geocoding
     internal class RouteOptions
     {
         /// <summary>Where a main street and the cross street meet.</summary>
-        internal class c1311a4c70b1cd408c32e7984cbf345ce
+        internal class Intersection
         {
             /// <summary>Offset of the main street's record.</summary>
-            public uint c9faa2b3a9557980ab531bc80594fe2e1;
+            public uint StreetOffset;
 
             /// <summary>Offset of the cross street's record.</summary>
-            public uint c405025dcb4b21f73804347c1645884a3;
+            public uint CrossStreetOffset;
 
             /// <summary>Set when the query named the main street as its own cross street.</summary>
-            public bool ce6d233bff2bcf92ad99cb2c5e1504b70;
+            public bool IsSelfReference;
 
             /// <summary>Points of the cross street near the intersection.</summary>
-            public List<Waypoint2> ce4b1578c0c32ba498e4edc1f7db7417d = new List<Waypoint2>();
+            public List<Waypoint2> CrossStreetPoints = new List<Waypoint2>();
 
             /// <summary>The intersection point; Empty when unknown.</summary>
-            public LatLon c5d542fc4a081f9cd7153df8119d08525 = LatLon.Empty;
+            public LatLon IntersectionPoint = LatLon.Empty;
 
             /// <summary>The point to show for the intersection; Empty when unknown.</summary>
-            public LatLon c02447c46496bdf8d3f93a09b8929693d = LatLon.Empty;
+            public LatLon DisplayPoint = LatLon.Empty;
 
             /// <summary>Set when one street's names match the other's primary names.</summary>
-            public bool cc1e5883d48e5f117316b74a9e2df36f5;
+            public bool NamesOverlap;
 
             /// <summary>Whether the main street matched by its primary name.</summary>
-            public bool cfffbfebdcf42c56df407b33170a2bf85;
+            public bool StreetHasPrimaryMatch;
 
             /// <summary>Whether the cross street matched by its primary name.</summary>
-            public bool c62671b17720fcde660e273f0d6f88e1f;
+            public bool CrossStreetHasPrimaryMatch;
 
             public LatLon Location
             {
                 get
                 {
-                    if (c5d542fc4a081f9cd7153df8119d08525.IsValid || ce4b1578c0c32ba498e4edc1f7db7417d.Count == 0)
+                    if (IntersectionPoint.IsValid || CrossStreetPoints.Count == 0)
                     {
-                        return c5d542fc4a081f9cd7153df8119d08525;
+                        return IntersectionPoint;
                     }
-                    return ce4b1578c0c32ba498e4edc1f7db7417d[0].Location;
+                    return CrossStreetPoints[0].Location;
                 }
             }
         }
 
         /// <summary>Offset of the cross street's record.</summary>
-        public uint c464417ab0a3df3e5807da5a58d777ba7;
+        public uint CrossStreetOffset;
 
         /// <summary>The cross street's name as typed, then as collated from the street data.</summary>
-        public string c81454436705a7c1067a7413fe0d4f6ea;
+        public string Name;
 
         /// <summary>Costs of matching the cross street's name.</summary>
-        public List<Tariff> c272259af7b7239f0120586c965dc8b4b = new List<Tariff>();
+        public List<Tariff> Tariffs = new List<Tariff>();
 
         /// <summary>The cross street's data once it is resolved.</summary>
         public CachedStreetData CrossStreetName;
 
         /// <summary>Points of the cross street near the intersection.</summary>
-        public List<Waypoint2> ce4b1578c0c32ba498e4edc1f7db7417d = new List<Waypoint2>();
+        public List<Waypoint2> CrossStreetPoints = new List<Waypoint2>();
 
         /// <summary>The intersection point; Empty when unknown.</summary>
-        public LatLon c3c9a835a98d3d8e24e1ad169393d0249 = LatLon.Empty;
+        public LatLon IntersectionPoint = LatLon.Empty;
 
         /// <summary>The point to show for the intersection; Empty when unknown.</summary>
-        public LatLon c1194ad077df34ac8a4bee49d8418dc1a = LatLon.Empty;
+        public LatLon DisplayPoint = LatLon.Empty;
 
         public RoadNameResult.MatchType MatchType;
 
         /// <summary>The intersections found, confirmed ones first.</summary>
-        public List<c1311a4c70b1cd408c32e7984cbf345ce> Intersections = new List<c1311a4c70b1cd408c32e7984cbf345ce>();
+        public List<Intersection> Intersections = new List<Intersection>();
 
         /// <summary>Whether the cross street's name starts with a number ("5th Ave").</summary>
         public bool IsNumbered
         {
             get
             {
-                return !string.IsNullOrEmpty(c81454436705a7c1067a7413fe0d4f6ea) && char.IsDigit(c81454436705a7c1067a7413fe0d4f6ea[0]);
+                return !string.IsNullOrEmpty(Name) && char.IsDigit(Name[0]);
             }
         }
 
-        internal void ccc1ba8273ca2993e0309921002f3952d(c1311a4c70b1cd408c32e7984cbf345ce intersection)
+        internal void AddIntersection(Intersection intersection)
         {
             Intersections.Add(intersection);
         }
 
-        internal c1311a4c70b1cd408c32e7984cbf345ce c1fb2e41a992aa579f0cb45d431e47a55(Predicate<c1311a4c70b1cd408c32e7984cbf345ce> match)
+        internal Intersection FindIntersection(Predicate<Intersection> match)
         {
             return Intersections.Find(match);
         }
@@ -101,7 +101,7 @@ namespace App.Geocoding
         /// <summary>
         /// Moves an intersection found again from the other street's side to the front.
         /// </summary>
-        internal void c965f688c9dbb66c6958ddbc79367092d(c1311a4c70b1cd408c32e7984cbf345ce intersection)
+        internal void MoveIntersectionToFront(Intersection intersection)
         {
             if (Intersections.Remove(intersection))
             {
@@ -112,16 +112,16 @@ namespace App.Geocoding
         /// <summary>
         /// Adds the other cross street's intersections that join a pair of streets not yet listed.
         /// </summary>
-        internal void ce91f33661d14cf8c35ad5efa73547bd0(RouteOptions other)
+        internal void MergeIntersections(RouteOptions other)
         {
             if (other == null || other == this)
             {
                 return;
             }
-            foreach (c1311a4c70b1cd408c32e7984cbf345ce intersection in other.Intersections)
+            foreach (Intersection intersection in other.Intersections)
             {
-                if (!Intersections.Exists(i => i.c9faa2b3a9557980ab531bc80594fe2e1 == intersection.c9faa2b3a9557980ab531bc80594fe2e1
-                    && i.c405025dcb4b21f73804347c1645884a3 == intersection.c405025dcb4b21f73804347c1645884a3))
+                if (!Intersections.Exists(i => i.StreetOffset == intersection.StreetOffset
+                    && i.CrossStreetOffset == intersection.CrossStreetOffset))
                 {
                     Intersections.Add(intersection);
                 }
