@@ -35,18 +35,18 @@ namespace App.Geocoding
         public List<Tariff> Tariffs = new List<Tariff>();
 
         /// <summary>The cross street of an intersection query; null for a plain street.</summary>
-        public RouteOptions cb4b723e7e5897fbb1bdc63d2a82a617d;
+        public RouteOptions CrossStreet;
 
         /// <summary>The query part matched as the primary name (a cross-street name when that street is the row's own).</summary>
-        public string c19742f87b5664dc4846d2fb084ffcbf0;
+        public string PrimaryQueryMatched;
 
         /// <summary>Id of the query, part of the key under which matches are cached.</summary>
-        public uint c40003db3be7aae7fd75838c3e65b66e3;
+        public uint QueryId;
 
         /// <summary>Whether matches are cached as forced and lazily loaded substitutes may be validated.</summary>
-        public bool c843a6c2de03aac303cd0406e3a1f2253;
+        public bool IsForced;
 
         /// <summary>Whether names are matched regardless of case.</summary>
-        public bool c271146a043c7c1c1d7b1a3245b5c46c4;
+        public bool IgnoreCase;
     }
 }

@@ -11,7 +11,7 @@ namespace App.Geocoding
             internal bool MatchesCrossStreet(RouteOptions.Intersection link)
             {
                 return link.StreetOffset == Query.Offset 
-                    && link.CrossStreetOffset == Query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetOffset;
+                    && link.CrossStreetOffset == Query.CrossStreet.CrossStreetOffset;
             }
         }
     }

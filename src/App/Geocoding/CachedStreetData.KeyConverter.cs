@@ -12,11 +12,11 @@ namespace App.Geocoding
             /// </summary>
             internal ulong ToKey(uint zip)
             {
-                return CachedStreetData.MakeKey(Query.c40003db3be7aae7fd75838c3e65b66e3, zip, Query.c843a6c2de03aac303cd0406e3a1f2253);
+                return CachedStreetData.MakeKey(Query.QueryId, zip, Query.IsForced);
             }
             internal ulong ToKeyForced(uint zip)
             {
-                return CachedStreetData.MakeKey(Query.c40003db3be7aae7fd75838c3e65b66e3, zip, true);
+                return CachedStreetData.MakeKey(Query.QueryId, zip, true);
             }
         }
     }

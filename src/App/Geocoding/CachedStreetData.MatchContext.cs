@@ -26,10 +26,10 @@ namespace App.Geocoding
                     return true;
                 }
                 candidate.Tags = Query.Tariffs;
-                candidate.IgnoreCase = Query.c271146a043c7c1c1d7b1a3245b5c46c4;
+                candidate.IgnoreCase = Query.IgnoreCase;
                 string[] names = new string[0];
                 RouteOptions.Intersection link = null;
-                if (Query.cb4b723e7e5897fbb1bdc63d2a82a617d != null)
+                if (Query.CrossStreet != null)
                 {
                     names = candidate.Names;
                     link
@@ -40,13 +40,13 @@ namespace App.Geocoding
                     }
                     if (link.IsSelfReference)
                     {
-                        Query.c19742f87b5664dc4846d2fb084ffcbf0 = Query.cb4b723e7e5897fbb1bdc63d2a82a617d.Name;
-                        Query.cb4b723e7e5897fbb1bdc63d2a82a617d = null;
+                        Query.PrimaryQueryMatched = Query.CrossStreet.Name;
+                        Query.CrossStreet = null;
                         link = null;
                         candidate.HasChanged = true;
                     }
                 }
-                if (!Owner.ValidateRegion(candidate, Query, Query.c19742f87b5664dc4846d2fb084ffcbf0, SkipRegion, Validator, Callback))
+                if (!Owner.ValidateRegion(candidate, Query, Query.PrimaryQueryMatched, SkipRegion, Validator, Callback))
                 {
                     return false;
                 }

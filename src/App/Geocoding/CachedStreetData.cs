@@ -308,7 +308,7 @@ namespace App.Geocoding
             CachedStreetData previous
                 = streetData.PreviousCandidate as CachedStreetData;
             bool crossStreetDiffers = false;
-            if (crossStreetFilter.Query.cb4b723e7e5897fbb1bdc63d2a82a617d != null)
+            if (crossStreetFilter.Query.CrossStreet != null)
             {
                 crossStreetDiffers = (previous.CrossStreet == null || !previous.CrossStreet.Intersections.Exists(new Predicate<RouteOptions.Intersection>(crossStreetFilter.MatchesCrossStreet)));
             }
@@ -322,7 +322,7 @@ namespace App.Geocoding
             {
                 streetData.SetPostcodes(new string[]
                 {
-                    crossStreetFilter.Query.c19742f87b5664dc4846d2fb084ffcbf0
+                    crossStreetFilter.Query.PrimaryQueryMatched
                 }, false);
                 return true;
             }
@@ -336,7 +336,7 @@ namespace App.Geocoding
         /// </summary>
         private RouteOptions.Intersection ResolveCrossStreet(CachedStreetData streetData, BTreeRowContext query, bool skipRegion, CachedStreetData.RegionValidator validator, CachedStreetData.ValidationCallback callback)
         {
-            if (query.Offset == query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetOffset)
+            if (query.Offset == query.CrossStreet.CrossStreetOffset)
             {
                 return new RouteOptions.Intersection
                 {
@@ -346,31 +346,31 @@ namespace App.Geocoding
             }
             CachedStreetData crossStreetData = (CachedStreetData)CreateSubset(new uint[]
             {
-                query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetOffset
+                query.CrossStreet.CrossStreetOffset
             }, (StreetData candidate) => true);
             crossStreetData.IsCrossStreetMatch = true;
-            crossStreetData.Tags = query.cb4b723e7e5897fbb1bdc63d2a82a617d.Tariffs;
+            crossStreetData.Tags = query.CrossStreet.Tariffs;
             crossStreetData.Locality = new AddressRange();
             // The cross street is validated before the query is rewritten. On failure the query
             // keeps its original name and tags.
-            if (!ValidateRegion(crossStreetData, query, query.cb4b723e7e5897fbb1bdc63d2a82a617d.Name, skipRegion, validator, callback))
+            if (!ValidateRegion(crossStreetData, query, query.CrossStreet.Name, skipRegion, validator, callback))
             {
                 return null;
             }
             crossStreetData.ChooseCollatedName();
-            query.cb4b723e7e5897fbb1bdc63d2a82a617d.Name = crossStreetData.CollatedName;
-            query.cb4b723e7e5897fbb1bdc63d2a82a617d.Tariffs = crossStreetData.Tags;
-            query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName = crossStreetData;
+            query.CrossStreet.Name = crossStreetData.CollatedName;
+            query.CrossStreet.Tariffs = crossStreetData.Tags;
+            query.CrossStreet.CrossStreetName = crossStreetData;
             RouteOptions.Intersection link = new RouteOptions.Intersection
             {
-                CrossStreetPoints = query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetPoints,
+                CrossStreetPoints = query.CrossStreet.CrossStreetPoints,
                 StreetOffset = query.Offset,
-                CrossStreetOffset = query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetOffset,
-                IntersectionPoint = query.cb4b723e7e5897fbb1bdc63d2a82a617d.IntersectionPoint,
-                DisplayPoint = query.cb4b723e7e5897fbb1bdc63d2a82a617d.DisplayPoint
+                CrossStreetOffset = query.CrossStreet.CrossStreetOffset,
+                IntersectionPoint = query.CrossStreet.IntersectionPoint,
+                DisplayPoint = query.CrossStreet.DisplayPoint
             };
-            query.cb4b723e7e5897fbb1bdc63d2a82a617d.AddIntersection(link);
-            streetData.crossStreet = query.cb4b723e7e5897fbb1bdc63d2a82a617d;
+            query.CrossStreet.AddIntersection(link);
+            streetData.crossStreet = query.CrossStreet;
             // The tags are copied into a new list so that appending the cross-street tags does not
             // change the query's own list.
             streetData.Tags = new List<Tariff>(query.Tariffs);
@@ -383,9 +383,9 @@ namespace App.Geocoding
         /// </summary>
         private bool ValidateCrossStreet(CachedStreetData streetData, BTreeRowContext query, RouteOptions.Intersection link, string[] streetNames)
         {
-            Set<string> crossPrimaryNames = new Set<string>(query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName.PrimaryNames);
+            Set<string> crossPrimaryNames = new Set<string>(query.CrossStreet.CrossStreetName.PrimaryNames);
             Set<string> primaryNames = new Set<string>(streetData.PrimaryNames);
-            Set<string> crossNames = new Set<string>(query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName.Names);
+            Set<string> crossNames = new Set<string>(query.CrossStreet.CrossStreetName.Names);
             Set<string> names = new Set<string>(streetNames);
             // A street cannot cross itself, so shared primary names reject the pair.
             if (crossPrimaryNames.Intersects(primaryNames))
@@ -403,7 +403,7 @@ namespace App.Geocoding
                 link.NamesOverlap = true;
             }
             link.StreetHasPrimaryMatch = streetData.HasPrimaryMatch;
-            link.CrossStreetHasPrimaryMatch = query.cb4b723e7e5897fbb1bdc63d2a82a617d.CrossStreetName.HasPrimaryMatch;
+            link.CrossStreetHasPrimaryMatch = query.CrossStreet.CrossStreetName.HasPrimaryMatch;
             bool isDuplicate;
             streetData.crossStreetId = RegisterCrossStreet(link, crossPrimaryNames, primaryNames, out isDuplicate);
             return !isDuplicate;
@@ -462,10 +462,10 @@ namespace App.Geocoding
             }
             bool skippedLazyLoadingNodes = false;
             CachedMatch matchInformation = null;
-            bool rejected = validator != null && !validator(streetData, primaryQueryMatched, hasCachedMatch, keyConverter.Query.c843a6c2de03aac303cd0406e3a1f2253, out wasRegionValidationError, out skippedLazyLoadingNodes, out matchInformation);
+            bool rejected = validator != null && !validator(streetData, primaryQueryMatched, hasCachedMatch, keyConverter.Query.IsForced, out wasRegionValidationError, out skippedLazyLoadingNodes, out matchInformation);
             // Forced keys are recorded only when this run was not forced and loaded every node, so
             // that a forced query can reuse the outcome.
-            bool rememberForced = !keyConverter.Query.c843a6c2de03aac303cd0406e3a1f2253 && !skippedLazyLoadingNodes;
+            bool rememberForced = !keyConverter.Query.IsForced && !skippedLazyLoadingNodes;
             if (rejected)
             {
                 if (wasRegionValidationError)
@@ -497,7 +497,7 @@ namespace App.Geocoding
                 matchCache[key] = matchInformation;
                 if (rememberForced)
                 {
-                    key = MakeKey(keyConverter.Query.c40003db3be7aae7fd75838c3e65b66e3, streetData.Zips.Any(), true);
+                    key = MakeKey(keyConverter.Query.QueryId, streetData.Zips.Any(), true);
                     matchCache[key] = matchInformation;
                 }
             }
