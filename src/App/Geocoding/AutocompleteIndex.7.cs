@@ -53,8 +53,8 @@ namespace App.Geocoding {
                 internal int CompareDistances(AutocompleteIndex.GraphHandle.Candidate left, AutocompleteIndex.GraphHandle.Candidate right) {
                     // Distances are computed from each candidate's Flags, with the second argument
                     // false on both sides, so the two values stay comparable.
-                    var leftDistance = RegionMatchSet.cef0f127671e070fa1fe4e4f1472c466f(left.Flags, false);
-                    var rightDistance = RegionMatchSet.cef0f127671e070fa1fe4e4f1472c466f(right.Flags, false);
+                    var leftDistance = RegionMatchSet.SumCharges(left.Flags, false);
+                    var rightDistance = RegionMatchSet.SumCharges(right.Flags, false);
                     return leftDistance.CompareTo(rightDistance);
                 }
 

@@ -10,7 +10,7 @@ namespace App.Geocoding
             internal bool MatchesDistance(RegionMatchSet candidate)
             {
                 // Exact double comparison; only identical distances match.
-                return candidate.cf65817aa5ca6d7235b657b28f204b92e == Distance;
+                return candidate.Distance == Distance;
             }
         }
     }

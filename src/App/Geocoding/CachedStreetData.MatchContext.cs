@@ -58,7 +58,7 @@ namespace App.Geocoding
                     }
                 }
                 // The refresh runs even when the candidate turns out to be a worse duplicate.
-                bool isWorseDuplicate = Owner.IsWorseDuplicate(candidate.Name, Query.Offset, candidate.Match.cf65817aa5ca6d7235b657b28f204b92e);
+                bool isWorseDuplicate = Owner.IsWorseDuplicate(candidate.Name, Query.Offset, candidate.Match.Distance);
                 candidate.ResetDerivedData();
                 return !isWorseDuplicate;
             }

@@ -157,7 +157,7 @@ namespace App.Geocoding
                 // so the flag stays in step with numberZips.
                 if (match != null)
                 {
-                    match.c67e57acbf5eb20b00493e2a88963faff = !MatchesNumberZips(match);
+                    match.MissesNumberZips = !MatchesNumberZips(match);
                 }
             }
         }
@@ -205,7 +205,7 @@ namespace App.Geocoding
                     // zips. Otherwise every postcode is kept.
                     if (resolvedZips.Count > 0 && resolvedZips.Count != Zips.Count)
                     {
-                        uint[] zips = Match.c39250ca7e8423fac0b53e7da345cf5f6.ToArray();
+                        uint[] zips = Match.Zips.ToArray();
                         // The set removes duplicates, because several zips can map to the same
                         // postcode.
                         Set<string> postcodes = new Set<string>(ArrayUtils.ConvertAll(zips, new Function<string, uint>(GetZipPostcode)));
@@ -555,7 +555,7 @@ namespace App.Geocoding
                     bool pointIsValid = point.First.IsValid;
                     if (existingIsValid && !pointIsValid)
                     {
-                        return distance >= existing.Match.cf65817aa5ca6d7235b657b28f204b92e;
+                        return distance >= existing.Match.Distance;
                     }
                     if (pointIsValid)
                     {
@@ -619,15 +619,15 @@ namespace App.Geocoding
                 // Keeps the better postcode kind, which is the lower enum value, when the two
                 // matches are equivalent.
                 equivalentMatch.Rank = (PostCodeMatchKind)Math.Min((int)mergedMatch.Rank, (int)equivalentMatch.Rank);
-                if (equivalentMatch.c39250ca7e8423fac0b53e7da345cf5f6 != mergedMatch.c39250ca7e8423fac0b53e7da345cf5f6)
+                if (equivalentMatch.Zips != mergedMatch.Zips)
                 {
-                    if (equivalentMatch.c39250ca7e8423fac0b53e7da345cf5f6 == null)
+                    if (equivalentMatch.Zips == null)
                     {
-                        equivalentMatch.c39250ca7e8423fac0b53e7da345cf5f6 = new Set<uint>();
+                        equivalentMatch.Zips = new Set<uint>();
                     }
-                    equivalentMatch.c39250ca7e8423fac0b53e7da345cf5f6.AddRange(mergedMatch.c39250ca7e8423fac0b53e7da345cf5f6);
+                    equivalentMatch.Zips.AddRange(mergedMatch.Zips);
                     mergedMatch = equivalentMatch;
-                    mergedMatch.c67e57acbf5eb20b00493e2a88963faff
+                    mergedMatch.MissesNumberZips
                         = !existing.MatchesNumberZips(mergedMatch);
                 }
                 else
@@ -638,8 +638,8 @@ namespace App.Geocoding
             }
             else
             {
-                double otherDistance = mergedMatch.cf65817aa5ca6d7235b657b28f204b92e;
-                double existingDistance = existing.Match.cf65817aa5ca6d7235b657b28f204b92e;
+                double otherDistance = mergedMatch.Distance;
+                double existingDistance = existing.Match.Distance;
                 // Without an equivalent match, a closer distance wins outright. Next comes a match
                 // with more regions but a different locality, unless the locality was already
                 // taken. On an exact tie only the zip counts are merged.
@@ -710,9 +710,9 @@ namespace App.Geocoding
         private bool MatchesNumberZips(RegionMatchSet candidate)
         {
             return numberZips.Count == 0 
-                || candidate.c39250ca7e8423fac0b53e7da345cf5f6 == null 
-                || candidate.c39250ca7e8423fac0b53e7da345cf5f6.Count == 0 
-                || candidate.c39250ca7e8423fac0b53e7da345cf5f6.Intersects(numberZips);
+                || candidate.Zips == null 
+                || candidate.Zips.Count == 0 
+                || candidate.Zips.Intersects(numberZips);
         }
         /// <summary>
         /// Keeps the latest match per segment offset. Only new matches are added to the list, so
@@ -844,31 +844,31 @@ namespace App.Geocoding
             }
             if (matches.Count == 1)
             {
-                return match.c39250ca7e8423fac0b53e7da345cf5f6;
+                return match.Zips;
             }
             return GetTiedMatchZips();
         }
         private bool HasNoMatchZips()
         {
             return match == null
-                || match.c39250ca7e8423fac0b53e7da345cf5f6 == null 
-                || match.c39250ca7e8423fac0b53e7da345cf5f6.Count == 0 
+                || match.Zips == null 
+                || match.Zips.Count == 0 
                 || matches.Count == 0;
         }
         private Set<uint> GetTiedMatchZips()
         {
-            double distance = match.cf65817aa5ca6d7235b657b28f204b92e;
+            double distance = match.Distance;
             // Exact double equality: only matches with an identical distance count as tied.
-            RegionMatchSet[] tiedMatches = ArrayUtils.FindAll(matches, (RegionMatchSet candidate) => candidate.cf65817aa5ca6d7235b657b28f204b92e == distance);
+            RegionMatchSet[] tiedMatches = ArrayUtils.FindAll(matches, (RegionMatchSet candidate) => candidate.Distance == distance);
             if (tiedMatches.Length <= 1)
             {
-                return match.c39250ca7e8423fac0b53e7da345cf5f6;
+                return match.Zips;
             }
-            Set<uint> zips = new Set<uint>(match.c39250ca7e8423fac0b53e7da345cf5f6);
+            Set<uint> zips = new Set<uint>(match.Zips);
             for (int i = 0; i < tiedMatches.Length; i++)
             {
                 RegionMatchSet tiedMatch = tiedMatches[i];
-                zips.AddRange(tiedMatch.c39250ca7e8423fac0b53e7da345cf5f6);
+                zips.AddRange(tiedMatch.Zips);
             }
             return zips;
         }
@@ -905,17 +905,17 @@ namespace App.Geocoding
             }
             if (Streets != null && Streets.Count > 0)
             {
-                if (match != null && match.c39250ca7e8423fac0b53e7da345cf5f6 != null && match.c39250ca7e8423fac0b53e7da345cf5f6.Count > 0)
+                if (match != null && match.Zips != null && match.Zips.Count > 0)
                 {
                     if (crossStreet != null && zipCounts.Count > 0)
                     {
-                        zip = GetMostCommonZip(match.c39250ca7e8423fac0b53e7da345cf5f6);
+                        zip = GetMostCommonZip(match.Zips);
                         if (zip != 0u)
                         {
                             return zip;
                         }
                     }
-                    if (!match.c39250ca7e8423fac0b53e7da345cf5f6.Contains(Streets[0].LeftZip))
+                    if (!match.Zips.Contains(Streets[0].LeftZip))
                     {
                         return Streets[0].RightZip;
                     }

@@ -32,10 +32,10 @@ namespace App.Geocoding
         public bool HasUnmatchedTokens;
 
         /// <summary>Fake zips consistent with every matched region; null when no region narrowed them.</summary>
-        public Set<uint> c39250ca7e8423fac0b53e7da345cf5f6;
+        public Set<uint> Zips;
 
         /// <summary>Set when the match's zips miss every zip that holds the house number.</summary>
-        public bool c67e57acbf5eb20b00493e2a88963faff;
+        public bool MissesNumberZips;
 
         public RegionMatchSet()
         {
@@ -51,8 +51,8 @@ namespace App.Geocoding
             MatchScore = other.MatchScore;
             Link = other.Link;
             HasUnmatchedTokens = other.HasUnmatchedTokens;
-            c39250ca7e8423fac0b53e7da345cf5f6 = other.c39250ca7e8423fac0b53e7da345cf5f6 != null ? new Set<uint>(other.c39250ca7e8423fac0b53e7da345cf5f6) : null;
-            c67e57acbf5eb20b00493e2a88963faff = other.c67e57acbf5eb20b00493e2a88963faff;
+            Zips = other.Zips != null ? new Set<uint>(other.Zips) : null;
+            MissesNumberZips = other.MissesNumberZips;
         }
 
         public PostCodeMatchKind PostCodeMatch
@@ -66,11 +66,11 @@ namespace App.Geocoding
         /// <summary>
         /// The cost of the match: the charges of its matches and extra costs. Lower is closer.
         /// </summary>
-        public double cf65817aa5ca6d7235b657b28f204b92e
+        public double Distance
         {
             get
             {
-                return cef0f127671e070fa1fe4e4f1472c466f(Matches, true) + (Flags != null ? cef0f127671e070fa1fe4e4f1472c466f(Flags, true) : 0);
+                return SumCharges(Matches, true) + (Flags != null ? SumCharges(Flags, true) : 0);
             }
         }
 
@@ -96,14 +96,14 @@ namespace App.Geocoding
             {
                 return;
             }
-            c39250ca7e8423fac0b53e7da345cf5f6 = c39250ca7e8423fac0b53e7da345cf5f6 == null ? new Set<uint>(zips) : c39250ca7e8423fac0b53e7da345cf5f6.IntersectionWith(zips);
+            Zips = Zips == null ? new Set<uint>(zips) : Zips.IntersectionWith(zips);
         }
 
         /// <summary>
         /// The summed charge of the tariffs; partial-word (Started) charges count only with
         /// includePartial.
         /// </summary>
-        public static double cef0f127671e070fa1fe4e4f1472c466f(List<Tariff> tariffs, bool includePartial)
+        public static double SumCharges(List<Tariff> tariffs, bool includePartial)
         {
             double total = 0;
             if (tariffs != null)
