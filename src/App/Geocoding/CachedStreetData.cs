@@ -773,7 +773,7 @@ namespace App.Geocoding
                     GBMarshalHelper.FakeZip zipData = GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)numberZip);
                     RegionNames = zipData.Names;
                     RegionTokens = zipData.Regions;
-                    primaryPostcode = zipData.c348c0f757712f2f362940ef1139f7159;
+                    primaryPostcode = zipData.Postcode;
                 }
             }
             if (numberZip > 0u)
@@ -1036,9 +1036,9 @@ namespace App.Geocoding
             {
                 RegionTokenVariations[j].Add(zipData.Regions[j]);
             }
-            if (!string.IsNullOrEmpty(zipData.c348c0f757712f2f362940ef1139f7159))
+            if (!string.IsNullOrEmpty(zipData.Postcode))
             {
-                ZipPostcodes.Add(zipData.c348c0f757712f2f362940ef1139f7159);
+                ZipPostcodes.Add(zipData.Postcode);
             }
         }
 
@@ -1187,7 +1187,7 @@ namespace App.Geocoding
                 RegionTokens = zipData.Regions;
                 if (numberZips.Contains(zip))
                 {
-                    primaryPostcode = zipData.c348c0f757712f2f362940ef1139f7159;
+                    primaryPostcode = zipData.Postcode;
                 }
             }
         }
@@ -1349,7 +1349,7 @@ namespace App.Geocoding
         }
         private string GetZipPostcode(uint zip)
         {
-            return GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)zip).c348c0f757712f2f362940ef1139f7159;
+            return GBMarshalHelper.ReadFakeZipCached(RepositoryId, (int)zip).Postcode;
         }
         /// <summary>
         /// Gives each split segment the match recorded for its first street offset and links it

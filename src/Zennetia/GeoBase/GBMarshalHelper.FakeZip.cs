@@ -18,7 +18,7 @@ namespace Zennetia.GeoBase
             public string[] Regions;
 
             /// <summary>The postcode of the fake zip, or empty.</summary>
-            public string c348c0f757712f2f362940ef1139f7159;
+            public string Postcode;
         }
 
         private static readonly BoundedCache<ulong, FakeZip> fakeZips = new BoundedCache<ulong, FakeZip>(4096);
@@ -59,7 +59,7 @@ namespace Zennetia.GeoBase
             {
                 Names = names.ToArray(),
                 Regions = regions.ToArray(),
-                c348c0f757712f2f362940ef1139f7159 = address.postcode != IntPtr.Zero ? StringUtil.PtrToString(address.postcode) : string.Empty
+                Postcode = address.postcode != IntPtr.Zero ? StringUtil.PtrToString(address.postcode) : string.Empty
             };
         }
 

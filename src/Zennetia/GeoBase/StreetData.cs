@@ -663,7 +663,7 @@ namespace Zennetia.GeoBase
                 FillZipData(zip, data.Regions, ref current, ref RegionTokenVariations);
             }
             RegionTokens = current;
-            SetPostcode(zip, data.c348c0f757712f2f362940ef1139f7159);
+            SetPostcode(zip, data.Postcode);
         }
 
         private void BuildNames()
