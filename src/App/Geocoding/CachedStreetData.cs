@@ -1176,7 +1176,7 @@ namespace App.Geocoding
                 {
                     candidate = new MatchCandidate(zipData.Regions.Length, zipData.Names.Length, Country, 0);
                 }
-                candidate.c73c2d98df5873c137d0922c582a27827(zipData.Regions, zipData.Names, zip);
+                candidate.AddPath(zipData.Regions, zipData.Names, zip);
             }
             AddZipNames(zipData);
             // A zip that holds the house number always sets the names. Without an index, the first

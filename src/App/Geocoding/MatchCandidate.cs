@@ -53,13 +53,13 @@ namespace App.Geocoding
 
         public void SetTokens(string[] prefix, string[] suffix)
         {
-            c73c2d98df5873c137d0922c582a27827(prefix, suffix, 0u);
+            AddPath(prefix, suffix, 0u);
         }
 
         /// <summary>
         /// Adds the path of the names of fake zip zip: prefix names first, then suffix names.
         /// </summary>
-        public void c73c2d98df5873c137d0922c582a27827(string[] prefix, string[] suffix, uint zip)
+        public void AddPath(string[] prefix, string[] suffix, uint zip)
         {
             List<RoutePoint> level = Points;
             List<string> names = new List<string>(prefix);
