@@ -1088,7 +1088,7 @@ namespace App.Geocoding
                     foreach (string current in keys)
                     {
                         string candidate = NormalizedNames[current];
-                        int distance = EditDistance2.cf9d2bcd986e64b1d85bac5ba82d8a897(searchName, candidate, 1, IgnoreCase);
+                        int distance = EditDistance2.EditDistance(searchName, candidate, 1, IgnoreCase);
                         if (distance >= 0 && (distance < bestDistance || bestDistance < 0))
                         {
                             bestDistance = distance;

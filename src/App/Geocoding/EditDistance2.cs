@@ -48,7 +48,7 @@ namespace App.Geocoding
         /// <summary>
         /// The distance of the two strings, or -1 above maxDistance.
         /// </summary>
-        public static int cf9d2bcd986e64b1d85bac5ba82d8a897(string first, string second, int maxDistance, bool ignoreCase)
+        public static int EditDistance(string first, string second, int maxDistance, bool ignoreCase)
         {
             var options = MathUtil.EditDistanceOptions.AllowTranspositions;
             return ignoreCase ? NormalizedEditDistance(first, second, options, maxDistance) : Calculate(first, second, options, maxDistance).Distance;
