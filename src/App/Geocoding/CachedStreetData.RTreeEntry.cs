@@ -72,11 +72,11 @@ namespace App.Geocoding
                 BoundingBox boundingBox = new BoundingBox(bounds);
                 if (hasRouteWaypoint)
                 {
-                    boundingBox.c8c55489955e46cabd041e1d44162e1d9(farRadius);
+                    boundingBox.Widen(farRadius);
                 }
                 else
                 {
-                    boundingBox.c8c55489955e46cabd041e1d44162e1d9(nearRadius);
+                    boundingBox.Widen(nearRadius);
                 }
                 return new RTreeRect(boundingBox);
             }

@@ -61,7 +61,7 @@ namespace App.Geocoding
             double radius = depth == AutocompleteGeocoder.SearchDepth.Low ? LowDepthRadiusMeters
                 : depth == AutocompleteGeocoder.SearchDepth.High ? HighDepthRadiusMeters : MediumDepthRadiusMeters;
             var box = new BoundingBox(location);
-            box.c8c55489955e46cabd041e1d44162e1d9(new Distance(radius, DistanceUnit.METERS));
+            box.Widen(new Distance(radius, DistanceUnit.METERS));
             return FindPointsOfInterest(query, box, new BoundingBox(location), types, countries, limit, resultType);
         }
 

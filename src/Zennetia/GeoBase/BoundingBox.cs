@@ -160,7 +160,7 @@ namespace Zennetia.GeoBase
         }
 
         /// <summary>Widens the box by the distance on every side, within the world's bounds.</summary>
-        public void c8c55489955e46cabd041e1d44162e1d9(Distance distance)
+        public void Widen(Distance distance)
         {
             double dy = MathUtil.ConvertUnits(distance.Value, distance.Units, DistanceUnit.DEGREES) * LatLon.Scale;
             double dx = dy / Math.Cos(Center.Lat * Math.PI / 180);
