@@ -37,7 +37,7 @@ namespace App.Geocoding
                     return;
                 }
 
-                GeoStreamStatistics.c7aca4fc222db4058d75e2ffe34d4714c(source);
+                GeoStreamStatistics.IncrementSeededTiles(source);
 
                 // We don't want to keep the tag after we are done.
                 foreach (var objectFullPath in Tile.TileCache.ListObjects(directory))

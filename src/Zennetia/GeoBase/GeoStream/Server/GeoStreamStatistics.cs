@@ -74,7 +74,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
         /// <summary>
         /// Counts a cached tile that seeding, not a client, generated.
         /// </summary>
-        public static void c7aca4fc222db4058d75e2ffe34d4714c(TileGenerationSource source)
+        public static void IncrementSeededTiles(TileGenerationSource source)
         {
             Add("SeededTiles" + source, 1);
         }
