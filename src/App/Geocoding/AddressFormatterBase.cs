@@ -491,7 +491,7 @@ namespace App.Geocoding
 
                 foreach (var CurType in (AddressFormatType[])Enum.GetValues(typeof(AddressFormatType)))
                 {
-                    var CurFormat = (XmlElement)CurTypedData[Enum.GetName(typeof(AddressFormatType), CurType)];
+                    var CurFormat = CurTypedData[Enum.GetName(typeof(AddressFormatType), CurType)];
                     if (CurFormat != null)
                     {
                         var rawFormat = CurFormat.InnerText.Trim();

@@ -63,7 +63,7 @@ namespace App.Geocoding
                 long[] positions = new long[directions.Points.Length + 1];
                 for (int i = 0; i < directions.Points.Length; i++)
                 {
-                    positions[i] = (long)directions.Points[i].AsInt64;
+                    positions[i] = directions.Points[i].AsInt64;
                 }
                 positions[positions.Length - 1] = 0L;
                 // Unmanaged memory is kept in allocations until FinishCalculating or Dispose frees

@@ -66,8 +66,8 @@ namespace App.Geocoding
                 // Series missing from the reply read as zero for every entry.
                 Double dist = hasDistance ? distanceData[i] : 0d;
                 Double time = hasTime ? timeData[i] : 0d;
-                var cost  = (UInt64)(hasCost ? costData[i] : 0);
-                var penalty  = (UInt32)(hasPenalty ? penaltyData[i]  : 0);
+                var cost  = hasCost ? costData[i] : 0;
+                var penalty  = hasPenalty ? penaltyData[i]  : 0;
 
                 costs.Add(new Cost(outputCostTypes, dist, time, cost, penalty, penaltyLookup));
             }

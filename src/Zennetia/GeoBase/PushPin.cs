@@ -138,7 +138,7 @@ namespace Zennetia.GeoBase
             }
 
             if (rc.Mode == RenderMode && rc.Map.Contains(Location))
-                ImageUtils.IconCache.DrawIcon(graphics, px, py, Icon, (float)_heading, false);
+                ImageUtils.IconCache.DrawIcon(graphics, px, py, Icon, _heading, false);
         }
     }
     #endregion

@@ -66,7 +66,7 @@ namespace Zennetia.GeoBase.Navigation
         /// Safe to cast because the constructor rejects routes whose InternalRoute is not a
         /// LocalRoute.
         /// </summary>
-        private LocalRoute LocalRoute { get { return (LocalRoute)localRoute.InternalRoute; } }
+        private LocalRoute LocalRoute { get { return localRoute.InternalRoute; } }
         internal RouteStop EndStop { get { return localRoute.End; } }
         #endregion
 

@@ -527,7 +527,7 @@ namespace Zennetia.GeoBase.GeoStream.Server
 		{
 			// Vector tiles always use the "vector" style and ignore the "s" parameter. An empty
 			// style id falls back to the default style, while an unknown id is a 400.
-			string requestStyleId = tileParams.TileType == TileType.Vector ? "vector" : (string)InternalRequest["s"];
+			string requestStyleId = tileParams.TileType == TileType.Vector ? "vector" : InternalRequest["s"];
 			MapStyle requestStyle;
 			if (string.IsNullOrEmpty(requestStyleId)){
 				requestStyle = MapStyleResolver.GetDefaultStyle(); 
