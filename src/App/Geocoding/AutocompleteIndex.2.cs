@@ -237,8 +237,7 @@ namespace App.Geocoding
             }
             // The terms are split into the first PrefixLength terms and the next SuffixLength
             // terms. GetRange throws if the list holds fewer than their sum.
-            Pair<string[], string[]> pair = new Pair<string[], string[]>(terms.GetRange(0, candidate.PrefixLength).ToArray(), terms.GetRange(candidate.PrefixLength, candidate.SuffixLength).ToArray());
-            return pair;
+            return new Pair<string[], string[]>(terms.GetRange(0, candidate.PrefixLength).ToArray(), terms.GetRange(candidate.PrefixLength, candidate.SuffixLength).ToArray());
         }
     }
 }

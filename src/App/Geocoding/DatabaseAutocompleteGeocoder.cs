@@ -830,8 +830,7 @@ namespace App.Geocoding
         {
             // With the type-boosting condition met, null is returned so the primary unit is not
             // offered as the formatted address.
-            var result = HasExistingSearchRowsWithTypeBoosting(query, data) ? null : data.Locality.PrimaryUnit;
-            return result;
+            return HasExistingSearchRowsWithTypeBoosting(query, data) ? null : data.Locality.PrimaryUnit;
         }
 
         /// <summary>

@@ -99,8 +99,7 @@ namespace App.Geocoding
                 start += movement.Points.Count;
             }
 
-            Directions directions = factory.GenerateDirections();
-            return directions;
+            return factory.GenerateDirections();
         }
 
         private static string CreateMD5(string input)

@@ -259,8 +259,7 @@ namespace App.Geocoding
             // Written as UTF-8 but read as ASCII; this matches only while the JSON holds ASCII
             // characters.
             string metaDataString = Encoding.ASCII.GetString(StreamUtil.ReadInPosition(stream, startIndex, length));
-            TileMetaData output = JSONFormatter.Deserialize<TileMetaData>(metaDataString);
-            return output;
+            return JSONFormatter.Deserialize<TileMetaData>(metaDataString);
         }
 
         private ITileImage ReadTile(Stream stream,

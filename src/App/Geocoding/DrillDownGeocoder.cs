@@ -572,8 +572,7 @@ namespace App.Geocoding {
             public System.Func<bool> isCancelled;
             
             internal Zennetia.GeoBase.RegionData ToRegionData(IRegion region) {
-                Zennetia.GeoBase.RegionData data = new Zennetia.GeoBase.RegionData(region, this.isCancelled);
-                return data;
+                return new Zennetia.GeoBase.RegionData(region, this.isCancelled);
             }
         }
 
@@ -1099,8 +1098,7 @@ namespace App.Geocoding {
             int[] ids = this.GetFakeZipsForPostcode(postcode, out allowPartial);
             uint[] fakeZipIds = Zennetia.GeoBase.ArrayUtils.ConvertAll<int, uint>(ids, DelegateCache.UintToInt ?? (DelegateCache.UintToInt = new Zennetia.GeoBase.Util.Function<uint, int>(DelegateCache.Instance.ToUnsigned)));
             // The limit of 220 and the empty qualifier are fixed for postcode-based searches.
-            Zennetia.GeoBase.SearchResult result = this.SearchStreetNames(streetName, candidates, true, fakeZipIds, 220, cancelFlag, string.Empty, allowPartial, postcode);
-            return result;
+            return this.SearchStreetNames(streetName, candidates, true, fakeZipIds, 220, cancelFlag, string.Empty, allowPartial, postcode);
         }
         
         private Zennetia.GeoBase.SearchResult SearchStreetsInRegionDatabase(string streetName, System.Collections.Generic.ICollection<StreetCandidate> candidates, System.Collections.Generic.IList<IRegion> regions, bool allowPartial, string postcode, bool allowFallback, CancelSource.CancellationFlag cancelFlag) {

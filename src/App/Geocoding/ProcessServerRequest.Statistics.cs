@@ -35,8 +35,7 @@ namespace App.Geocoding
 
         internal static StatsPageKey CreateBucket(DateTime time, Collation collation, string server)
         {
-            var single = new StatsPageKey(time, collation) { Server = server };
-            return single;
+            return new StatsPageKey(time, collation) { Server = server };
         }
 
         internal static int ToSlotCount(int minutes)

@@ -530,8 +530,7 @@ namespace Zennetia.GeoBase.GeoStream
             }
             try
             {
-                var ret = parseAction(configValue);
-                return ret;
+                return parseAction(configValue);
             }
             catch
             {
@@ -667,8 +666,7 @@ namespace Zennetia.GeoBase.GeoStream
             var assembly = Assembly.LoadFile(path);
 
             // This returns null when the type is not found in the assembly.
-            var t = assembly.GetType(string.Format("{0}.{1}", namespaceName, className));
-            return t;
+            return assembly.GetType(string.Format("{0}.{1}", namespaceName, className));
         }
 
         private static bool TryLoadImageUnderlaySettings(System.Xml.XmlDocument doc)
