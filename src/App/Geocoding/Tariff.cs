@@ -28,17 +28,15 @@ namespace App.Geocoding {
 
         public double Charge {
             get {
-                LinkEventKind a = Mode;
-                switch (a) {
+                switch (Mode) {
                     case LinkEventKind.Paused:
                         return Units * UnitRate;
                     case LinkEventKind.Started:
                         // The first 8 units cost 0.1 each. 1 / (Units - 8) is integer division: it
                         // is 1 at 9 units, which adds nothing, and 0 from 10 units on, which adds
                         // a flat 0.1. Example: 5 units give 0.5, 9 give 0.8 and 12 give 0.9.
-                        double b = System.Math.Min(TierLimit, Units) * TierRate
+                        return System.Math.Min(TierLimit, Units) * TierRate
                             + (Units > DefaultThreshold ? (1 - 1 / (Units - DefaultThreshold)) * TierRate : 0.0);
-                        return b;
                     case LinkEventKind.Resumed:
                         return Units * DiscountFactor;
                     case LinkEventKind.Finished:
