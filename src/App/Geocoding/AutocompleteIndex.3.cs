@@ -33,10 +33,10 @@ namespace App.Geocoding
                     var result = match(state, t.IsCaptured, out code);
 
                     if (result != PostCodeMatchKind.NoMatch) {
-                        // Rank 999 equals SearchState.UnlimitedRank, so the new state replaces its
+                        // With SearchState.UnlimitedRank as its rank, the new state replaces its
                         // match kind and code instead of adding a region level.
                         queue.Enqueue(new SearchState(
-							handler, t, 999, null, handler.Edges,
+							handler, t, SearchState.UnlimitedRank, null, handler.Edges,
 							null, result, code, Normalization.CountryRegionLevel) {AnchorNode = state});
 
                         haveMatches = true;
@@ -98,7 +98,7 @@ namespace App.Geocoding
                     {
                         queue.Enqueue(
                             new SearchState(
-                                handler, found.Position, 999, null, handler.Edges, null,
+                                handler, found.Position, SearchState.UnlimitedRank, null, handler.Edges, null,
                                 searchResult, termMatch.Number, Normalization.CountryRegionLevel) {AnchorNode = termMatch.Postcode});
 
                         // The first postcode match that classifies ends the whole scan, so later

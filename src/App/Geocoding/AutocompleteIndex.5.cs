@@ -265,7 +265,7 @@ namespace App.Geocoding
                     this.matcher = new AddressMatcher(this.secondaryStream, closure.Query.QueryGraph, this.routeComparers, origin, cancel, AddressMatcher2.SubstituteKind.None, AddressMatcher2.SubstituteKind.None, this.index.BuildCountryList(), closure.Query.QueryGraph.Cursor, selector);
                     this.matcher.Renderer = AddressMatcher.PageRenderer.Secondary;
                     this.matcher.MaxResults = 8;
-                    this.matcher.Scale = 0.6;
+                    this.matcher.Scale = DefaultScale;
                     // Caching and freezing are turned on for every depth except High. Prepare also
                     // gives High a comparer built with an extra argument.
                     this.matcher.EnableCaching = (depth != Zennetia.GeoBase.Geocoding.AutocompleteGeocoder.SearchDepth.High);

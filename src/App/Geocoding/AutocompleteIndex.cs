@@ -34,7 +34,7 @@ namespace App.Geocoding
         /// <summary>
         /// This keeps at most 50 lookups, keyed by string.
         /// </summary>
-        internal BoundedCache<string, int[]> LookupCache = new BoundedCache<string, int[]>(50);
+        internal BoundedCache<string, int[]> LookupCache = new BoundedCache<string, int[]>(CacheCapacity);
 
         /// <summary>
         /// A null repository sends id -1, as uint, to the base class, but the constructor then

@@ -1,7 +1,7 @@
 namespace App.Geocoding {
     internal class Tariff {
 
-        public int Threshold = 8;
+        public int Threshold = DefaultThreshold;
         public LinkEventKind Mode = LinkEventKind.Unknown;
         public int Units = 0;
 
