@@ -275,7 +275,7 @@ namespace App.Geocoding
             return toReturn;
         }
 
-        #region INTERNAL_GEOCODER_CRAP
+        #region Internal geocoder
 
 
         /// <summary>

@@ -417,42 +417,42 @@ namespace App.Geocoding
                         CollateDay(currentDate, pServer);
                     }
 
-                    List<StatBlock> tmp;
+                    List<StatBlock> dayBlocks;
                     if (currentDate >= previousDate && !_StatisticsDayBlockExist(currentDate, pServer))
                     {
                         //day requested is in the live-data-collection period.
-                        tmp = GetDateDataLive(currentDate, queryDateTime, pCollation, pServer);
+                        dayBlocks = GetDateDataLive(currentDate, queryDateTime, pCollation, pServer);
                     }
                     else
                     {
                         //day requested was already calculated and stored historically
-                        tmp = GetDateDataCalculated(currentDate, queryDateTime, pCollation, pServer);
+                        dayBlocks = GetDateDataCalculated(currentDate, queryDateTime, pCollation, pServer);
                     }
 
                     // Past days with no data become a full day of empty entries; the current day
                     // is left empty so no future slots appear.
-                    if (tmp.Count == 0 && currentDate < queryDateTime.Date)
+                    if (dayBlocks.Count == 0 && currentDate < queryDateTime.Date)
                     {
-                        tmp = Get5MinuteBlankList(currentDate, queryDateTime, pCollation);
+                        dayBlocks = Get5MinuteBlankList(currentDate, queryDateTime, pCollation);
                     }
 
                     // Days strictly inside the range are taken whole; the first and last days are
                     // filtered to startDate <= time < endDate.
                     if (currentDate > startDate && currentDate.AddDays(1) <= endDate)
                     {
-                        blocks.AddRange(tmp);
+                        blocks.AddRange(dayBlocks);
                         continue;
                     }
 
-                    if (tmp.Count <= 0) continue;
+                    if (dayBlocks.Count <= 0) continue;
 
-                    var tmpArray = tmp.FindAll(x =>
+                    var inRange = dayBlocks.FindAll(x =>
                     {
                         var time = x.Time;
                         return time >= startDate && time < endDate;
                     });
 
-                    blocks.AddRange(tmpArray);
+                    blocks.AddRange(inRange);
                 }
             }
 

@@ -1660,9 +1660,9 @@ namespace Zennetia.GeoBase.Internal
 
             if (prep.State == null)
             {
-                string tmp;
-                bool tmp2;
-                prep.State = ProcessState(address, ref parsefrom, false, out tmp, out tmp2);
+                string ignoredZip;
+                bool ignoredSuccess;
+                prep.State = ProcessState(address, ref parsefrom, false, out ignoredZip, out ignoredSuccess);
             }
 
             parsefrom = parsefrom.TrimEnd(',', ' ');
@@ -1672,9 +1672,9 @@ namespace Zennetia.GeoBase.Internal
             if (!noStreet && match[0].cross_street == null && string.IsNullOrEmpty(match[0].af_type)
                 && string.IsNullOrEmpty(match[0].bf_type))
             {
-                Match opsucks = _alphaMatch.Match(parsefrom);
+                Match letterMatch = _alphaMatch.Match(parsefrom);
 
-                if (!opsucks.Success)
+                if (!letterMatch.Success)
                     reparse = true;
             }
 

@@ -294,41 +294,41 @@ namespace Zennetia.GeoBase.Repositories
         /// <returns></returns>
         public override DrivingSide GetDrivingSide(Country country)
         {
-            var doingSide = DrivingSide.Unknown;
+            var drivingSide = DrivingSide.Unknown;
 
             // Only the lookup and the store hold the lock. The server call runs outside it, so two
             // threads asking for the same uncached country may both call the server, and the last
             // store wins.
             lock (driveOnRightLock)
             {
-                if (cachedDrivingSides.TryGetValue(country, out doingSide))
-                    return doingSide;
+                if (cachedDrivingSides.TryGetValue(country, out drivingSide))
+                    return drivingSide;
             }
 
             // Servers before 4.53 are never asked; Unknown is returned and cached for every
             // country.
             if (serverVersionObject >= new Version(4,53))
             {
-                var blah = Invoke("settings.ashx", "GetDrivingSide", country);
+                var reply = Invoke("settings.ashx", "GetDrivingSide", country);
                 // The server may answer with the enum name as a string or with a value that casts
                 // to DrivingSide. An unrecognised name leaves Unknown.
-                if (blah is string)
+                if (reply is string)
                 {
-                    try { doingSide = (DrivingSide)Enum.Parse(typeof(DrivingSide), blah as string); }
+                    try { drivingSide = (DrivingSide)Enum.Parse(typeof(DrivingSide), reply as string); }
                     catch (ArgumentException) { }
                 }
-                else if (blah != null)
-                    doingSide = (DrivingSide)blah;
+                else if (reply != null)
+                    drivingSide = (DrivingSide)reply;
             }
 
             lock (driveOnRightLock)
             {
                 // Unknown is cached as well, so a country the server could not resolve is not
                 // asked again.
-                cachedDrivingSides[country] = doingSide;
+                cachedDrivingSides[country] = drivingSide;
             }
 
-            return doingSide;
+            return drivingSide;
         }
 
         /// <summary>
@@ -426,11 +426,11 @@ namespace Zennetia.GeoBase.Repositories
             get {
                 // The server returns country names. They are parsed case-insensitively, and a name
                 // with no matching Country member throws ArgumentException.
-                var blah = (object[])Invoke("settings.ashx", "Countries");
-                var countries = new Country[blah.Length];
+                var names = (object[])Invoke("settings.ashx", "Countries");
+                var countries = new Country[names.Length];
 
                 var i = 0;
-                foreach (var se in blah)
+                foreach (var se in names)
                 {
                     countries[i] = (Country)Enum.Parse(typeof(Country), se.ToString(), true);
                     i++;

@@ -37,7 +37,7 @@ namespace Zennetia.GeoBase.GeoStream.Server.ExternalMapFetchers
         {
             // Output height of the part of the top row that lies above the requested area; every
             // column starts that far down.
-            var weirdTopHeight = BaseMapHeightForTiledLayerHeight(_segment.VerticalOutOfBoundsDistanceInPixels);
+            var topOverhangHeight = BaseMapHeightForTiledLayerHeight(_segment.VerticalOutOfBoundsDistanceInPixels);
             var destX = _padding;
 
             var requests = new List<ImagePartRequest>();
@@ -48,7 +48,7 @@ namespace Zennetia.GeoBase.GeoStream.Server.ExternalMapFetchers
                 for(var row = 0; row < _segment.RowCount; row ++)
                 {
                     if(row == 0)
-                        destY += weirdTopHeight;
+                        destY += topOverhangHeight;
                     var tile = _segment[row, col];
 
                     // The last row and last column take whatever is left up to the padding, so
