@@ -265,8 +265,7 @@ namespace App.Geocoding
 					// Only children with a blank query are followed, so the cursor skips through
 					// empty parts; the deepest reachable state is kept, or the current one if
 					// nothing lies beyond it.
-					bool flag = child.IsBlankQuery;
-					if (flag)
+					if (child.IsBlankQuery)
 					{
 						state = parentState;
 						state.NodeIndex3 = child.NodeIndex;

@@ -218,10 +218,9 @@ namespace Zennetia.GeoBase.Repositories
 		public static SimpleRepository CreateFailoverRepository(string gbfsBaseame, uint nbRetry, uint retryInterval, params string[] failoverDirectories)
 		{
 			var paths = ArrayUtils.ConvertAll<string, string>(failoverDirectories, directory => Path.GetFullPath(Path.Combine(directory, gbfsBaseame)));
-            string[] arr = paths;
             lock (LocalRepository.padlock)
             {
-                var native = GeoBaseNative2.OpenDesktopRepository(arr, arr.Length, nbRetry, retryInterval);
+                var native = GeoBaseNative2.OpenDesktopRepository(paths, paths.Length, nbRetry, retryInterval);
                 return new SimpleRepository(native);
             }
 		}
