@@ -88,17 +88,17 @@ namespace App.Geocoding
 
             for (int i = 0; i < _numOfEigenVectors; ++i)
             {
-                uint temp = code;
+                uint field = code;
                 // The first coordinate sits in the highest-order field: with 3 vectors of 8 bits,
                 // coordinate 0 is shifted right by 16.
-                temp >>= (int)(_bitsPerCoordinate * (_numOfEigenVectors - 1 - i));
+                field >>= (int)(_bitsPerCoordinate * (_numOfEigenVectors - 1 - i));
 
-                uint negative = temp & MaskOfSign;
-                temp &= MaskOfValues;
-                temp &= ~MaskOfSign;
+                uint negative = field & MaskOfSign;
+                field &= MaskOfValues;
+                field &= ~MaskOfSign;
                 // The magnitude is scaled to the range 0 to maxCoordinateMagnitude: with 8 bits, a
                 // field of 0x85 gives -5/127 of the maximum.
-                ret[i] = (float)temp / MaskOfValues * _maxCoordinateMagnitude * (negative != 0 ? -1 : 1);
+                ret[i] = (float)field / MaskOfValues * _maxCoordinateMagnitude * (negative != 0 ? -1 : 1);
             }
             return ret;
         }

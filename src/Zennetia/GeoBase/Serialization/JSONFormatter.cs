@@ -123,8 +123,8 @@ namespace Zennetia.GeoBase.Serialization
 
         public static T Deserialize<T>(string jsonString) where T : IJSONSerializable
         {
-            var tmpObj = new Nii.JSON.JSONObject(jsonString);
-            JSONObject jsonObj = new JSONObject(tmpObj);
+            var parsed = new Nii.JSON.JSONObject(jsonString);
+            JSONObject jsonObj = new JSONObject(parsed);
             return Deserialize<T>(jsonObj);
         }
 
@@ -290,17 +290,17 @@ namespace Zennetia.GeoBase.Serialization
 
             foreach (object value in jsonArr)
             {
-                object temp = value;
-                if (temp is JSONObject)
+                object element = value;
+                if (element is JSONObject)
                 {
-                    temp = JSONSerializer(objPath, temp as JSONObject);
+                    element = JSONSerializer(objPath, element as JSONObject);
                 }
-                else if (temp is JSONArray)
+                else if (element is JSONArray)
                 {
-                    temp = JSONArraySerializer(objPath, temp as JSONArray);
+                    element = JSONArraySerializer(objPath, element as JSONArray);
                 }
 
-                primitiveArray.Add(temp);
+                primitiveArray.Add(element);
             }
             return primitiveArray;
         }
