@@ -114,6 +114,17 @@ namespace GeoBase.Tests
                     Directions directions = NavigoServiceBridge.GetDirections(uri, "config", "key", new RouteStop(A), new RouteStop(C), new RouteStop(B));
                     // Origin, a leg A-C, a leg C-B and the destination, each leg joined to the point before it.
                     Assert.Equal(new[] { A, A, C, C, B, B }, directions.Points);
+                    // A machine whose locale writes decimal commas still sends the stops with points.
+                    CultureInfo culture = CultureInfo.CurrentCulture;
+                    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                    try
+                    {
+                        Assert.Equal(directions.Points, NavigoServiceBridge.GetDirections(uri, "config", "key", new RouteStop(A), new RouteStop(C), new RouteStop(B)).Points);
+                    }
+                    finally
+                    {
+                        CultureInfo.CurrentCulture = culture;
+                    }
 
                     var e = Assert.Throws<NavigoServiceFailedException>(() => NavigoServiceBridge.GetDirections(uri, "config", "key", new RouteStop(A)));
                     Assert.Contains("at least two addresses", e.Message);

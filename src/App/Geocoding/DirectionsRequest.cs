@@ -2,6 +2,7 @@ namespace App.Geocoding
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Security.Cryptography;
     using System.Text;
@@ -144,10 +145,10 @@ namespace App.Geocoding
 
             for (int i = 0; i < Addresses.Length; i++)
             {
-                // ToString() uses the current culture, so the decimal separator depends on the
-                // machine's locale.
-                sb.Append(string.Format("&Addr{0}_Lon={1}", i, Addresses[i].Location.Lon.ToString()));
-                sb.Append(string.Format("&Addr{0}_Lat={1}", i, Addresses[i].Location.Lat.ToString()));
+                // Written with the invariant culture, so the decimal separator is a point on
+                // every machine.
+                sb.Append(string.Format("&Addr{0}_Lon={1}", i, Addresses[i].Location.Lon.ToString(CultureInfo.InvariantCulture)));
+                sb.Append(string.Format("&Addr{0}_Lat={1}", i, Addresses[i].Location.Lat.ToString(CultureInfo.InvariantCulture)));
             }
 
             Dictionary<string, string> parameters = GetRequestParameters();
@@ -172,10 +173,9 @@ namespace App.Geocoding
             {
                 // The reply is read as key=value lines; lines with no '=' or starting with '=' are
                 // skipped, and a repeated key keeps its last value.
-                while (reader.Peek() >= 0)
+                string line;
+                while ((line = reader.ReadLine()) != null)
                 {
-                    string line = reader.ReadLine();
-
                     int separatorIndex = line.IndexOf("=");
                     if (separatorIndex > 0)
                     {
