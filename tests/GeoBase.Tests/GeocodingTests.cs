@@ -193,6 +193,40 @@ namespace GeoBase.Tests
             }
         }
 
+        [Fact]
+        public void AutocompleteQueryGraphStaysLinkedAndMatchableAsItGrows()
+        {
+            // A substitute at the start of the query puts a boundary node in front, and the other nodes keep their indices.
+            var graph = new AddressMatcher2(new List<string> { "high st" });
+            graph.Update(0, 0, "main", AddressMatcher2.SubstituteKind.Quaternary);
+            Assert.Equal("st", graph.Nodes[1].Query);
+            Assert.Equal("high st", graph.FullPath);
+
+            // Below a downstream node whose group is there already, the new node still gets that group as its parent.
+            graph = new AddressMatcher2(new List<string> { "high st" });
+            graph.Nodes[0].SubstituteType = AddressMatcher2.SubstituteKind.Septenary;
+            graph.Update(0, 0, "main", AddressMatcher2.SubstituteKind.Quaternary);
+            AddressMatcher2.QueryNode main = graph.Nodes.Find(node => node.Query == "main");
+            Assert.Contains(main, main.ParentNodeInfo.Nodes);
+
+            // Names added again where the same names stand: no match is a word segment, so a new node takes them.
+            graph = new AddressMatcher2(new List<string> { "leeds" });
+            graph.Nodes[0].SubstituteType = AddressMatcher2.SubstituteKind.Septenary;
+            var tariffs = new List<Tariff>();
+            string[] words = { "leeds" };
+            graph.AddNames(graph.Cursor, graph.MoveToNext(graph.Cursor), "Leeds", tariffs, words);
+            int names = graph.Nodes.FindIndex(node => node.ExtraData is AddressMatcher2.TokenSequence);
+            graph.AddNames(new AddressMatcher2.MatchState2 { NodeIndex3 = names }, new AddressMatcher2.MatchState2 { NodeIndex3 = names, Offset = 5, Position = 5 }, "Leeds", tariffs, words);
+            Assert.Equal(2, graph.Nodes.Count(node => node.ExtraData is AddressMatcher2.TokenSequence));
+
+            // An expanded-address node without postcode data is matched as a substitute.
+            graph = new AddressMatcher2(new List<string> { "ls1 4ap" });
+            graph.Update(0, 3, "ls1x", AddressMatcher2.SubstituteKind.ExpandedAddress);
+            var state = new AddressMatcher2.MatchState2 { NodeIndex3 = graph.Nodes.FindIndex(node => node.SubstituteType == AddressMatcher2.SubstituteKind.ExpandedAddress) };
+            EditDistance2.EditDistanceResult score = EditDistance2.Calculate(string.Empty, string.Empty, MathUtil.EditDistanceOptions.AllowTranspositions, 2);
+            Assert.Empty(graph.CollectMatches(state, score, AddressMatcher2.LevelCounts.Empty, AddressMatcher2.SubstituteKind.All, null, null, false));
+        }
+
         private static string[] Names(RegionSearchResult found)
         {
             return found.Results.Select(region => region.Name).ToArray();

@@ -328,8 +328,9 @@ namespace App.Geocoding
         private bool IsSubstitutedNode(QueryNode node)
         {
             // Postcodes with a leading zero are not treated as substituted. They get the normal
-            // match mode and keep RequireDigitMatches.
-            return (node.SubstituteType & SubstituteKind.ExpandedAddress) > 0 && !(node.ExtraData as AutocompleteQuery.PostcodeInfo).HasLeadingZero;
+            // match mode and keep RequireDigitMatches. A node without postcode data counts as
+            // substituted.
+            return (node.SubstituteType & SubstituteKind.ExpandedAddress) > 0 && !(node.ExtraData is AutocompleteQuery.PostcodeInfo postcode && postcode.HasLeadingZero);
         }
 
         #endregion

@@ -348,10 +348,10 @@ namespace App.Geocoding
                 if (source.Group == null)
                 {
                     source.Group = new NodeGroup();
-                    target.ParentNodeInfo = source.Group;
                 }
 
                 source.Group.AddNode(target);
+                target.ParentNodeInfo = source.Group;
             }
             else
             {
@@ -377,9 +377,10 @@ namespace App.Geocoding
                         IsOriginalPath = true
                     };
 
-                    // The boundary node goes to the front of Nodes, which moves every other node
-                    // up by one position in the list.
-                    Nodes.Insert(0, boundaryNode);
+                    // The boundary node takes the front of Nodes, where the cursor starts, and the
+                    // node it displaces moves to the end, so every other node keeps its index.
+                    Nodes.Add(Nodes[0]);
+                    Nodes[0] = boundaryNode;
                 }
 
                 target.ParentNodeInfo = source.ParentNodeInfo;

@@ -157,8 +157,8 @@ AddressMatcher2.MatchState2 a = this;
 					if (i > 0 && extraData != null) continue;
 					List<AddressMatcher2.MatchResult2> results = this.MatchCharacter(text[i], candidate, range);
 					results = results.FindAll(new Predicate<AddressMatcher2.MatchResult2>(scope.IsValidMatch));
-					if (results.Count == 0) continue;
 					if (extraData is AddressMatcher2.TokenSequence) results = results.FindAll(new Predicate<AddressMatcher2.MatchResult2>(this.IsEligibleSegment));
+					if (results.Count == 0) continue;
 					// A space in the text is tried together with the character after it, so a
 					// single typed space can cover a wider separator in the tree, such as ", ".
 					// The index moves past that next character only when it matched.
